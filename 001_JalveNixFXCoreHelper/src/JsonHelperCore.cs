@@ -1,0 +1,22 @@
+using Newtonsoft.Json.Linq;
+
+namespace JalveNix.FXCore.Helper
+{
+    public static class JsonHelperCore
+    {
+        public static bool IsJsonFormat(string v)
+        {
+            try
+            {
+                // Only a JsonReaderException maps to false, so a null input throws instead of
+                // returning false.
+                JToken.Parse(v);
+                return true;
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                return false;
+            }
+        }
+    }
+}

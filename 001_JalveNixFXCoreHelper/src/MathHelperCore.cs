@@ -1,0 +1,50 @@
+namespace JalveNix.FXCore.Helper
+{
+    using System;
+
+    public class MathHelperCore
+    {
+        public double? Distance(Position pos1, Position pos2, DistanceType type)
+        {
+            try
+            {
+                // kilometros selects 3960 and any other value 6371; the result is in whatever unit
+                // that radius uses.
+                double num = type == DistanceType.kilometros ? 3960 : 6371;
+                double tRadian = this.ToTRadian(pos2.Latitude - pos1.Latitude);
+                double iLong = this.ToTRadian(pos2.Longitude - pos1.Longitude);
+                double a = Math.Sin(tRadian / 2) * Math.Sin(tRadian / 2) + Math.Cos(this.ToTRadian(pos1.Latitude)) * Math.Cos(this.ToTRadian(pos2.Latitude)) * Math.Sin(iLong / 2) * Math.Sin(iLong / 2);
+                // Math.Min caps the root at 1 so rounding error can never push Asin outside its
+                // domain and return NaN.
+                double c = 2 * Math.Asin(Math.Min(1, Math.Sqrt(a)));
+                return num * c;
+            }
+            catch (Exception ex)
+            {
+                // Any exception, such as a null position, gives null instead of a distance.
+                return null;
+            }
+        }
+
+        public static double CalcMediaForTwoDatas(double d1, double d2)
+        {
+            // A zero divisor yields 0 rather than infinity or NaN; for example 5 and 0 give 0, and
+            // 1 and 3 give 0.33.
+            if (d2 == 0)
+                return 0;
+            return Math.Round(d1 / d2, 2);
+        }
+
+        public static double CalcMediaForTwoDatas(decimal d1, decimal d2)
+        {
+            // Decimals are converted to double, so very large or very precise values lose digits
+            // before rounding.
+            return CalcMediaForTwoDatas((double)d1, (double)d2);
+        }
+
+        private double ToTRadian(double val)
+        {
+            return (Math.PI / 180) * val;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig;
+
+namespace JalveNix.FXCore.Helper
+{
+    public static class PDFHelperCore
+    {
+        public static void SavePDFBase64(string fileBase64, string fileName, string fullPathfolder)
+        {
+            byte[] bytes = Convert.FromBase64String(fileBase64);
+            // The folder and file name are joined with no separator, so the folder must already
+            // end with one.
+            File.WriteAllBytes($"{fullPathfolder}{fileName}", bytes);
+        }
+
+        public static List<string> ExtractTextFromPDF(string path)
+        {
+            List<string> pdfToTextString = new List<string>();
+
+            using (FileStream f = File.OpenRead(path))
+            {
+                using (PdfDocument document = PdfDocument.Open(f))
+                {
+                    // Only page 1 is read; words from later pages are never returned.
+                    foreach (Word pageWord in document.GetPage(1).GetWords())
+                    {
+                        // Words are kept in the order PdfPig yields them, with no spacing or line
+                        // breaks between them.
+                        pdfToTextString.Add(pageWord.Text);
+                    }
+                }
+            }
+            return pdfToTextString;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Windows.Input;
+using JalveNix.Tecnicos.Models;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+
+namespace JalveNix.Tecnicos.ViewModels
+{
+    public class ContactUsViewModel
+    {
+        #region Commands
+        public ICommand SendMessageCommand
+        {
+            get { return new Command(SendMessage); }
+        }
+        #endregion Commands
+
+        #region Properties
+        public User LoggedUser { get; set; }
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// This is async void, so an exception from the alert is not returned to the command.
+        /// LoggedUser must be set before it runs, or reading its Name throws.
+        /// </summary>
+        public async void SendMessage()
+        {
+           await App.NavigationService.NavigationStack[0].DisplayAlert($"{LoggedUser.Name}", $"Obrigado por entrar em contato com a JalveNix.\n Sua mensagem foi enviada e será analisada por nossa equipe.\n Em breve você será contatado por e-mail ou telefone.\n Obrigado, JalveNix." , "OK");
+        }
+
+        #endregion Methods
+    }
+}

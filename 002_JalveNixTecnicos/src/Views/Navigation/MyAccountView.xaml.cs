@@ -1,0 +1,53 @@
+using System;
+using JalveNix.Tecnicos.Helpers;
+using JalveNix.Tecnicos.Services;
+using JalveNix.Tecnicos.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace JalveNix.Tecnicos.Views.Navigation
+{
+	public partial class MyAccountView : ContentPage
+	{
+		public MyAccountView()
+		{
+			try
+			{
+				InitializeComponent();
+				this.BindingContext = new MyAccountViewModel();
+				NavigationPage.SetHasNavigationBar(this, false);
+			}
+			catch (Exception e)
+			{
+				// Construction failures are reported, not rethrown, so the page may still be shown
+				// partially built.
+				AppCenterServices.TrackError(e, null);
+			}
+		}
+
+		protected override void OnAppearing()
+		{
+			try
+			{
+                base.OnAppearing();
+				//We subscribe to Logoff
+				MessagingCenter.Subscribe<string>(this, "Logoff", (exc) =>
+				{
+					NavigationHelper.NavigateAsync(new LoginView());
+				});
+			}
+			catch (Exception e)
+			{
+				AppCenterServices.TrackError(e, null);
+			}
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			// Pairs with the Subscribe in OnAppearing, so "Logoff" sends reach this page only
+			// while it is visible; otherwise a later appearance would register the handler again.
+			MessagingCenter.Unsubscribe<string>(this, "Logoff");
+		}
+	}
+}

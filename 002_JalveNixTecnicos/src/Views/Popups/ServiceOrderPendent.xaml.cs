@@ -1,0 +1,16 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace JalveNix.Tecnicos.Views.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ServiceOrderPendent : PopupPage
+    {
+        public ServiceOrderPendent(string serviceOrders)
+        {
+            // Builds the XAML-declared layout; must run before touching any of its controls.
+            InitializeComponent();
+        }
+    }
+}
