@@ -8,9 +8,8 @@ namespace JalveNix.FXCore.Helper
         {
             try
             {
-                // kilometros selects 3960 and any other value 6371; the result is in whatever unit
-                // that radius uses.
-                double num = type == DistanceType.kilometros ? 3960 : 6371;
+                // The Earth's radius in the unit asked for: 6371 km, or 3960 miles.
+                double num = type == DistanceType.kilometros ? 6371 : 3960;
                 double tRadian = this.ToTRadian(pos2.Latitude - pos1.Latitude);
                 double iLong = this.ToTRadian(pos2.Longitude - pos1.Longitude);
                 double a = Math.Sin(tRadian / 2) * Math.Sin(tRadian / 2) + Math.Cos(this.ToTRadian(pos1.Latitude)) * Math.Cos(this.ToTRadian(pos2.Latitude)) * Math.Sin(iLong / 2) * Math.Sin(iLong / 2);

@@ -103,9 +103,7 @@ namespace JalveNix.FXCore.Helper
         public async Task<T> Send<T>(HttpMethod method, string endpoint, HttpContent content)
         {
             var policy = GetPolicy(endpoint);
-            // policy.Execute is synchronous and only returns the task, so an exception raised
-            // after the first await is not retried.
-            return await policy.Execute(async () =>
+            return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (content != null)
@@ -121,7 +119,7 @@ namespace JalveNix.FXCore.Helper
         private async Task<T> Send<T, R>(HttpMethod method, string endpoint, R request) where R : class
         {
             var policy = GetPolicy(endpoint);
-            return await policy.Execute(async () =>
+            return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (request != null)
@@ -135,7 +133,7 @@ namespace JalveNix.FXCore.Helper
         public async Task<byte[]> SendFile(HttpMethod method, string endpoint, HttpContent content)
         {
             var policy = GetPolicy(endpoint);
-            return await policy.Execute(async () =>
+            return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (content != null)
@@ -149,7 +147,7 @@ namespace JalveNix.FXCore.Helper
         private async Task<T> SendForm<T, R>(HttpMethod method, string endpoint, R request) where R : class
         {
             var policy = GetPolicy(endpoint);
-            return await policy.Execute(async () =>
+            return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (request != null)
@@ -193,13 +191,13 @@ namespace JalveNix.FXCore.Helper
             return await client.SendAsync(message).ConfigureAwait(false);
         }
 
-        private Policy GetPolicy(string endpoint)
+        private AsyncPolicy GetPolicy(string endpoint)
         {
             // Only HttpRequestException is retried; timeouts, cancellations and non-success status
             // codes are not.
             return Policy
                 .Handle<HttpRequestException>()
-                .WaitAndRetry(
+                .WaitAndRetryAsync(
                     POLICY_RETRY_COUNT,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(SLEEP_DURATION_PROVIDER_FACTOR, retryAttempt)),
                     (ex, time, retry, ctx) =>
