@@ -1,4 +1,3 @@
-using JalveNix.Tecnicos.Services.Abstractions;
 using Rg.Plugins.Popup;
 using System;
 using Xamarin.Forms;

@@ -109,7 +109,7 @@ namespace JalveNix.Tecnicos.Models
         {
             get
             {
-                if (!IsInPoint && (HasPendentReason || TypeInfoId == (int)ERatTypeInfo.Comum))
+                if (!IsInPoint && (HasPendentReason || TypeInfoId == (int)ERatTypeInfo.Aplicação))
                     return (!HasPendentReason && !HasPendentClassification);
 
                 return true;
@@ -150,7 +150,7 @@ namespace JalveNix.Tecnicos.Models
             {
                 // A Comum point counts as applied unless it is classified as NaoAplicada; a
                 // missing classification also counts as applied.
-                if (TypeInfoId == (int)ERatTypeInfo.Comum && (!ClassificationId.HasValue || ClassificationId.Value != (int)ERatInfoEvaluation.NaoAplicada))
+                if (TypeInfoId == (int)ERatTypeInfo.Aplicação && (!ClassificationId.HasValue || ClassificationId.Value != (int)ERatClassification.Compra))
                     return "s";
 
                 return string.Empty;
@@ -163,7 +163,7 @@ namespace JalveNix.Tecnicos.Models
         {
             get
             {
-                if (TypeInfoId != (int)ERatTypeInfo.Comum)
+                if (TypeInfoId != (int)ERatTypeInfo.Aplicação)
                     return "s";
                 else
                     return string.Empty;
@@ -177,7 +177,7 @@ namespace JalveNix.Tecnicos.Models
         public RatPoint(RatPointOSPart pointOSPart)
         {
             SchedulingId = pointOSPart.DataId;
-            TypeInfoId = (int)ERatTypeInfo.Comum;
+            TypeInfoId = (int)ERatTypeInfo.Aplicação;
             PartId = pointOSPart.PartId;
             // The double quantity is truncated toward zero by the cast, so 2.7 becomes 2.
             OriginalQuantity = (int)pointOSPart.Quantity;
@@ -189,7 +189,7 @@ namespace JalveNix.Tecnicos.Models
         public RatPoint(RatPointPartServiceModel pointOSPart, int schedulingId)
         {
             SchedulingId = schedulingId;
-            TypeInfoId = (int)ERatTypeInfo.Comum;
+            TypeInfoId = (int)ERatTypeInfo.Aplicação;
             PartId = pointOSPart.EquipmentPartId;
             OriginalQuantity = (int)pointOSPart.Quantity;
             Quantity = (int)pointOSPart.Quantity;
@@ -208,8 +208,8 @@ namespace JalveNix.Tecnicos.Models
             Quantity = 1;
             PartName = partName;
             PartPrice = partPrice;
-            if (ratTypeInfo == (int)ERatTypeInfo.Comum)
-                ClassificationId = (int)ERatInfoEvaluation.NaoAplicada;
+            if (ratTypeInfo == (int)ERatTypeInfo.Aplicação)
+                ClassificationId = (int)ERatClassification.Compra;
         }
     }
 }

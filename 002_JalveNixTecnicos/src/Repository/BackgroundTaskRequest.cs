@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using JalveNix.Tecnicos.Models;
-using JalveNix.Tecnicos.AppResources;
 
 namespace JalveNix.Tecnicos.Repository
 {

@@ -91,7 +91,7 @@ namespace JalveNix.Tecnicos.Repository
         {
             List<PartOrder> data = new List<PartOrder>();
 
-            List<PartOrder> items = await App.MainDatabase.ListLocalPartOrderSearchListAsync(keyword, status);
+            ObservableCollection<PartOrder> items = await App.MainDatabase.ListLocalPartOrderSearchListAsync(keyword, status);
             foreach (PartOrder item in items)
             {
                 if (data.Any(x => x.DanfeAndPV == item.DanfeAndPV) == false)

@@ -152,7 +152,7 @@ namespace JalveNix.Tecnicos.Repository
         /// The filter uses the categories, equipment and coverages currently marked as selected in
         /// the local store, so the selection must be stored before this call.
         /// </summary>
-        public static async Task<ObservableCollection<Part>> ListPartsSetupByFilterAsync(string keyword, int? equipmentId)
+        public static async Task<ObservableCollection<Part>> ListPartsSetupByFilterAsync(string keyword, int? equipmentId = null)
         {
             var categories = await App.MainDatabase.ListSelectedCategoriesAsync();
             var equipments = await App.MainDatabase.ListSelectedEquipmentsAsync();
@@ -210,7 +210,7 @@ namespace JalveNix.Tecnicos.Repository
                 // types keep the default classification.
                 if (xpto.TypeInfoId == 1 || xpto.TypeInfoId == 2)
                 {
-                    xpto.ClassificationId = (int)EClassificationPoint.Reassignment;
+                    xpto.ClassificationId = (int)ERatClassification.Requisição;
                 }
 
                 points.Add(xpto);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using JalveNix.FXCore.Helper;
-using JalveNix.FXCore.Models;
 using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;

@@ -3,7 +3,6 @@ using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.Services;
 using JalveNix.Tecnicos.ServiceModels;
-using JalveNix.Tecnicos.Views.Modal;
 using JalveNix.Tecnicos.Views.Navigation;
 using Newtonsoft.Json;
 using PCLStorage;

@@ -1,7 +1,6 @@
 using JalveNix.FXCore.Helper;
 using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
-using JalveNix.Tecnicos.Migrations;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.Services;
@@ -151,7 +150,7 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             var ratSvc = new RatServices();
 
-            var ratVM = await ratSvc.GetRatVM(SelectedOrder.Id);
+            var ratVM = await ratSvc.GetRatVM(SelectedOrder.Id, 1);
 
             NavigationHelper.NavigateAsync(new PartsView(SelectedOrder) { BindingContext = ratVM });
         }
@@ -166,7 +165,7 @@ namespace JalveNix.Tecnicos.ViewModels
 
             // The report view model is loaded after the parts are added so the new rows appear,
             // and the selection is cleared only after that load.
-            var binding = await ratSvc.GetRatVM(SelectedOrder.Id);
+            var binding = await ratSvc.GetRatVM(SelectedOrder.Id, 1);
 
             await RatRequest.ClearPartsSelectedAsync();
 
@@ -201,7 +200,7 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             await ClearFilter();
 
-            NavigationHelper.NavigateAsync(new RatListParts(SelectedOrder, RatTypeInfo));
+            NavigationHelper.NavigateAsync(new RatListParts(SelectedOrder, RatTypeInfo, null));
         }
 
         public void ActionFilter()
@@ -210,7 +209,7 @@ namespace JalveNix.Tecnicos.ViewModels
             // filter is in effect.
             FilterActived = string.Empty;
 
-            NavigationHelper.NavigateAsync(new RatListParts(SelectedOrder, RatTypeInfo));
+            NavigationHelper.NavigateAsync(new RatListParts(SelectedOrder, RatTypeInfo, null));
         }
 
         public void NavigateMoreInfoPart()

@@ -9,12 +9,6 @@ namespace JalveNix.Tecnicos.Views.Navigation
 {
     public partial class DetailsPartOrdersView : ContentPage
     {
-		private void __InitComponentRuntime()
-		{
- this.LoadFromXaml(typeof(DetailsPartOrdersView));
-			DetailsPartOrderPage = this.FindByName<ContentPage>("DetailsPartOrderPage");
-		}
-
 		private DataTemplate CreatePhotoItemTemplate()
 		{
 			return new DataTemplate(() =>

@@ -1,14 +1,12 @@
 using System.Runtime.CompilerServices;
 using JalveNix.Tecnicos.ViewModels;
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetailsPartOrdersView : ContentPage
     {
         private DataTemplate CreateThumbnailTemplate()

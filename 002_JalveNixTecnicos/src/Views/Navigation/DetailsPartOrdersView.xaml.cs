@@ -13,6 +13,8 @@ namespace JalveNix.Tecnicos.Views.Navigation
         public DetailsPartOrdersView()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(PhotosLayout, CreatePhotoItemTemplate());
+            BindableLayout.SetItemTemplate(SavedPhotosLayout, CreateThumbnailTemplate());
             NavigationPage.SetHasNavigationBar(this, false);
         }
 

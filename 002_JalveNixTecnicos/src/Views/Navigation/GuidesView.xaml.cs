@@ -1,7 +1,6 @@
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
-using JalveNix.Tecnicos.Repository.SQLite;
 using JalveNix.Tecnicos.ViewModels;
 using System;
 using System.Threading.Tasks;

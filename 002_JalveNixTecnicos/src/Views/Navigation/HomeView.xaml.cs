@@ -1,9 +1,7 @@
 using JalveNix.Tecnicos.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using JalveNix.Tecnicos.Views.FeedbackViews;
 using JalveNix.Tecnicos.ViewModels;
-using JalveNix.Tecnicos.ViewModels.Base;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Views.Popups;
 

@@ -1,56 +1,16 @@
 using System;
 using JalveNix.Tecnicos.Models;
-using JalveNix.Tecnicos.Services.CacheService;
-using JalveNix.Tecnicos.Services.Cores;
-using JalveNix.Tecnicos.Services.DataBase;
-using JalveNix.Tecnicos.Services.Navigation;
-using JalveNix.Tecnicos.Services.UserService;
-using JalveNix.Tecnicos.ViewModels.Forms;
-using JalveNix.Tecnicos.ViewModels.Forms.Assist;
-using JalveNix.Tecnicos.Views.Templates.ActionSheets;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PartsView : ContentPage
     {
-        public PartsView()
-        {
-            InitializeComponent();
-            Init();
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            var token = CacheService.Get(nameof(Constants.CacheGuid));
-            // Any token other than the empty string loads the content. Only an empty token opens
-            // the session modal.
-            if (((String)token) != "")
-            {
-                Request();
-                return;
-            }            
-            // The push is not awaited, so OnAppearing returns before the modal is shown. It is not
-            // animated.
-            _ = Navigation.PushModalAsync(new ModalSession(), false);
-        }
-
-        private void Request()
-        {
-            // This assumes the page grid has at least three rows. Row 2 is sized to fit its
-            // content once the view model is bound.
-            ContentRowGrid.RowDefinitions[2].Height = GridLength.Auto;
-            // The binding is set on the grid, not the page, so only this grid's children get the
-            // view model.
-            ContentRowGrid.BindingContext = _viewModel;
-
-        }
-
         private sealed partial class AppliedPartsTemplate
         {
+            internal PartsView root;
+
             /// <summary>
             /// Builds a grid with rows 0 to 13. Every Grid.SetRow index below must match the order
             /// of RowDefinitions.Add, so inserting a row shifts all later indices.
@@ -103,7 +63,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
                     RowHeight = 25,
                     SeparatorColor = Color.FromHex("#DFDFDF"),
                     HasUnevenRows = true,
-                    ItemTemplate = new DataTemplate(new AppliedPartCellTemplate { root = root }.LoadDataTemplate)
+                    ItemTemplate = CreatePointsApplyTemplate()
                 };
                 Grid.SetColumnSpan(appliedPartsList, 2);
                 Grid.SetRow(appliedPartsList, 3);
@@ -123,7 +83,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
                     RowHeight = 35,
                     SeparatorColor = Color.FromHex("#DFDFDF"),
                     HasUnevenRows = true,
-                    ItemTemplate = new DataTemplate(new AdditionalPartCellTemplate { root = root }.LoadDataTemplate)
+                    ItemTemplate = CreatePointsInfoTemplate()
                 };
                 Grid.SetColumnSpan(additionalPartsList, 2);
                 Grid.SetRow(additionalPartsList, 7);

@@ -1,23 +1,8 @@
-using JalveNix.FXCore.Resource;
-using JalveNix.Tecnicos.Models.FXApp;
-using JalveNix.Tecnicos.Models.MessagesHub;
 using JalveNix.Tecnicos.Views.Templates;
-
-
-using Plugin.Connectivity;
-
-
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-using UXDivers.Artina.Shared;
-using JalveNix.Tecnicos.Controllers;
-using JalveNix.FXCore.Controls;
-using SQLite;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PartsView : ContentPage
     {
         /// <summary>

@@ -2,53 +2,17 @@ using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using JalveNix.Tecnicos.Services.Session;
-using JalveNix.Tecnicos.Services.Translate;
-using JalveNix.Tecnicos.ViewModels.Templates;
-using JalveNix.Tecnicos.ViewModels.Navigation;
-using JalveNix.Tecnicos.Models.Budget;
-
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PartsView : ContentPage
     {
-        #region PARAMETERS
-
-        private PartsViewModel viewModel;
-
-        #endregion
-
-        #region CONSTRUCTION
-
-        public PartsView()
-        {
-            InitializeComponent();
-        }
-
-        #endregion
-
-        #region CALLBACKS
-
-        /// <summary>
-        /// Clearing SelectedItem after each tap lets the same part be tapped again and keeps the
-        /// row from showing as selected.
-        /// </summary>
-        private void PointSettingsTapped(object sender, ItemTappedEventArgs e)
-        {
-            // This cast assumes the handler is attached only to ListView.ItemTapped, as in the
-            // parts template.
-            ListView list = (ListView)sender;
-            list.SelectedItem = null;
-        }
-
-        #endregion
-
         #region TEMPLATES
 
         private sealed partial class BudgetPartsTemplate
         {
+            internal PartsView root;
+
             /// <summary>
             /// Builds the whole quote section as one grid with 14 rows and two columns. The rows
             /// are: separators, headers, the parts list, adding a part, the labour estimate and the
@@ -151,20 +115,9 @@ namespace JalveNix.Tecnicos.Views.Navigation
                 Grid.SetColumnSpan(partsList, 2);
                 Grid.SetRow(partsList, 3);
                 partsList.SetBinding(ListView.ItemsSourceProperty, "BudgetParts");
-                // Every tap only clears the selection (see PointSettingsTapped), so a part row
-                // never stays highlighted and never opens anything.
+                // A tap opens the part's settings popup (see PointSettingsTapped).
                 partsList.ItemTapped += root.PointSettingsTapped;
-
-                BudgetPartItemTemplate itemBuilder = new BudgetPartItemTemplate();
-                DataTemplate itemTemplate = new DataTemplate(itemBuilder.LoadDataTemplate);
-                // The item builder gets its own template, the list and this grid at the front of
-                // parentValues, followed by this template's parentValues. Item code that reads
-                // parentValues by index depends on this order.
-                itemBuilder.parentValues = new object[] { itemTemplate, partsList, grid }.Concat(parentValues).ToArray();
-                // Item cells need the page to reach its resources and callbacks, the same way this
-                // template does through root.
-                itemBuilder.root = root;
-                partsList.ItemTemplate = itemTemplate;
+                partsList.ItemTemplate = CreatePointsInfoTemplate();
                 grid.Children.Add(partsList);
 
                 BoxView listSeparator = new BoxView

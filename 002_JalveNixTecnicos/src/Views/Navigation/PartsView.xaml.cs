@@ -45,6 +45,8 @@ namespace JalveNix.Tecnicos.Views.Navigation
         public PartsView(ServiceOrder serviceOrder)
         {
             InitializeComponent();
+            BudgetSection.Content = (View)new BudgetPartsTemplate { root = this }.LoadDataTemplate();
+            AppliedSection.Content = (View)new AppliedPartsTemplate { root = this }.LoadDataTemplate();
             var ratSvc = new RatServices();
 
             ViewModel = Task.Run(async () => await ratSvc.GetRatVM(serviceOrder.Id, 1)).Result;

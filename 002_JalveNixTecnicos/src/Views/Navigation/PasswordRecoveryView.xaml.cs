@@ -1,11 +1,6 @@
-using JalveNix.Tecnicos.CrossPlatformServices;
-using JalveNix.Tecnicos.CrossPlatformServices.Interfaces;
-using JalveNix.Tecnicos.DAL;
-using JalveNix.Tecnicos.Model;
 using JalveNix.Tecnicos.Utils;
 using JalveNix.Tecnicos.ViewModels;
 using FFImageLoading;
-using PropertyChanged;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

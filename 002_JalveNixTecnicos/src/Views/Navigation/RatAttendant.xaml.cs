@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Services;
-using JalveNix.Tecnicos.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -49,6 +48,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
         public RatAttendant(ServiceOrder serviceOrder)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(AttachedFilesLayout, CreateImageItemTemplate());
             var ratSvc = new RatServices();
             // Blocks the constructor until the report view model is fetched, so the page never
             // binds before ViewModel is set. Task.Run keeps the await off the UI context.

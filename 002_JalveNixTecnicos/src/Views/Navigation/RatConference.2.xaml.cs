@@ -1,21 +1,14 @@
 using JalveNix.Tecnicos.Views.Templates;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class RatConference : ContentPage
   {
-    public RatConference ()
-    {
-      InitializeComponent();
-    }
-
     /// <summary>
     /// Each property getter builds a new DataTemplate on every read; all four parts lists share the
     /// same cell factory.

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using System;
-using JalveNix.Tecnicos.Views.Controls;
 using JalveNix.Tecnicos.Helpers;
 
 namespace JalveNix.Tecnicos.Views.Navigation

@@ -1,6 +1,5 @@
 using System.Linq;
 using JalveNix.Tecnicos.Converters;
-using JalveNix.Tecnicos.ViewModels.Navigation;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
 using Plugin.Media.Abstractions;
@@ -16,11 +15,6 @@ namespace JalveNix.Tecnicos.Views.Navigation
         /// receive the page through their root field.
         /// </summary>
         private RatFilterParts RatListPart;
-
-        public RatFilterParts()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -100,9 +94,9 @@ namespace JalveNix.Tecnicos.Views.Navigation
             rootGrid.Children.Add(tabsGrid);
 
             // Lists
-            rootGrid.Children.Add(CreateList(2, "ListCategories", new DataTemplate(new CategoryTemplate { root = this }.LoadDataTemplate)));
-            rootGrid.Children.Add(CreateList(3, "ListEquipments", new DataTemplate(new EquipmentTemplate { root = this }.LoadDataTemplate)));
-            rootGrid.Children.Add(CreateList(4, "ListCoverages", new DataTemplate(new CoverageTemplate { root = this }.LoadDataTemplate)));
+            rootGrid.Children.Add(CreateList(2, "ListCategories", CreateCategoryItemTemplate()));
+            rootGrid.Children.Add(CreateList(3, "ListEquipments", CreateEquipmentTemplate()));
+            rootGrid.Children.Add(CreateList(4, "ListCoverages", CreatePartTemplate()));
 
             // Actions
             var actionsGrid = new Grid

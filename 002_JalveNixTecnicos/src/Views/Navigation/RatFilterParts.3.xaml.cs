@@ -1,23 +1,13 @@
-using JalveNix.Tecnicos.Models.JalveNix;
-
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalveNix.Tecnicos.Helpers;
-using UXDivers.Artina.Shared.Alerts;
 using JalveNix.Tecnicos.Models;
 using FFImageLoading.Cache;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\Navigation\\RatFilterParts.xaml")]
     public partial class RatFilterParts : ContentPage
     {
-        public RatFilterParts()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the row template for the category list; each row is a checkbox and a title, both
         /// bound to the item's Title, and the checkbox also to its Selected flag.

@@ -5,12 +5,7 @@ using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Models;
 
 namespace JalveNix.Tecnicos.Views.Navigation {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class RatFilterParts : ContentPage {
-		public RatFilterParts() {
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// The factory runs once per cell, so every row gets its own grid, check box and handler
 		/// subscription.
@@ -59,19 +54,6 @@ namespace JalveNix.Tecnicos.Views.Navigation {
 
 				return new ViewCell { View = grid };
 			});
-		}
-
-		/// <summary>
-		/// Page resources are searched before application resources; null means neither holds the
-		/// key.
-		/// </summary>
-		object FindStaticResource(string key) {
-			object value;
-			if (Resources != null && Resources.TryGetValue(key, out value))
-				return value;
-			if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-				return value;
-			return null;
 		}
 	}
 }

@@ -3,15 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Views\\Navigation\\RatListParts.xaml")]
 	public partial class RatListParts : ContentPage
 	{
-		public RatListParts()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds one row: a checkbox in the first column, the code-and-name label beside it, and
 		/// the details flex layout under the label. The fixed 6 and 3 unit rows pad the top and
@@ -77,7 +70,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 			// The grid defines only two columns, so the span of 3 is limited to column 1.
 			Grid.SetColumnSpan(partsInfo, 3);
 			partsInfo.SetBinding(BindableLayout.ItemsSourceProperty, "PartsInfo");
-			BindableLayout.SetItemTemplate(partsInfo, new DataTemplate(CreatePartInfoView));
+			BindableLayout.SetItemTemplate(partsInfo, CreateInfoTagTemplate());
 			grid.Children.Add(partsInfo);
 
 			return new ViewCell { View = grid };

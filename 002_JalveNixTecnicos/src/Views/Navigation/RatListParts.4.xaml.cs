@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RatListParts : ContentPage
     {
-        void Handle_Clicked(object sender, System.EventArgs e)
-        {
-            (Application.Current as App).PopAsyncigual();
-        }
-
         DataTemplate CreateInfoTagTemplate()
         {
             // Each call of the factory builds a new label and frame, so every item gets its own

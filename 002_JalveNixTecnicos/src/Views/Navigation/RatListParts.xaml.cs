@@ -14,6 +14,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
         public RatListParts(ServiceOrder serviceOrder, string ratTypeInfo, int? equipmentModelId)
         {
             InitializeComponent();
+            PartsListView.ItemTemplate = new DataTemplate(CreatePartCell);
             ViewModel = new RatPartViewModel(serviceOrder, ratTypeInfo, equipmentModelId);
             BindingContext = ViewModel;
             NavigationPage.SetHasNavigationBar(this, false);

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace JalveNix.Tecnicos.Views.Navigation
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RatSkipAttendant : ContentPage
     {
         private DataTemplate CreateImageItemTemplate()

@@ -1,15 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using JalveNix.Tecnicos.Common;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
-using JalveNix.Tecnicos.Models.DTO;
-using JalveNix.Tecnicos.Repositories;
-using JalveNix.Tecnicos.Resources;
 using JalveNix.Tecnicos.Services;
-using JalveNix.Tecnicos.Services.Location;
 using JalveNix.Tecnicos.ViewModels;
-using JalveNix.Tecnicos.Views.Dialog;
 using Shiny;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -36,7 +30,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
             // message opens only one enlarged view while this page is visible.
             MessagingCenter.Subscribe<ImageSource>(this, "ShowDetailsThumb", async (img) =>
             {
-                   await ShowDetailsModal(new Views.DetailsImageView(img));
+                   await ShowDetailsModal(new DetailsImageView(img));
       
             });
         }
@@ -66,6 +60,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
         {
             RatServices ratSvc = new RatServices();
             InitializeComponent();
+            BindableLayout.SetItemTemplate(AttachedFilesLayout, CreateImageItemTemplate());
 
             // Blocks the constructor until the visit report data is loaded, so the binding context
             // is set before the page is shown. The 1 is passed as given to GetRatSkipAttendantVM.

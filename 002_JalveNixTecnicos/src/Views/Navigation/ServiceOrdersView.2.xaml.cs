@@ -1,4 +1,3 @@
-using JalveNix.Tecnicos.ViewModels.Base;
 using JalveNix.Tecnicos.Views.Templates;
 using FFImageLoading.Forms;
 using UXDivers.Artina.Shared;
@@ -10,20 +9,16 @@ namespace JalveNix.Tecnicos.Views.Navigation
     [XamlFilePath("Views\\Navigation\\ServiceOrdersView.xaml")]
     public partial class ServiceOrdersView : ContentPage
     {
-        public ServiceOrdersView()
-        {
-            InitializeComponent();
-            // Every string binding path in the tree, such as Loading, ServiceOrders and
-            // SideMenuColumnWidth, resolves against this view model, which the page passes down to
-            // its children.
-            BindingContext = new ServiceOrdersViewModel();
-        }
-
         private static object StaticResource(string key)
         {
             // This is a one-time lookup, so later resource changes do not update the value, unlike
             // SetDynamicResource. A missing key throws KeyNotFoundException.
             return Application.Current.Resources[key];
+        }
+
+        private static object LoadServiceOrderTemplate()
+        {
+            return new ViewCell { View = new ServiceOrderItemTemplate() };
         }
 
         private static BindingBase Translate(string key)

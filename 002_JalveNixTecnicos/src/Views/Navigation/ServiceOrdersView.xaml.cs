@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using JalveNix.FXCore.Interfaces.Data.Sql;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
