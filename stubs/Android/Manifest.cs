@@ -1,0 +1,12 @@
+// Stands in for the Android device/platform: Android.Manifest.Permission, the permission names.
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+        }
+    }
+}
