@@ -48,6 +48,8 @@ namespace Android.Content
 
         public virtual AssetManager Assets { get; } = new AssetManager();
 
+        public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
+
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             return name == AlarmService ? AlarmManager.Instance : null;

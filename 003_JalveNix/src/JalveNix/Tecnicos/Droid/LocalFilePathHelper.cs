@@ -10,6 +10,7 @@ using JalveNix.Tecnicos.Helpers;
 using AndroidX.Core.Content;
 using File = Java.IO.File;
 
+[assembly: Xamarin.Forms.Dependency(typeof(JalveNix.Tecnicos.Droid.LocalFilePathHelper))]
 namespace JalveNix.Tecnicos.Droid
 {
 	public class LocalFilePathHelper : ILocalFilePathHelper
@@ -218,13 +219,8 @@ namespace JalveNix.Tecnicos.Droid
 				Stream streamAsync = Android.App.Application.Context.Assets.Open("pecas_alfa_tennat_comp_rev8.pdf");
 				byte[] arrayAsync = helper.ReadFully(streamAsync);
 
-				Java.IO.File file = (Java.IO.File)Java.Lang.Object.FromArray(arrayAsync);
-
-				Intent intent = new Intent(Intent.ActionView);
-                intent.SetDataAndType(Android.Net.Uri.FromFile(file), "application/pdf");
-                intent.SetFlags(ActivityFlags.NoHistory);
-				Intent intent1 = Intent.CreateChooser(intent, "Open File");
-                return true;
+				SavePDF("pecas_alfa_tennat_comp_rev8.pdf", arrayAsync, null);
+				return LoadLocalPDF("pecas_alfa_tennat_comp_rev8.pdf", false);
 			}
 			catch (ActivityNotFoundException)
 			{

@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using JalveNix.Tecnicos.Droid.Utilities;
 using JalveNix.Tecnicos.Droid.Workers;
-using JalveNix.Tecnicos.Workers;
 using FFImageLoading.Forms.Platform;
 using Plugin.CurrentActivity;
 using Rg.Plugins.Popup;
