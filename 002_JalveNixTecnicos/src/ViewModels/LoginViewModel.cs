@@ -93,7 +93,7 @@ namespace JalveNix.Tecnicos.ViewModels
                         // message name must match exactly on both sides.
                         MessagingCenter.Send(new LoginException(result), "FalhaLogin");
                         IsLoading = false;
-                        IsEnabled = false;
+                        IsEnabled = true;
                         return;
                     }
                 }, () => {
