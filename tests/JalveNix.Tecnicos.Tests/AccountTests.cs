@@ -131,5 +131,192 @@ namespace JalveNix.Tecnicos.Tests
             Assert.False(vm.IsSideMenuVisible);
             Assert.Equal(0, vm.SideMenuColumnWidth.Value);
         }
+
+        [Fact]
+        public async Task MyAccountShowsTheUserAndLogoffClearsTheDataAndLeavesNoLoginBehindTheNextHome()
+        {
+            var phone = await Phone.SignedIn();
+            var home = await phone.WaitFor<HomeView>();
+            await ShinyHost.Resolve<IJobManager>().Run("SyncOS");
+            var account = await Open<MyAccountView>(phone, ((HomeViewModel)home.BindingContext).NavigateToSettingsCommand);
+            var vm = (MyAccountViewModel)account.BindingContext;
+            await phone.Until(() => Tree(account).OfType<Label>().Any(l => l.Text == "Carlos Pereira"));
+            Assert.Contains(Tree(account).OfType<Label>(), l => l.Text == Phone.Email);
+
+            phone.WillAnswer("Sim");
+            await phone.Tap(vm.LogoutCommand);
+            var login = await phone.WaitFor<LoginView>();
+            Assert.Null(await App.MainDatabase.GetLastUserCredentialsAsync());
+            Assert.Equal(0, await App.MainDatabase.ConnectionAsync.Table<Guide>().CountAsync());
+            Assert.Equal(0, await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().Where(o => o.Status != 3).CountAsync());
+
+            await SignIn(phone, login, Phone.Password);
+            Assert.Equal(new[] { typeof(HomeView) }, App.NavigationService.NavigationStack.Select(p => p.GetType()));
+        }
+
+        [Fact]
+        public async Task SendLogSendsTheStoredLogAndTheLocalData()
+        {
+            var phone = await Phone.SignedIn();
+            var home = await phone.WaitFor<HomeView>();
+            // The server cannot be reached for a while: the sync job's first report fails and
+            // LogService keeps the error in the Log table.
+            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", "http://127.0.0.1:9");
+            await ShinyHost.Resolve<IJobManager>().Run("SyncTecnicos");
+            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
+            var log = await App.MainDatabase.ConnectionAsync.Table<Log>().FirstAsync();
+
+            var account = await Open<MyAccountView>(phone, ((HomeViewModel)home.BindingContext).NavigateToSettingsCommand);
+            await phone.Tap(((MyAccountViewModel)account.BindingContext).SendLogCommand);
+
+            await phone.Until(() => phone.Server.Store.ApiMessages.Any(m => m.ToString().Contains("[attachments]")));
+            var sent = phone.Server.Store.ApiMessages.Select(m => m.ToString()).ToList();
+            Assert.Contains(sent, m => m.Contains("[Send log]"));
+            Assert.Contains(sent, m => m.Contains("[log]") && m.Contains(log.Title));
+            Assert.Contains(sent, m => m.Contains("[os]"));
+        }
+
+        [Fact]
+        public async Task ChangePasswordValidatesThenShowsTheServersAnswer()
+        {
+            var phone = await Phone.SignedIn();
+            var home = await phone.WaitFor<HomeView>();
+            var account = await Open<MyAccountView>(phone, ((HomeViewModel)home.BindingContext).NavigateToSettingsCommand);
+            var page = await Open<ChangePasswordView>(phone, ((MyAccountViewModel)account.BindingContext).NavigateToChangePasswordCommand);
+            var vm = (ChangePasswordViewModel)page.BindingContext;
+
+            async Task Change(string current, string password, string confirmation)
+            {
+                Type(phone, () => { vm.CurrentPasswordValue = current; vm.NewPasswordValue = password; vm.NewConfirmValue = confirmation; });
+                await phone.Tap(vm.ChangePasswordCommand);
+            }
+            await Change(Phone.Password, "", "");
+            await Change(Phone.Password, "12345", "12345");
+            await Change(Phone.Password, "123456", "1234567");
+            await phone.Until(() => phone.Alerts.Length == 3);
+            Assert.Equal(new[]
+            {
+                "Ops!|Preencha todos os dados para trocar a senha!",
+                "Ops!|É necessário que a sua senha tenha ao menos 6 caracteres",
+                "Ops!|A informação de nova senha e confirmação da nova senha estão diferentes"
+            }, phone.Alerts);
+
+            await Change("errada", "nova1234", "nova1234");
+            await phone.Until(() => vm.MessageChangePassword == "A senha atual não confere.");
+            await Change(Phone.Password, "nova1234", "nova1234");
+            await phone.Until(() => vm.MessageChangePassword == "Senha alterada com sucesso.");
+            Assert.Equal("nova1234", phone.Server.Store.Technicians.Single(t => t.Email == Phone.Email).Password);
+        }
+
+        [Fact]
+        public async Task TermsOpenFromLoginAndFromMyAccountAndGoBack()
+        {
+            var phone = await Phone.Fresh();
+            var login = await phone.WaitFor<LoginView>();
+            var terms = await Open<TermsView>(phone, ((LoginViewModel)login.BindingContext).NavigateToTermCommand);
+            Assert.Contains(Tree(terms).OfType<Label>(), l => l.Text == ((TermsViewModel)terms.BindingContext).TermsText);
+            await Open<LoginView>(phone, ((TermsViewModel)terms.BindingContext).NavigateBackCommand);
+
+            phone = await Phone.SignedIn();
+            var home = await phone.WaitFor<HomeView>();
+            var account = await Open<MyAccountView>(phone, ((HomeViewModel)home.BindingContext).NavigateToSettingsCommand);
+            terms = await Open<TermsView>(phone, ((MyAccountViewModel)account.BindingContext).TermsCommand);
+            await Open<MyAccountView>(phone, ((TermsViewModel)terms.BindingContext).NavigateBackCommand);
+        }
+
+        [Fact]
+        public async Task ContactUsThanksTheSignedInTechnician()
+        {
+            var phone = await Phone.SignedIn();
+            await phone.WaitFor<HomeView>();
+            await phone.Tap(() => App.NavigationService.PushAsync(new ContactUsView()));
+            var contact = await phone.WaitFor<ContactUsView>();
+            Assert.Contains(Tree(contact).OfType<Label>(), l => l.Text == "Carlos Pereira");
+
+            await phone.Tap(((ContactUsViewModel)contact.BindingContext).SendMessageCommand);
+
+            await phone.Until(() => phone.Alerts.Length == 1);
+            Assert.StartsWith("Carlos Pereira|Obrigado por entrar em contato", phone.Alerts.Single());
+        }
+
+        [Fact]
+        public async Task EveryPageAndTemplateOpensWithItsResources()
+        {
+            var phone = await Phone.SignedIn();
+            await phone.WaitFor<HomeView>();
+            await ShinyHost.Resolve<IJobManager>().Run("SyncOS");
+            var order = await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().Where(o => o.ScheduleId == 5003).FirstAsync();
+            var point = new RatPoint { SchedulingId = order.ScheduleId, TypeInfoId = 1, PartName = "Escova", Quantity = 1 };
+            await App.MainDatabase.ConnectionAsync.InsertAsync(point);
+            object Argument(System.Reflection.ParameterInfo parameter, Type type = null) =>
+                (type = parameter.ParameterType) == typeof(ServiceOrder) ? order
+                : type == typeof(int) ? (parameter.Name == "pointId" ? point.Id : parameter.Name == "schedulingId" ? order.ScheduleId : order.Id)
+                : type == typeof(string) ? "1"
+                : type == typeof(bool) ? true
+                : type == typeof(ImageSource) ? ImageSource.FromFile("search_icon.png")
+                : (object)null;
+            var views = typeof(App).Assembly.GetTypes()
+                .Where(t => typeof(VisualElement).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructors().Length > 0)
+                // Used by no page: its x:Reference names the list of NotificationsView, which holds its own copy.
+                .Where(t => t != typeof(NotificationItemTemplate))
+                .ToList();
+            var output = new StringWriter();
+            var console = Console.Out;
+            var failures = new List<string>();
+            Console.SetOut(TextWriter.Synchronized(output));
+            try
+            {
+                foreach (var type in views)
+                {
+                    var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).Last();
+                    phone.Device.RunOnMainSync(() =>
+                    {
+                        try
+                        {
+                            constructor.Invoke(constructor.GetParameters().Select(p => Argument(p)).ToArray());
+                        }
+                        catch (Exception e)
+                        {
+                            failures.Add(type.Name + ": " + (e.InnerException ?? e).Message);
+                        }
+                    });
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.True(views.Count > 50, views.Count + " views");
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+            Assert.DoesNotContain("rror", output.ToString());
+        }
+
+        [Fact]
+        public async Task TheSideMenuOpensTheGuidesOnEachPageWhoseViewModelOffersThem()
+        {
+            var phone = await Phone.SignedIn();
+            var pages = new Func<Page>[]
+            {
+                () => null, () => new MyAccountView(), () => new ChangePasswordView(), () => new NotificationsView(),
+                () => new ServiceOrdersView(true), () => new GuidesGroupDetailView { BindingContext = new GuidesViewModel() }
+            };
+            foreach (var create in pages)
+            {
+                Page page = await phone.WaitFor<HomeView>();
+                phone.Device.RunOnMainSync(() => page = create() ?? page);
+                if (!(page is HomeView))
+                {
+                    await phone.Tap(() => App.NavigationService.PushAsync(page));
+                }
+                var menu = Tree(page).OfType<SideMenuTemplate>().Single();
+                var guides = Tree(menu).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().ElementAt(2);
+
+                await phone.Tap(guides.Command);
+
+                await phone.WaitFor<GuidesView>();
+                await phone.Tap(() => App.NavigationService.PopToRootAsync());
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using JalveNix.Tecnicos.Models;
 using Xamarin.Forms;
@@ -19,11 +20,19 @@ namespace JalveNix.Tecnicos.ViewModels
         public User LoggedUser { get; set; }
         #endregion
 
+        /// <summary>
+        /// The signed-in technician, read before the page binds: the form's labels and the
+        /// thank-you alert show it.
+        /// </summary>
+        public ContactUsViewModel()
+        {
+            LoggedUser = Task.Run(async () => await App.MainDatabase.GetLastUserCredentialsAsync()).Result;
+        }
+
         #region Methods
 
         /// <summary>
         /// This is async void, so an exception from the alert is not returned to the command.
-        /// LoggedUser must be set before it runs, or reading its Name throws.
         /// </summary>
         public async void SendMessage()
         {

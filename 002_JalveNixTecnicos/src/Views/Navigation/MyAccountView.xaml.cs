@@ -33,7 +33,10 @@ namespace JalveNix.Tecnicos.Views.Navigation
 				//We subscribe to Logoff
 				MessagingCenter.Subscribe<string>(this, "Logoff", (exc) =>
 				{
-					NavigationHelper.NavigateAsync(new LoginView());
+					// LoginView becomes the root, as on a start with nobody signed in, so Back
+					// cannot return to the signed-out pages and HomeView drops it after the next login.
+					App.NavigationService.InsertPageBefore(new LoginView(), App.NavigationService.NavigationStack[0]);
+					App.NavigationService.PopToRootAsync();
 				});
 			}
 			catch (Exception e)
