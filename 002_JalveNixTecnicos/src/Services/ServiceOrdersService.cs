@@ -307,7 +307,10 @@ namespace JalveNix.Tecnicos.Services
                     listRemove = listHistoricDB.Where(p => !listHistoric.Any(p2 => p2.Attchament_ID == p.Attchament_ID)).ToList();
                     if (listRemove != null && listRemove.Count > 0)
                     {
-                        await App.MainDatabase.ConnectionAsync.DeleteAsync(listRemove);
+                        foreach (var itemRemove in listRemove)
+                        {
+                            await App.MainDatabase.ConnectionAsync.DeleteAsync(itemRemove);
+                        }
                     }
                 }
 
@@ -760,6 +763,23 @@ namespace JalveNix.Tecnicos.Services
         /// </summary>
         /// <returns></returns>
         public async Task<ObservableCollection<ServiceOrder>> ManagerServiceInfoApi(string excluedSchedulingIds = "", int? schedulingId = null)
+        {
+            // The list page's first load and the refresh that its spinner starts come in together:
+            // one call at a time, so the second finds the orders the first stored and adds none twice.
+            await ManagerLock.WaitAsync();
+            try
+            {
+                return await ManagerServiceInfo(excluedSchedulingIds, schedulingId);
+            }
+            finally
+            {
+                ManagerLock.Release();
+            }
+        }
+
+        private static readonly SemaphoreSlim ManagerLock = new SemaphoreSlim(1, 1);
+
+        private async Task<ObservableCollection<ServiceOrder>> ManagerServiceInfo(string excluedSchedulingIds, int? schedulingId)
         {
             (bool isOk, var listOrder, var listOccurrences, var listPointParts) = await LoadService(excluedSchedulingIds, schedulingId);
             ObservableCollection<ServiceOrder> serviceOrders = new ObservableCollection<ServiceOrder>();
