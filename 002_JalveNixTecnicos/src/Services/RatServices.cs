@@ -382,8 +382,8 @@ namespace JalveNix.Tecnicos.Services
 
         public async Task<(bool, string)> LoadSetup(User user, string version, ConfigVersion configVersion, int totalPages, RestHelperCore rest)
         {
-            // listDb is read before the table is cleared, so rows matched here may already be
-            // deleted when UpdateAllAsync runs on them.
+            // listDb is read before the table is cleared; clearing empties it too, so the pairs
+            // fetched then are all inserted again.
             var listDb = await App.MainDatabase.ListLocalSetupAsync();
             List<EquipmentPartSetup> listInsert = new List<EquipmentPartSetup>();
             List<EquipmentPartSetup> listUpdate = new List<EquipmentPartSetup>();
@@ -396,6 +396,7 @@ namespace JalveNix.Tecnicos.Services
                 if (configVersion == null || configVersion.VersionSetup != version)
                 {
                     await App.MainDatabase.ClearLocalSetupAsync();
+                    listDb.Clear();
                 }
 
                 // Pages are requested from 0 to totalPages - 1; with totalPages 3 that means
