@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Models;
+using JalveNix.Tecnicos.Repository;
+using JalveNix.Tecnicos.Services;
 using JalveNix.Tecnicos.Services.Job;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
@@ -23,13 +25,7 @@ namespace JalveNix.Tecnicos.Tests
         {
             var phone = await Phone.SignedIn();
             Due(phone, 5003);
-            var home = await phone.WaitFor<HomeView>();
-            await phone.Tap(((HomeViewModel)home.BindingContext).NavigateToServiceOrdersCommand);
-            var list = await phone.WaitFor<ServiceOrdersView>();
-            await phone.Until(() => list.ViewModel.ServiceOrders?.Any(o => o.ScheduleId == 5003) == true);
-            TapRow(phone, Find<ListView>(list).First(), 5003);
-
-            var pending = await phone.WaitFor<PendingServiceOrderView>();
+            var pending = await Open<PendingServiceOrderView>(phone, 5003);
             await phone.Tap(pending.ViewModel.ServiceOrderActionButtonCommand);
             var km = (RatKmSettingsViewModel)(await phone.WaitFor<FormKMs>()).BindingContext;
             km.RegisterKMStart = "1200";
@@ -117,6 +113,145 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal(10, await db.Table<EquipmentPartSetup>().CountAsync());
             Assert.Equal("Versão das peças: 13", page.ViewModel.VersionParts);
             Assert.Equal("Versão do setup: 7", page.ViewModel.VersionSetup);
+        }
+
+        [Fact]
+        public async Task PartsStepListsTheOrderPartsAndKeepsTheirQuantitiesWithinTheOrder()
+        {
+            var (phone, parts) = await Started(5001);
+
+            var rat = parts.ViewModel;
+            Assert.Equal(new[] { "PC-0101 2/2", "PC-0103 1/1" }, rat.AppliedParts.Select(p => p.PCodeTotvs + " " + p.Quantity + "/" + p.OriginalQuantity));
+            Assert.Empty(rat.RequestedParts);
+            Assert.Empty(rat.BudgetParts);
+            Assert.Empty(rat.AppliedAdditionalParts);
+            var applied = ListOf(parts, rat.AppliedParts);
+            Assert.Equal(2, ((ITemplatedItemsView<Cell>)applied).TemplatedItems.Count);
+            Assert.NotNull(ListOf(parts, rat.BudgetParts));
+            Assert.NotNull(ListOf(parts, rat.AppliedAdditionalParts));
+
+            await Click(phone, applied, 0, "+");
+            await phone.Until(() => parts.ViewModel != rat);
+            Assert.Equal(2, parts.ViewModel.AppliedParts[0].Quantity);
+            rat = parts.ViewModel;
+            await Click(phone, ListOf(parts, rat.AppliedParts), 0, "-");
+            await phone.Until(() => parts.ViewModel != rat);
+            Assert.Equal(1, parts.ViewModel.AppliedParts[0].Quantity);
+            Assert.Equal("1 peça para devolução", parts.ViewModel.AppliedParts[0].PartsReturnFormat);
+
+            parts.ViewModel.RegisterObsPartsAdd = "Escova gasta no lado esquerdo.";
+            var analysis = await App.MainDatabase.ListLocalAnalysisBySchedulingIdAsync(5001);
+            Assert.Equal("Escova gasta no lado esquerdo.", analysis.Single(a => a.TypeInfoId == 3).Observation);
+
+            await phone.Tap(parts.ViewModel.NavigateNextCommand);
+            await phone.WaitFor<RatAttendant>();
+        }
+
+        [Fact]
+        public async Task CatalogueListSearchesSelectsAndAddsPartsThatTheContractMovesToBudget()
+        {
+            var (phone, parts) = await Started(5003);
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "1");
+            var page = await phone.WaitFor<RatListParts>();
+            var list = page.ViewModel;
+
+            // The order's equipment model (3) filters the list; the archived part stays out.
+            Assert.Equal("S", list.FilterActived);
+            Assert.Equal(new[] { "PC-0104", "PC-0105" }, list.ListParts.Select(p => p.CodeTotvs));
+            await phone.Tap(() => { list.SearchKeyword = "motor"; return Task.CompletedTask; });
+            await phone.Until(() => list.ListParts.Select(p => p.CodeTotvs).SequenceEqual(new[] { "PC-0105" }));
+            await phone.Tap(() => { list.SearchKeyword = ""; return Task.CompletedTask; });
+            await phone.Until(() => list.ListParts.Count == 2);
+
+            await Check(phone, ListOf(page, list.ListParts), 1);
+            Assert.Equal("Itens selecionados: 1", list.TextSelectedItens);
+            await phone.Tap(() => { list.MultiSelectCheck = true; return Task.CompletedTask; });
+            Assert.Equal("Itens selecionados: 2", list.TextSelectedItens);
+            await phone.Tap(() => list.ActionClear());
+            Assert.Equal("Itens selecionados: 0", list.TextSelectedItens);
+            await phone.Tap(() => { list.MultiSelectCheck = true; return Task.CompletedTask; });
+
+            // Neither part is covered by the Bronze contract nor under warranty: both go to budget.
+            await phone.Tap(list.ActionAddCommand);
+            await phone.Until(() => phone.Top is PartsView p && p != parts);
+            parts = (PartsView)phone.Top;
+            Assert.Equal("Atenção|As peças PC-0104 - Filtro de pó HEPA, PC-0105 - Motor de sucção 1200W foram adicionadas em Orçamento", phone.Alerts.Last());
+            Assert.Empty(parts.ViewModel.RequestedParts);
+            Assert.Equal(new[] { "PC-0104 Requisição", "PC-0105 Requisição" }, parts.ViewModel.BudgetParts.Select(p => p.PCodeTotvs + " " + p.ClassificationFormat));
+            Assert.Empty(await RatRequest.ListPartsIsSelectedAsync());
+        }
+
+        /// <summary>
+        /// A phone whose technician accepted the order, arrived and started the visit, put in that
+        /// state through the app's own services (catalogue synced, orders loaded, the order saved
+        /// as started, its points set), relaunched and opened from the order list as the app does.
+        /// </summary>
+        static async Task<(Phone, PartsView)> Started(int schedulingId)
+        {
+            var phone = await Phone.SignedIn();
+            Due(phone, schedulingId);
+            await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncRat));
+            await new ServiceOrdersService().ManagerServiceInfoApi();
+            var order = await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(schedulingId);
+            order.IsAccepted = true;
+            order.Status = 2;
+            order.StatusCode = 3;
+            order.KMInicial = "1200";
+            order.KMFinal = "1235";
+            order.ArrivalTime = order.StartTime = order.FinishTime = order.DepartureTime = DateTime.Now;
+            order.ArrivalTimeSpan = order.StartTimeSpan = order.ArrivalTime.Value.TimeOfDay;
+            await ServiceOrdersRequest.UpdateServiceOrderAsync(order);
+            await new RatServices().SetPointsAddInRat(schedulingId);
+
+            phone.Launch();
+            return (phone, await Open<PartsView>(phone, schedulingId));
+        }
+
+        /// <summary>
+        /// Home, the order list, a tap on the order: the page the app opens for its status.
+        /// </summary>
+        static async Task<T> Open<T>(Phone phone, int schedulingId) where T : Page
+        {
+            var home = await phone.WaitFor<HomeView>();
+            await phone.Tap(((HomeViewModel)home.BindingContext).NavigateToServiceOrdersCommand);
+            var list = await phone.WaitFor<ServiceOrdersView>();
+            await phone.Until(() => list.ViewModel.ServiceOrders?.Any(o => o.ScheduleId == schedulingId) == true);
+            TapRow(phone, Find<ListView>(list).First(), schedulingId);
+            return await phone.WaitFor<T>();
+        }
+
+        /// <summary>
+        /// The list on the page that shows these items (the view model's collection).
+        /// </summary>
+        static ListView ListOf(Page page, object items)
+        {
+            return Find<ListView>(page).Single(l => ReferenceEquals(l.ItemsSource, items));
+        }
+
+        /// <summary>
+        /// The button of the row's cell as the list draws it for the item at index.
+        /// </summary>
+        static async Task Click(Phone phone, ListView list, int index, string text)
+        {
+            await phone.Tap(() =>
+            {
+                var cell = (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[index];
+                ((IButtonController)Find<Button>(cell.View).Single(b => b.Text == text)).SendClicked();
+                return Task.CompletedTask;
+            });
+        }
+
+        /// <summary>
+        /// Ticks the checkbox of the row as the list draws it for the item at index.
+        /// </summary>
+        static async Task Check(Phone phone, ListView list, int index)
+        {
+            await phone.Tap(() =>
+            {
+                var cell = (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[index];
+                Find<CheckBox>(cell.View).Single().IsChecked = true;
+                return Task.CompletedTask;
+            });
         }
 
         /// <summary>

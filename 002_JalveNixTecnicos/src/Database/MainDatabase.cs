@@ -714,7 +714,7 @@ namespace JalveNix.Tecnicos.Database
             var args = new List<object>();
             // Part is left-joined to setup, so without an equipment filter, parts with no setup
             // rows are still listed. Archived parts (IsArchive 1) are always excluded.
-            var query = @"Select P.PartId, P.Selected, P.Name, P.CodeTotvs, P.Description, P.Unit, P.CategoryName, P.Coverage, P.OldCodeTotvs
+            var query = @"Select P.Id, P.PartId, P.Selected, P.Name, P.CodeTotvs, P.Description, P.Unit, P.CategoryName, P.Coverage, P.OldCodeTotvs
                                from [Part] As P
                                Left Join [EquipmentPartSetup] As S
                                  On S.PartId = P.PartId 
@@ -760,7 +760,7 @@ namespace JalveNix.Tecnicos.Database
 
             // The joined setup rows can repeat a part once per equipment. Grouping collapses them
             // back to one row per part.
-            query += $@"Group By P.PartId, P.Name, P.CodeTotvs, P.Description, P.Unit, P.CategoryName, P.Coverage, P.OldCodeTotvs
+            query += $@"Group By P.Id, P.PartId, P.Name, P.CodeTotvs, P.Description, P.Unit, P.CategoryName, P.Coverage, P.OldCodeTotvs
                           Order By P.CodeTotvs";
 
             // The args order must follow placeholder order: keyword values, then category titles,
