@@ -181,6 +181,98 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Empty(await RatRequest.ListPartsIsSelectedAsync());
         }
 
+        [Fact]
+        public async Task PointSettingsSaveTheReasonMoveTheCoveredPartToRequestAndDelete()
+        {
+            var (phone, parts) = await Started(5001);
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "2");
+            var page = await phone.WaitFor<RatListParts>();
+            await Check(phone, ListOf(page, page.ViewModel.ListParts), 0);
+            await Check(phone, ListOf(page, page.ViewModel.ListParts), 1);
+            await phone.Tap(page.ViewModel.ActionAddCommand);
+            await phone.Until(() => phone.Top is PartsView p && p != parts);
+            parts = (PartsView)phone.Top;
+            Assert.Equal(new[] { "PC-0101", "PC-0102" }, parts.ViewModel.BudgetParts.Select(p => p.PCodeTotvs));
+
+            // A reason is required; Desgaste on a part the Ouro contract covers makes it a request.
+            TapRow(phone, ListOf(parts, parts.ViewModel.BudgetParts), 0);
+            var settings = (RatPointSettingsViewModel)(await phone.WaitFor<PointSettingsInfo>()).BindingContext;
+            Assert.Equal(new[] { "Desgaste", "Mau uso" }, settings.RatReasons.Select(r => r.Title));
+            await phone.Tap(() => settings.Validate());
+            Assert.Equal("Ops!|Escolha o motivo!", phone.Alerts.Last());
+            settings.ReasonValue = 1;
+            settings.CriticalValue = true;
+            phone.WillAnswer("Sim");
+            await phone.Tap(settings.ActionSaveCommand);
+            await phone.WaitFor<PartsView>();
+            Assert.Equal("Alteração da peça|A peça será alterada para Requisição por causa do motivo", phone.Alerts.Last());
+            await phone.Until(() => parts.ViewModel.RequestedParts.Count == 1);
+            var requested = parts.ViewModel.RequestedParts.Single();
+            Assert.Equal(("PC-0101", "Desgaste", true), (requested.PCodeTotvs, requested.ReasonFormat, requested.IsCritical));
+
+            // The battery is under warranty, so Garantia is offered; the part is deleted instead.
+            TapRow(phone, ListOf(parts, parts.ViewModel.BudgetParts), 0);
+            settings = (RatPointSettingsViewModel)(await phone.WaitFor<PointSettingsInfo>()).BindingContext;
+            Assert.Equal(new[] { "Desgaste", "Garantia", "Mau uso" }, settings.RatReasons.Select(r => r.Title));
+            phone.WillAnswer("Sim");
+            await phone.Tap(settings.ActionDeleteCommand);
+            await phone.WaitFor<PartsView>();
+            await phone.Until(() => parts.ViewModel.BudgetParts.Count == 0);
+
+            // "-" to zero on an added part asks before removing it; "Não" keeps it.
+            var before = parts.ViewModel;
+            phone.WillAnswer("Não");
+            await Click(phone, ListOf(parts, parts.ViewModel.RequestedParts), 0, "-");
+            await phone.Until(() => parts.ViewModel != before);
+            Assert.Equal("Deseja excluir?|O registro será excluído e não será possível reverter!", phone.Alerts.Last());
+            Assert.Equal(1, parts.ViewModel.RequestedParts.Single().Quantity);
+
+            // A request needs a numeric labour estimate before the attendant form.
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            Assert.Equal("Ops!|Preencha a estimativa em requisição", phone.Alerts.Last());
+            parts.ViewModel.RegisterLaborPartsRequest = "duas horas";
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            Assert.Equal("Ops!|O campo da estimativa tem que ser númerico!", phone.Alerts.Last());
+            parts.ViewModel.RegisterLaborPartsRequest = "2.5";
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            await phone.WaitFor<RatAttendant>();
+        }
+
+        [Fact]
+        public async Task FilterPageNarrowsTheCatalogueByCategoryEquipmentAndCoverageAndClears()
+        {
+            var (phone, parts) = await Started(5001);
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "3");
+            var list = await phone.WaitFor<RatListParts>();
+            Assert.Equal(new[] { "PC-0101", "PC-0102", "PC-0103", "PC-0105" }, list.ViewModel.ListParts.Select(p => p.CodeTotvs));
+
+            await phone.Tap(list.ViewModel.NavigateToFilterCommand);
+            var filter = await phone.WaitFor<RatFilterParts>();
+            var vm = filter.ViewModel;
+            Assert.Equal(new[] { 1 }, vm.ListEquipments.Where(e => e.Selected).Select(e => e.EquipmentId));
+            await phone.Tap(vm.FilterListEquipmentsCommand);
+            Assert.Equal(("", "S", ""), (vm.IndicationBarOn1, vm.IndicationBarOn2, vm.IndicationBarOn3));
+            await Check(phone, ListOf(filter, vm.ListEquipments), vm.ListEquipments.ToList().FindIndex(e => e.EquipmentId == 2));
+            await phone.Tap(vm.FilterListCategoriesCommand);
+            await Check(phone, ListOf(filter, vm.ListCategories), vm.ListCategories.ToList().FindIndex(c => c.Title == "Escovas"));
+            await Check(phone, ListOf(filter, vm.ListCategories), vm.ListCategories.ToList().FindIndex(c => c.Title == "Lâminas"));
+            await phone.Tap(vm.FilterListCoveragesCommand);
+            await Check(phone, ListOf(filter, vm.ListCoverages), vm.ListCoverages.ToList().FindIndex(c => c.Name == "Bronze"));
+
+            await phone.Tap(vm.ActionFilterCommand);
+            list = await phone.WaitFor<RatListParts>();
+            Assert.Equal("S", list.ViewModel.FilterActived);
+            Assert.Equal(new[] { "PC-0103" }, list.ViewModel.ListParts.Select(p => p.CodeTotvs));
+
+            await phone.Tap(list.ViewModel.NavigateToFilterCommand);
+            filter = await phone.WaitFor<RatFilterParts>();
+            await phone.Tap(filter.ViewModel.ActionClearAndRedirectPageFilterCommand);
+            await phone.Until(() => phone.Top is RatListParts p && p != list);
+            list = (RatListParts)phone.Top;
+            Assert.Equal("", list.ViewModel.FilterActived ?? "");
+            Assert.Equal(new[] { "PC-0101", "PC-0102", "PC-0103", "PC-0104", "PC-0105" }, list.ViewModel.ListParts.Select(p => p.CodeTotvs));
+        }
+
         /// <summary>
         /// A phone whose technician accepted the order, arrived and started the visit, put in that
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
@@ -216,7 +308,8 @@ namespace JalveNix.Tecnicos.Tests
             await phone.Tap(((HomeViewModel)home.BindingContext).NavigateToServiceOrdersCommand);
             var list = await phone.WaitFor<ServiceOrdersView>();
             await phone.Until(() => list.ViewModel.ServiceOrders?.Any(o => o.ScheduleId == schedulingId) == true);
-            TapRow(phone, Find<ListView>(list).First(), schedulingId);
+            var orders = list.ViewModel.ServiceOrders.ToList();
+            TapRow(phone, Find<ListView>(list).First(), orders.FindIndex(o => o.ScheduleId == schedulingId));
             return await phone.WaitFor<T>();
         }
 
@@ -263,13 +356,9 @@ namespace JalveNix.Tecnicos.Tests
             phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId).ScheduledFor = DateTime.Now.AddMinutes(-30);
         }
 
-        static void TapRow(Phone phone, ListView list, int schedulingId)
+        static void TapRow(Phone phone, ListView list, int index)
         {
-            phone.Device.RunOnMainSync(() =>
-            {
-                var items = ((IEnumerable)list.ItemsSource).Cast<object>().ToList();
-                list.NotifyRowTapped(items.FindIndex(o => o is ServiceOrder so && so.ScheduleId == schedulingId), null);
-            });
+            phone.Device.RunOnMainSync(() => list.NotifyRowTapped(index, null));
         }
 
         static List<T> Find<T>(Element root) where T : Element
