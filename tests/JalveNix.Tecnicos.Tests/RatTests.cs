@@ -273,6 +273,78 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal(new[] { "PC-0101", "PC-0102", "PC-0103", "PC-0104", "PC-0105" }, list.ViewModel.ListParts.Select(p => p.CodeTotvs));
         }
 
+        [Fact]
+        public async Task MorePopupsUpdateThePartsFromTheServerAndOpenSummaryConsumablesAndGuides()
+        {
+            var (phone, parts) = await Started(5001);
+
+            // A part the office added to the order after the visit started.
+            phone.Server.Store.ServiceOrders.Single(o => o.ID == 5001).Parts.Add(new Server.PointPart { PointPartOSId = 7009, EquipmentPartId = 105, Quantity = 1, CodeService = "SRV-01" });
+            await phone.Tap(parts.ViewModel.NavigateMoreInfoRatCommand);
+            var more = (PopupRatViewModel)(await phone.WaitFor<MoreInfoRat>()).BindingContext;
+            await phone.Tap(more.UpdatePartsCommand);
+            await phone.WaitFor<PartsView>();
+            await phone.Until(() => parts.ViewModel.AppliedParts.Count == 3);
+            Assert.Equal("PC-0105", parts.ViewModel.AppliedParts.Single(p => p.PointPartOSId == 7009).PCodeTotvs);
+            Assert.Contains(phone.Server.Store.Requests, r => r.Path.EndsWith("/ListOSParts") && r.Query == "?schedulingId=5001&ignorePoint=7001,7002");
+
+            await phone.Tap(parts.ViewModel.NavigateMoreInfoRatCommand);
+            more = (PopupRatViewModel)(await phone.WaitFor<MoreInfoRat>()).BindingContext;
+            await phone.Tap(more.NavigateServiceOrderDetailsCommand);
+            var summary = await phone.WaitFor<PendingServiceOrderView>();
+            Assert.Equal(5001, summary.ViewModel.SelectedOrder.ScheduleId);
+            await phone.Tap(summary.ViewModel.NavigateBackCommand);
+            await phone.WaitFor<PartsView>();
+
+            // From the catalogue list: the model's consumable parts and its two guides.
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "3");
+            var list = await phone.WaitFor<RatListParts>();
+            await phone.Tap(list.ViewModel.NavigateMoreInfoPartCommand);
+            more = (PopupRatViewModel)(await phone.WaitFor<MoreInfoParts>()).BindingContext;
+            Assert.Equal(("s", "S"), (more.HasConsumeParts, more.HasEquipmentGuide));
+            await phone.Tap(more.NavigateToConsumePartsCommand);
+            var consumables = await phone.WaitFor<EquipmentPartsView>();
+            Assert.Equal(new[] { "PC-0101", "PC-0102", "PC-0103", "PC-0105" },
+                consumables.ViewModel.ListEquipmentParts.Where(p => !p.IsHeader).Select(p => p.Codigo).OrderBy(c => c));
+            await phone.Tap(consumables.ViewModel.NavigateBackCommand);
+            await phone.WaitFor<RatListParts>();
+            await phone.Tap(list.ViewModel.NavigateMoreInfoPartCommand);
+            more = (PopupRatViewModel)(await phone.WaitFor<MoreInfoParts>()).BindingContext;
+            await phone.Tap(more.NavigateToEquipmentGuideCommand);
+            var guides = await phone.WaitFor<GuidesGroupDetailView>();
+            Assert.Equal(new[] { "Brava500_GuiaRapido.pdf", "Brava500_Manual.pdf" },
+                ((GuidesViewModel)guides.BindingContext).SelectedGuideList.Select(g => g.FileName).OrderBy(f => f));
+        }
+
+        [Fact]
+        public async Task FreeTypedAppliedPartNeedsANameAndANumericPrice()
+        {
+            var (phone, parts) = await Started(5001);
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "3");
+            var list = await phone.WaitFor<RatListParts>();
+            await phone.Tap(list.ViewModel.NavigateMoreInfoPartCommand);
+            await phone.Tap(((PopupRatViewModel)(await phone.WaitFor<MoreInfoParts>()).BindingContext).AddSinglePartCommand);
+            var single = (PopupRatViewModel)(await phone.WaitFor<RatAddSinglePart>()).BindingContext;
+            Assert.Equal("S", single.ShowInfoPrice);
+
+            await phone.Tap(() => single.ActionAdd());
+            Assert.Equal("Ops!|O campo Nome da peça deve ser preenchido!", phone.Alerts.Last());
+            single.RegisterPartName = "Abraçadeira inox 2 pol";
+            await phone.Tap(() => single.ActionAdd());
+            Assert.Equal("Ops!|O campo Preço da peça deve ser preenchido!", phone.Alerts.Last());
+            single.RegisterPartPrice = "doze";
+            await phone.Tap(() => single.ActionAdd());
+            Assert.Equal("Ops!|O campo Preço da peça tem que ser númerico!", phone.Alerts.Last());
+            single.RegisterPartPrice = "12.5";
+            await phone.Tap(() => single.ActionAdd());
+            await phone.WaitFor<RatListParts>();
+
+            await phone.Tap(list.ViewModel.NavigateToRatCommand);
+            await phone.Until(() => phone.Top is PartsView p && p != parts);
+            var added = ((PartsView)phone.Top).ViewModel.AppliedAdditionalParts.Single();
+            Assert.Equal(("Abraçadeira inox 2 pol", 12.5, 1, "Compra"), (added.PartName, added.PartPrice, added.Quantity, added.ClassificationFormat));
+        }
+
         /// <summary>
         /// A phone whose technician accepted the order, arrived and started the visit, put in that
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
