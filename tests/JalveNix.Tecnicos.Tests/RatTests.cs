@@ -345,6 +345,93 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal(("Abraçadeira inox 2 pol", 12.5, 1, "Compra"), (added.PartName, added.PartPrice, added.Quantity, added.ClassificationFormat));
         }
 
+        [Fact]
+        public async Task AttendantFormSavesEachFieldAndStopsAtTheFirstWrongOne()
+        {
+            var (phone, parts) = await Started(5003);
+            await phone.Tap(parts.ViewModel.NavigateNextCommand);
+            var form = (await phone.WaitFor<RatAttendant>()).ViewModel;
+            async Task<string> Next()
+            {
+                await phone.Tap(() => form.NavigateNext());
+                return phone.Alerts.LastOrDefault();
+            }
+
+            Assert.Equal("Ops!|O campo Horímetro deve ser preenchido!", await Next());
+            form.HourMeterValue = "95";
+            form.RegisterServicesPerformed = "Limpeza do motor de sucção.";
+            form.EquipmentOccurence = form.EquipmentOccurenceOptionsList.First();
+            form.EquipmentWasFixed = form.EquipmentWasFixedOptionsList.First();
+            form.NeedsReVisit = form.NeedsReVisitOptionsList.Last();
+            form.RegisterRating = "11";
+            Assert.Equal("Ops!|Informe uma nota entre 1 a 10!", await Next());
+            form.RegisterRating = "9";
+            form.RegisterKMFinal = "1100";
+            Assert.Equal("Ops!|KM inicial maior que o KM final!", await Next());
+            form.RegisterKMFinal = "1260";
+            Assert.Equal("Ops!|É necessário anexar uma foto da RAT!", await Next());
+            await phone.Tap(() => form.TakeNewPicture());
+            Assert.Equal("Ops!|Informe o nome do cliente!", await Next());
+            form.ContactName = "Paulo Mendes";
+            form.ContactOffice = "Zelador";
+            form.ContactPhone = "(11) 97777-3000";
+            form.ContactEmail = "paulo.mendes@";
+            Assert.Equal("Ops!|Formato inválido do e-mail do cliente!", await Next());
+            form.ContactEmail = "paulo.mendes@monteazul.example";
+
+            // Starting the visit set the finish and departure dates but not their times (00:00).
+            Assert.Equal("Ops!|Os horários estão com a ordem cronológica errada!", await Next());
+            form.HourFinish = form.HourDeparture = DateTime.Now.TimeOfDay;
+
+            // Below the IoT reading of 91.5: "Não" keeps the form open.
+            form.HourMeterValue = "90";
+            phone.WillAnswer("Não");
+            Assert.Equal("Horimetro|Atenção o horimetro informado está abaixo da última leitura, a informação está correta?", await Next());
+            Assert.IsType<RatAttendant>(phone.Top);
+
+            var saved = await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5003);
+            Assert.Equal(("90", "Limpeza do motor de sucção.", "Sim", "Não", "9", "1200", "1260"),
+                (saved.HourMeter, saved.RegisterServicesPerformed, saved.EquipmentWasFixed, saved.NeedsReVisit, saved.RatingInfo, saved.KMInicial, saved.KMFinal));
+            Assert.Equal(("Paulo Mendes", "Zelador", "(11) 97777-3000", "paulo.mendes@monteazul.example"),
+                (saved.ContactClientName, saved.ContactClientOffice, saved.ContactClientPhone, saved.ContactClientEmail));
+
+            form.HourMeterValue = "95";
+            await Next();
+            await phone.WaitFor<RatConference>();
+        }
+
+        [Fact]
+        public async Task ArrivalKmBelowTheLastVisitAsksBeforeItIsKept()
+        {
+            var phone = await Phone.SignedIn();
+            Due(phone, 5003);
+            // The last signed visit ended at KM 1235.
+            await new RatServices().SaveKMInfo(new ServiceOrder { KMFinal = "1235" });
+            var pending = await Open<PendingServiceOrderView>(phone, 5003);
+
+            await phone.Tap(pending.ViewModel.ServiceOrderActionButtonCommand);
+            var km = (RatKmSettingsViewModel)(await phone.WaitFor<FormKMs>()).BindingContext;
+            Assert.Equal("1235", km.RegisterKMStart);
+            km.RegisterKMStart = "1100";
+            km.RegisterKMEnd = "";
+            await phone.Tap(() => km.ActionAdd());
+            Assert.Equal("Ops!|Informe o KM final!", phone.Alerts.Last());
+            km.RegisterKMEnd = "1050";
+            await phone.Tap(() => km.ActionAdd());
+            Assert.Equal("Ops!|KM inicial maior que o KM final!", phone.Alerts.Last());
+            km.RegisterKMEnd = "1150";
+            phone.WillAnswer("Não");
+            await phone.Tap(() => km.ActionAdd());
+            Assert.Equal("KM|Atenção o KM inicial informado está abaixo do último informado, a informação está correta?", phone.Alerts.Last());
+            Assert.IsType<FormKMs>(phone.Top);
+
+            phone.WillAnswer("Sim");
+            await phone.Tap(() => km.ActionAdd());
+            await phone.WaitFor<PendingServiceOrderView>();
+            var order = await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5003);
+            Assert.Equal((2, "1100", "1150"), (order.StatusCode, order.KMInicial, order.KMFinal));
+        }
+
         /// <summary>
         /// A phone whose technician accepted the order, arrived and started the visit, put in that
         /// state through the app's own services (catalogue synced, orders loaded, the order saved

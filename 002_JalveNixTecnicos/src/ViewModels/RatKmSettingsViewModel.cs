@@ -191,7 +191,7 @@ namespace JalveNix.Tecnicos.ViewModels
             {
                 // Answering "Não" returns false and keeps the popup open for correction; "Sim"
                 // accepts the value.
-                isValidKMStart = await App.NavigationService.NavigationStack[0].DisplayAlert("KM", "Atenção o KM inicial informado está acima do último informado, a informação está correta?", "Sim", "Não");
+                isValidKMStart = await App.NavigationService.NavigationStack[0].DisplayAlert("KM", "Atenção o KM inicial informado está abaixo do último informado, a informação está correta?", "Sim", "Não");
             }
 
             return isValidKMStart;
