@@ -432,6 +432,40 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal((2, "1100", "1150"), (order.StatusCode, order.KMInicial, order.KMFinal));
         }
 
+        [Fact]
+        public async Task PhotoIsTakenListedShownFullSizeAndDeleted()
+        {
+            var (phone, parts) = await Started(5001);
+
+            await phone.Tap(parts.ViewModel.TakeNewPictureCommand);
+            await phone.Until(() => phone.Alerts.LastOrDefault() == "Pronto!|Foto anexada com sucesso!");
+            var stored = Assert.Single(await App.MainDatabase.ListLocalAttachmentsBySchedulingIDAsync(5001));
+            Assert.True(System.IO.File.Exists(stored.FullPathName));
+            Assert.Matches(@"/Pictures/AppTecnicos/OS-000481_\d\d_\d\d_\d{4}_\d\d_\d\d_\d\d\.jpg$", stored.FullPathName);
+
+            await phone.Tap(parts.ViewModel.NavigateAttachmentsCommand);
+            var attachments = (RatAttachmentsViewModel)(await phone.WaitFor<RatAttachments>()).BindingContext;
+            var photo = Assert.Single(attachments.AttachedFiles);
+            Assert.Equal(stored.FullPathName, photo.FilePath);
+            await phone.Tap(attachments.ShowPopupThumbCommand, photo.Source);
+            var full = await phone.WaitFor<DetailsImageView>();
+            Assert.Empty(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack);
+            Assert.Equal(stored.FullPathName, ((FileImageSource)Find<Image>(full).Single().Source).File);
+            await phone.Tap(() => App.NavigationService.PopAsync());
+
+            await phone.WaitFor<PartsView>();
+            await phone.Tap(parts.ViewModel.NavigateAttachmentsCommand);
+            attachments = (RatAttachmentsViewModel)(await phone.WaitFor<RatAttachments>()).BindingContext;
+            phone.WillAnswer("Não");
+            await phone.Tap(() => attachments.RemoveImage(attachments.AttachedFiles.Single()));
+            Assert.Single(attachments.AttachedFiles);
+            phone.WillAnswer("Sim");
+            await phone.Tap(() => attachments.RemoveImage(attachments.AttachedFiles.Single()));
+            Assert.Equal("Anexo|Deseja remover o anexo?", phone.Alerts.Last());
+            Assert.Empty(attachments.AttachedFiles);
+            Assert.Empty(await App.MainDatabase.ListLocalAttachmentsBySchedulingIDAsync(5001));
+        }
+
         /// <summary>
         /// A phone whose technician accepted the order, arrived and started the visit, put in that
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
