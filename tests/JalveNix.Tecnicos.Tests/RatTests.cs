@@ -40,17 +40,7 @@ namespace JalveNix.Tecnicos.Tests
 
             var attendant = await phone.WaitFor<RatAttendant>();
             var form = attendant.ViewModel;
-            form.HourMeterValue = "95";
-            form.EquipmentOccurence = form.EquipmentOccurenceOptionsList.First();
-            form.EquipmentWasFixed = "Sim";
-            form.NeedsReVisit = "Não";
-            form.RegisterRating = "9";
-            form.RegisterServicesPerformed = "Troca do cabo de força.";
-            form.ContactName = "Paulo Mendes";
-            form.ContactOffice = "Zelador";
-            form.ContactEmail = "paulo.mendes@monteazul.example";
-            form.HourFinish = DateTime.Now.TimeOfDay;
-            form.HourDeparture = form.HourFinish;
+            Fill(form);
             await phone.Tap(form.TakeNewPictureCommand);
             await phone.Until(() => form.AttachedFiles.Count == 1);
             await phone.Tap(form.NavigateNextCommand);
@@ -466,6 +456,51 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Empty(await App.MainDatabase.ListLocalAttachmentsBySchedulingIDAsync(5001));
         }
 
+        [Fact]
+        public async Task ConferenceShowsTheFourListsWithTotalsTheAttendantDataAndTheAttachments()
+        {
+            var (phone, parts) = await Started(5001);
+            var ratSvc = new RatServices();
+            await ratSvc.AddSinglePart("Kit de vedação", null, "1", 5001);
+            await ratSvc.AddSinglePart("Bomba d'água", "350", "2", 5001);
+            foreach (var point in (await RatRequest.ListPointPartsBySchedulingIdAsync(5001)).Where(p => p.PartName != null))
+            {
+                await ratSvc.UpdateSettingsForPoint(point.Id, 1, 3, null, null, point.TypeInfoId);
+            }
+            // The brush was not used at all: both go back.
+            var brush = (await RatRequest.ListPointPartsBySchedulingIdAsync(5001)).Single(p => p.PointPartOSId == 7001);
+            await ratSvc.UpdateQuantityForPoint(brush.Id, "-");
+            await ratSvc.UpdateQuantityForPoint(brush.Id, "-");
+            parts.ViewModel.RegisterLaborPartsRequest = "1";
+            parts.ViewModel.RegisterLaborPartsBudget = "3.5";
+            await phone.Tap(() => parts.ViewModel.TakeNewPicture());
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            var form = (await phone.WaitFor<RatAttendant>()).ViewModel;
+            Fill(form);
+            await phone.Tap(() => form.NavigateNext());
+
+            var conference = (await phone.WaitFor<RatConference>()).ViewModel;
+            Assert.Equal(new[] { "Kit de vedação 1" }, conference.RequestedParts.Select(p => p.PartName + " " + p.Quantity));
+            Assert.Equal(new[] { "Bomba d'água 1" }, conference.BudgetParts.Select(p => p.PartName + " " + p.Quantity));
+            Assert.Equal(new[] { "PC-0101 0", "PC-0103 1" }, conference.AppliedParts.Select(p => p.PCodeTotvs + " " + p.Quantity));
+            Assert.Equal(new[] { "PC-0101 2" }, conference.RegressParts.Select(p => p.PCodeTotvs + " " + p.Quantity));
+            Assert.Equal((1, 1, 1, 2), (conference.RequestPartsTotal, conference.BudgetPartsTotal, conference.AppliedPartsTotal, conference.RegressPartsTotal));
+            Assert.Equal(("S", "S", "S", "S"), (conference.HasRequestParts, conference.HasBudgetParts, conference.HasAppliedParts, conference.HasRegressParts));
+            Assert.Equal(("1", "3.5"), (conference.RegisterLaborPartsRequest, conference.RegisterLaborPartsBudget));
+            Assert.Equal(("95", "1200", "1235", "Paulo Mendes"), (conference.SelectedOrder.HourMeter, conference.SelectedOrder.KMInicial, conference.SelectedOrder.KMFinal, conference.SelectedOrder.ContactClientName));
+            Assert.Single(conference.AttachedFiles);
+            Assert.Equal(("S", true), (conference.ShowConference, conference.SkipAttendant));
+            var order = await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5001);
+            Assert.Equal(("Sim", "Sim", "Não"), (order.EquipmentNeedBudget, order.EquipmentNeedParts, order.EquipmentHasBadUse));
+
+            await phone.Tap(conference.NavigateBackCommand);
+            await phone.WaitFor<RatAttendant>();
+            await phone.Tap(() => form.NavigateNext());
+            conference = (await phone.WaitFor<RatConference>()).ViewModel;
+            await phone.Tap(conference.NavigateNextCommand);
+            await phone.WaitFor<RatSignature>();
+        }
+
         /// <summary>
         /// A phone whose technician accepted the order, arrived and started the visit, put in that
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
@@ -489,7 +524,10 @@ namespace JalveNix.Tecnicos.Tests
             await new RatServices().SetPointsAddInRat(schedulingId);
 
             phone.Launch();
-            return (phone, await Open<PartsView>(phone, schedulingId));
+            var parts = await Open<PartsView>(phone, schedulingId);
+            // The page reloads its report as it appears; the technician types once it shows.
+            await phone.WaitForJobs(300);
+            return (phone, parts);
         }
 
         /// <summary>
@@ -538,6 +576,24 @@ namespace JalveNix.Tecnicos.Tests
                 Find<CheckBox>(cell.View).Single().IsChecked = true;
                 return Task.CompletedTask;
             });
+        }
+
+        /// <summary>
+        /// The attendant form as the technician fills it in, finish and departure now.
+        /// </summary>
+        static void Fill(RatViewModel form)
+        {
+            form.HourMeterValue = "95";
+            form.EquipmentOccurence = form.EquipmentOccurenceOptionsList.First();
+            form.EquipmentWasFixed = "Sim";
+            form.NeedsReVisit = "Não";
+            form.RegisterRating = "9";
+            form.RegisterServicesPerformed = "Troca do cabo de força.";
+            form.ContactName = "Paulo Mendes";
+            form.ContactOffice = "Zelador";
+            form.ContactEmail = "paulo.mendes@monteazul.example";
+            form.HourFinish = DateTime.Now.TimeOfDay;
+            form.HourDeparture = form.HourFinish;
         }
 
         /// <summary>

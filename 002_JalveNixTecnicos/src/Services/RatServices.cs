@@ -561,9 +561,9 @@ namespace JalveNix.Tecnicos.Services
                 ratVM.AppliedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 3));
                 // Regress parts are applied point parts whose quantity was lowered below the
                 // original amount; SetRegressParts then overwrites their Quantity with
-                // PartsReturnInfo.
+                // PartsReturnInfo, on points read again so the applied list keeps its quantities.
                 ratVM.RegressParts = new ObservableCollection<RatPointViewModel>(
-                    SetRegressParts(pointParts.Where(x => x.TypeInfoId == 3 && x.IsInPoint && x.OriginalQuantity > x.Quantity).ToList()));
+                    SetRegressParts((await ListRatPointsBySchedulingId(order.ScheduleId)).Where(x => x.TypeInfoId == 3 && x.IsInPoint && x.OriginalQuantity > x.Quantity).ToList()));
                 // Steps 3 and 6 also save derived flags to the order: it needs a budget or parts
                 // when those lists are not empty, and it has bad use when any budget or requested
                 // part has reason 3.
