@@ -10,7 +10,9 @@ using JalveNix.Tecnicos.Services.Job;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
 using JalveNix.Tecnicos.Views.Popups;
+using Android.Content.PM;
 using Shiny;
+using SignaturePad.Forms;
 using Shiny.Jobs;
 using Xamarin.Forms;
 using Xunit;
@@ -48,17 +50,43 @@ namespace JalveNix.Tecnicos.Tests
             var conference = await phone.WaitFor<RatConference>();
             await phone.Tap(conference.ViewModel.NavigateNextCommand);
 
+            // The signature turns the screen; "Refazer" wipes the pad; "Não" stays on it.
             var signature = await phone.WaitFor<RatSignature>();
-            Find<SignaturePad.Forms.SignaturePadView>(signature).Single().Strokes = new[] { new[] { new Point(10, 10), new Point(60, 40), new Point(120, 15) } };
+            Assert.Equal(ScreenOrientation.Landscape, phone.Activity.RequestedOrientation);
+            var pad = Find<SignaturePadView>(signature).Single();
+            pad.Strokes = new[] { new[] { new Point(10, 10), new Point(60, 40) } };
+            await phone.Tap(signature.ViewModel.ResetSignatureCommand);
+            Assert.True(pad.IsBlank);
+            pad.Strokes = new[] { new[] { new Point(10, 10), new Point(60, 40), new Point(120, 15) }, new[] { new Point(20, 50), new Point(110, 50) } };
+            phone.WillAnswer("Não");
+            await phone.Tap(() => signature.ViewModel.NavigateWithConfirmNext());
+            Assert.Equal("Confirmação|Confirma a conclusão do atendimento", phone.Alerts.Last());
+            Assert.Same(signature, phone.Top);
             await phone.Tap(signature.ViewModel.NavigateNextWithConfirmCommand);
 
-            var finished = await phone.WaitFor<RatFinished>(10000);
-            await phone.Until(() => phone.Server.Store.ServiceOrders.Single(o => o.ID == 5003).SyncedAt != null, 20000);
-            var so = phone.Server.Store.ServiceOrders.Single(o => o.ID == 5003);
-            Console.WriteLine("REPORT " + so.Report);
-            Console.WriteLine("ATT " + string.Join(",", so.Attachments.Select(a => a.FileName + ":" + a.Bytes.Length)));
-            Console.WriteLine("REQ " + string.Join("\n", phone.Server.Store.Requests.Select(r => r.Method + " " + r.Path + r.Query)));
-            Console.WriteLine("INFO " + finished.ViewModel.InfoSync + " / " + finished.ViewModel.ShowButtonSync);
+            var finished = await phone.WaitFor<RatFinished>();
+            Assert.Equal(ScreenOrientation.Portrait, phone.Activity.RequestedOrientation);
+            Assert.Equal("S", finished.ViewModel.ShowButtonSync);
+            Assert.StartsWith("Sua RAT foi finalizada", finished.ViewModel.InfoSync);
+            var files = (await App.MainDatabase.ListLocalAttachmentsBySchedulingIDAsync(5003)).Select(a => a.FullPathName).ToList();
+            var png = Assert.Single(files, f => f.EndsWith(".png"));
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(png).Take(4));
+            Assert.Equal("1235", (await RatRequest.GetInfoUser()).LastKM);
+            Assert.Contains(await App.MainDatabase.ConnectionAsync.Table<BackgroundTask>().ToListAsync(), t => t.Title == "Attendant" && t.ActionId == 5003);
+
+            // The "SyncTecnicos" job sends the report and both files; ListStatus then says synced.
+            var sent = phone.Server.Store.ServiceOrders.Single(o => o.ID == 5003);
+            await phone.Until(() => sent.SyncedAt != null);
+            Assert.Equal(files.OrderBy(f => f), sent.Attachments.Select(a => a.FileName).OrderBy(f => f));
+            var report = sent.Report.Value;
+            Assert.Equal((9003, 2, 95.0, "Troca do cabo de força.", "9"), (report.GetProperty("OSID").GetInt32(), report.GetProperty("AttchmentCount").GetInt32(),
+                report.GetProperty("Horimetro").GetDouble(), report.GetProperty("ServicesPerformed").GetString(), report.GetProperty("Rating").GetString()));
+            Assert.Equal(("Paulo Mendes", "paulo.mendes@monteazul.example", 1200.0, 1235.0), (report.GetProperty("ContactClientName").GetString(),
+                report.GetProperty("ContactClientEmail").GetString(), report.GetProperty("KMInicial").GetDouble(), report.GetProperty("KMFinal").GetDouble()));
+            await phone.Until(async () => (await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5003)).StatusApi?.StartsWith("Dados sincronizados") == true);
+            var order = await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5003);
+            Assert.Equal((3, 6), (order.Status, order.StatusCode));
+            Assert.Contains(phone.Server.Store.Requests, r => r.Path.EndsWith("/ListStatus") && r.Query.Contains("5003"));
         }
 
         [Fact]
@@ -499,6 +527,53 @@ namespace JalveNix.Tecnicos.Tests
             conference = (await phone.WaitFor<RatConference>()).ViewModel;
             await phone.Tap(conference.NavigateNextCommand);
             await phone.WaitFor<RatSignature>();
+        }
+
+        [Fact]
+        public async Task FinishedReportSignedOfflineIsSentByTheSyncButtonAndThenShownSynced()
+        {
+            var (phone, parts) = await Started(5003);
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            var form = (await phone.WaitFor<RatAttendant>()).ViewModel;
+            Fill(form);
+            await phone.Tap(() => form.TakeNewPicture());
+            await phone.Tap(() => form.NavigateNext());
+            await phone.Tap((await phone.WaitFor<RatConference>()).ViewModel.NavigateNextCommand);
+            var signature = await phone.WaitFor<RatSignature>();
+            Find<SignaturePadView>(signature).Single().Strokes = new[] { new[] { new Point(5, 5), new Point(80, 30) } };
+
+            // The phone has no connection when the report is signed: the job cannot send it, and
+            // logs why; the sync button then says so and stays.
+            var address = phone.Server.Url;
+            phone.Server.Stop();
+            await phone.Tap(signature.ViewModel.NavigateNextWithConfirmCommand);
+            var finished = (await phone.WaitFor<RatFinished>()).ViewModel;
+            await phone.Tap(() => finished.ForceToSync());
+            Assert.Equal((Services.API.Endpoints.ERROR_MESSAGE_DEFAULT, "S"), (finished.InfoSync, finished.ShowButtonSync));
+            await phone.Until(async () => (await App.MainDatabase.ConnectionAsync.Table<Log>().ToListAsync()).Count(l => l.Message.Contains("UpdateAttendant")) == 2, 20000);
+            Assert.Null(phone.Server.Store.ServiceOrders.Single(o => o.ID == 5003).Report);
+
+            // Back online, the sync button sends it.
+            using var server = Server.TechnicianServer.Start(address);
+            await phone.Tap(() => finished.ForceToSync());
+            var sent = server.Store.ServiceOrders.Single(o => o.ID == 5003);
+            Assert.NotNull(sent.SyncedAt);
+            Assert.Equal(2, sent.Attachments.Count);
+            Assert.Equal("", finished.ShowButtonSync);
+
+            // The job then reads the status: the finished page opened from the list shows it synced.
+            await ShinyHost.Resolve<IJobManager>().Run("SyncTecnicos");
+            Assert.Contains(server.Store.Requests, r => r.Path.EndsWith("/ListStatus"));
+            await phone.Tap(finished.NavigateToRatCommand);
+            var readOnly = await phone.WaitFor<RatConference>();
+            Assert.Equal(("", 6), (readOnly.ViewModel.ShowConference, readOnly.ViewModel.Step));
+            await phone.Tap(readOnly.ViewModel.NavigateToServiceOrdersCommand);
+            var list = await phone.WaitFor<ServiceOrdersView>();
+            await phone.Until(() => list.ViewModel.ServiceOrders?.Any(o => o.ScheduleId == 5003) == true);
+            TapRow(phone, Find<ListView>(list).First(), list.ViewModel.ServiceOrders.ToList().FindIndex(o => o.ScheduleId == 5003));
+            var reopened = (await phone.WaitFor<RatFinished>()).ViewModel;
+            Assert.Equal("", reopened.ShowButtonSync);
+            Assert.StartsWith("Dados sincronizados em", reopened.SelectedOrder.StatusApi);
         }
 
         /// <summary>
