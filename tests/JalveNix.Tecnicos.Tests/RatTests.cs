@@ -576,6 +576,70 @@ namespace JalveNix.Tecnicos.Tests
             Assert.StartsWith("Dados sincronizados em", reopened.SelectedOrder.StatusApi);
         }
 
+        [Fact]
+        public async Task SkippedAttendanceHasItsOwnFormPhotosAndSignatureAndIsSentTheSameWay()
+        {
+            var phone = await Phone.SignedIn();
+            Due(phone, 5003);
+            // A photo the technician took earlier with the phone's camera, in the gallery.
+            var gallery = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Pictures", "Gallery");
+            if (System.IO.Directory.Exists(gallery))
+            {
+                System.IO.Directory.Delete(gallery, true);
+            }
+            var earlier = await Plugin.Media.CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions { Directory = "Gallery", Name = "fachada" });
+            var pending = await Open<PendingServiceOrderView>(phone, 5003);
+            phone.WillAnswer("Sim");
+            await phone.Tap(pending.ViewModel.ServiceOrderSkipAttendantCommand);
+
+            var form = (await phone.WaitFor<RatSkipAttendant>()).ViewModel;
+            async Task<string> Next()
+            {
+                await phone.Tap(() => form.NavigateNext());
+                return phone.Alerts.LastOrDefault();
+            }
+            Assert.Equal("Ops!|Informe o serviço realizado!", await Next());
+            form.RegisterServicesPerformed = "Cliente fechado; visita não realizada.";
+            form.EquipmentOccurence = form.EquipmentOccurenceOptionsList.First();
+            form.RegisterKMInicial = "1200";
+            form.RegisterKMFinal = "1190";
+            Assert.Equal("Ops!|KM inicial maior que o KM final!", await Next());
+            form.RegisterKMFinal = "1235";
+            form.ContactName = "-";
+            Assert.Equal("Ops!|Informe o nome do cliente!", await Next());
+            form.ContactName = "Paulo Mendes";
+            form.ContactEmail = "paulo.mendes@monteazul.example";
+            // The skip left finish and departure at 00:00 and recorded no arrival.
+            Assert.Equal("Ops!|Os horários estão com a ordem cronológica errada!", await Next());
+            form.HourFinish = form.HourDeparture = DateTime.Now.TimeOfDay;
+            Assert.Equal("Ops!|O atendimento OS-000483 está com a data diferente do agendamento!", await Next());
+            form.DateArrival = DateTime.Today;
+            form.HourArrival = form.HourStart;
+
+            await phone.Tap(() => form.AttachPictureFromGallery());
+            await phone.Tap(() => form.TakeNewPicture());
+            Assert.Equal(new[] { earlier.Path }, form.AttachedFiles.Take(1).Select(f => f.FilePath));
+            Assert.Equal(2, form.AttachedFiles.Count);
+            await Next();
+
+            var conference = (await phone.WaitFor<RatConference>()).ViewModel;
+            Assert.False(conference.SkipAttendant);
+            Assert.Equal(2, conference.AttachedFiles.Count);
+            await phone.Tap(conference.NavigateNextCommand);
+            var signature = await phone.WaitFor<RatSignature>();
+            Find<SignaturePadView>(signature).Single().Strokes = new[] { new[] { new Point(5, 5), new Point(80, 30) } };
+            await phone.Tap(signature.ViewModel.NavigateNextWithConfirmCommand);
+            await phone.WaitFor<RatFinished>();
+
+            var sent = phone.Server.Store.ServiceOrders.Single(o => o.ID == 5003);
+            await phone.Until(() => sent.SyncedAt != null);
+            Assert.Equal(3, sent.Attachments.Count);
+            var report = sent.Report.Value;
+            Assert.True(report.GetProperty("SkipAttendant").GetBoolean());
+            Assert.Equal((form.EquipmentOccurenceOptionsList.First(), "Cliente fechado; visita não realizada.", "Paulo Mendes"),
+                (report.GetProperty("Occurrence").GetString(), report.GetProperty("ServicesPerformed").GetString(), report.GetProperty("ContactClientName").GetString()));
+        }
+
         /// <summary>
         /// A phone whose technician accepted the order, arrived and started the visit, put in that
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
