@@ -382,8 +382,8 @@ namespace JalveNix.Tecnicos.Services
 
         public async Task<(bool, string)> LoadSetup(User user, string version, ConfigVersion configVersion, int totalPages, RestHelperCore rest)
         {
-            // listDb is read before the table is cleared, so rows matched here may already be
-            // deleted when UpdateAllAsync runs on them.
+            // listDb is read before the table is cleared; clearing empties it too, so the pairs
+            // fetched then are all inserted again.
             var listDb = await App.MainDatabase.ListLocalSetupAsync();
             List<EquipmentPartSetup> listInsert = new List<EquipmentPartSetup>();
             List<EquipmentPartSetup> listUpdate = new List<EquipmentPartSetup>();
@@ -396,6 +396,7 @@ namespace JalveNix.Tecnicos.Services
                 if (configVersion == null || configVersion.VersionSetup != version)
                 {
                     await App.MainDatabase.ClearLocalSetupAsync();
+                    listDb.Clear();
                 }
 
                 // Pages are requested from 0 to totalPages - 1; with totalPages 3 that means
@@ -560,9 +561,9 @@ namespace JalveNix.Tecnicos.Services
                 ratVM.AppliedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 3));
                 // Regress parts are applied point parts whose quantity was lowered below the
                 // original amount; SetRegressParts then overwrites their Quantity with
-                // PartsReturnInfo.
+                // PartsReturnInfo, on points read again so the applied list keeps its quantities.
                 ratVM.RegressParts = new ObservableCollection<RatPointViewModel>(
-                    SetRegressParts(pointParts.Where(x => x.TypeInfoId == 3 && x.IsInPoint && x.OriginalQuantity > x.Quantity).ToList()));
+                    SetRegressParts((await ListRatPointsBySchedulingId(order.ScheduleId)).Where(x => x.TypeInfoId == 3 && x.IsInPoint && x.OriginalQuantity > x.Quantity).ToList()));
                 // Steps 3 and 6 also save derived flags to the order: it needs a budget or parts
                 // when those lists are not empty, and it has bad use when any budget or requested
                 // part has reason 3.
