@@ -353,6 +353,7 @@ namespace JalveNix.Tecnicos.Services
                             // catch logs the error.
                             var partdbupdate = await PartOrdersRequest.GetPartOrderByDanfeAndPVAsync(danfePV.Split('|')[0], danfePV.Split('|')[1]);
                             var part = listPartOrders.First(x => x.DanfeAndPV == danfePV);
+                            part.Id = partdbupdate.Id;
                             part.MediaFilePath = partdbupdate.MediaFilePath;
                             part.DateAttendantApi = partdbupdate.DateAttendantApi;
                             part.DateAttendantApp = partdbupdate.DateAttendantApp;

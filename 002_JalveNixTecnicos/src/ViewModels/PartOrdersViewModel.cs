@@ -724,11 +724,9 @@ namespace JalveNix.Tecnicos.ViewModels
                     await ServiceOrdersRequest.UpdateServiceOrderAsync(so);
                 }
 
-                // The record is sent twice, first through the background update and then through
-                // UpdateAttendant, before the list view is reopened without a reload.
+                // The refusal is sent by the background update (as a refused scheduling) before
+                // the list view is reopened without a reload.
                 await partOrdersSvc.BackgroundUpdateAttendantAsync(SelectedOrder, true);
-
-                await partOrdersSvc.UpdateAttendant(SelectedOrder);
 
                 NavigationHelper.NavigateAsync(new PartOrdersView(false));
             }
