@@ -105,6 +105,8 @@ namespace JalveNix.Tecnicos.Tests
                     MessagingCenter.Unsubscribe<User>(previous, "SucessoLogin");
                     MessagingCenter.Unsubscribe<App, string>(previous, "AllowLandscape");
                     MessagingCenter.Unsubscribe<App, string>(previous, "PreventLandscape");
+                    // Its page on screen goes too, and with it what that page listens to.
+                    ((IPageController)previous.MainPage)?.SendDisappearing();
                 }
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
                 {

@@ -741,7 +741,7 @@ namespace JalveNix.Tecnicos.Tests
         /// </summary>
         static void Due(Phone phone, int schedulingId)
         {
-            phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId).ScheduledFor = DateTime.Now.AddMinutes(-30);
+            phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId).ScheduledFor = DateTime.Now;
         }
 
         static void TapRow(Phone phone, ListView list, int index)
