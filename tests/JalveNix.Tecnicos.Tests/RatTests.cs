@@ -396,6 +396,7 @@ namespace JalveNix.Tecnicos.Tests
             form.ContactEmail = "paulo.mendes@";
             Assert.Equal("Ops!|Formato inválido do e-mail do cliente!", await Next());
             form.ContactEmail = "paulo.mendes@monteazul.example";
+            form.RegisterObservation = "Cliente pede retorno só pela manhã.";
 
             // Starting the visit set the finish and departure dates but not their times (00:00).
             Assert.Equal("Ops!|Os horários estão com a ordem cronológica errada!", await Next());
@@ -412,6 +413,8 @@ namespace JalveNix.Tecnicos.Tests
                 (saved.HourMeter, saved.RegisterServicesPerformed, saved.EquipmentWasFixed, saved.NeedsReVisit, saved.RatingInfo, saved.KMInicial, saved.KMFinal));
             Assert.Equal(("Paulo Mendes", "Zelador", "(11) 97777-3000", "paulo.mendes@monteazul.example"),
                 (saved.ContactClientName, saved.ContactClientOffice, saved.ContactClientPhone, saved.ContactClientEmail));
+            Assert.Equal(("Cliente pede retorno só pela manhã.", form.EquipmentOccurenceOptionsList.First(), form.HourFinish),
+                (saved.RegisterObservation, saved.EquipmentOccurence, saved.FinishTimeSpan));
 
             form.HourMeterValue = "95";
             await Next();
@@ -638,6 +641,51 @@ namespace JalveNix.Tecnicos.Tests
             Assert.True(report.GetProperty("SkipAttendant").GetBoolean());
             Assert.Equal((form.EquipmentOccurenceOptionsList.First(), "Cliente fechado; visita não realizada.", "Paulo Mendes"),
                 (report.GetProperty("Occurrence").GetString(), report.GetProperty("ServicesPerformed").GetString(), report.GetProperty("ContactClientName").GetString()));
+        }
+
+        [Fact]
+        public async Task AppliedPartNeedsAClassificationAndARequestOnAPreventiveOrderCanBePreventive()
+        {
+            var (phone, parts) = await Started(5002);
+            await new RatServices().AddSinglePart("Escova macia 13 pol", null, "1", 5002);
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "3");
+            var page = await phone.WaitFor<RatListParts>();
+            await Check(phone, ListOf(page, page.ViewModel.ListParts), 0);
+            await phone.Tap(page.ViewModel.ActionAddCommand);
+            await phone.Until(() => phone.Top is PartsView p && p != parts);
+            parts = (PartsView)phone.Top;
+            Assert.Equal(new[] { "PC-0101" }, parts.ViewModel.AppliedAdditionalParts.Select(p => p.PCodeTotvs));
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            Assert.Equal("Ops!|Preencha as informações de classificação e motivo", phone.Alerts.Last());
+
+            // An applied catalogue part: Carro, Recon or Estoque no cliente, and no preventive flag.
+            TapRow(phone, ListOf(parts, parts.ViewModel.AppliedAdditionalParts), 0);
+            var settings = (RatPointSettingsViewModel)(await phone.WaitFor<PointSettingsInfo>()).BindingContext;
+            Assert.Equal(new[] { "Carro", "Recon", "Estoque no cliente" }, settings.RatClassifications.Select(c => c.Title));
+            Assert.Equal("", settings.IsPreventive);
+            settings.ReasonValue = 1;
+            await phone.Tap(() => settings.Validate());
+            Assert.Equal("Ops!|Escolha a classificação", phone.Alerts.Last());
+            settings.ClassificationValue = 4;
+            await phone.Tap(settings.ActionSaveCommand);
+            await phone.WaitFor<PartsView>();
+            await phone.Until(() => parts.ViewModel.AppliedAdditionalParts.SingleOrDefault()?.ClassificationId == 4);
+            Assert.Equal(("Recon", "Desgaste"), (parts.ViewModel.AppliedAdditionalParts[0].ClassificationFormat, parts.ViewModel.AppliedAdditionalParts[0].ReasonFormat));
+
+            // A typed-in request on this preventive order (P48122) can be marked preventive.
+            TapRow(phone, ListOf(parts, parts.ViewModel.RequestedParts), 0);
+            settings = (RatPointSettingsViewModel)(await phone.WaitFor<PointSettingsInfo>()).BindingContext;
+            Assert.Equal("s", settings.IsPreventive);
+            Assert.Equal(new[] { "Desgaste" }, settings.RatReasons.Select(r => r.Title));
+            settings.ReasonValue = 1;
+            settings.PreventiveValue = true;
+            await phone.Tap(settings.ActionSaveCommand);
+            await phone.WaitFor<PartsView>();
+            await phone.Until(() => parts.ViewModel.RequestedParts.SingleOrDefault()?.IsPreventitve == true);
+
+            parts.ViewModel.RegisterLaborPartsRequest = "1";
+            await phone.Tap(() => parts.ViewModel.NavigateNext());
+            await phone.WaitFor<RatAttendant>();
         }
 
         /// <summary>
