@@ -1,8 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Content.PM;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.Services;
@@ -10,10 +10,9 @@ using JalveNix.Tecnicos.Services.Job;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
 using JalveNix.Tecnicos.Views.Popups;
-using Android.Content.PM;
 using Shiny;
-using SignaturePad.Forms;
 using Shiny.Jobs;
+using SignaturePad.Forms;
 using Xamarin.Forms;
 using Xunit;
 
