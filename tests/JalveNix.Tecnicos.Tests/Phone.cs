@@ -128,6 +128,12 @@ namespace JalveNix.Tecnicos.Tests
             {
                 await connection.ExecuteAsync($"DELETE FROM [{table}]");
             }
+            // The files in the shared storage too (pictures, the gallery, downloaded guides); its
+            // folders stay, as on a phone.
+            foreach (var file in Directory.GetFiles(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "*", SearchOption.AllDirectories))
+            {
+                File.Delete(file);
+            }
         }
 
         /// <summary>
@@ -196,6 +202,10 @@ namespace JalveNix.Tecnicos.Tests
                 }
             });
             await done.Task;
+            // What the tap left running (a database read before an alert, a reload) settles, as
+            // a person's next tap comes a moment later.
+            device.WaitForIdleSync();
+            await Task.Delay(200);
             device.WaitForIdleSync();
         }
 

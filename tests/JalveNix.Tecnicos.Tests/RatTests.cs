@@ -156,7 +156,7 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal(1, parts.ViewModel.AppliedParts[0].Quantity);
             Assert.Equal("1 peça para devolução", parts.ViewModel.AppliedParts[0].PartsReturnFormat);
 
-            parts.ViewModel.RegisterObsPartsAdd = "Escova gasta no lado esquerdo.";
+            await phone.Tap(() => Task.FromResult(parts.ViewModel.RegisterObsPartsAdd = "Escova gasta no lado esquerdo."));
             var analysis = await App.MainDatabase.ListLocalAnalysisBySchedulingIdAsync(5001);
             Assert.Equal("Escova gasta no lado esquerdo.", analysis.Single(a => a.TypeInfoId == 3).Observation);
 

@@ -202,7 +202,7 @@ namespace JalveNix.Tecnicos.Tests
 
             var later = await Open<PendingServiceOrderView>(phone, list, 5003);
             await phone.Tap(later.ViewModel.ServiceOrderActionButtonCommand);
-            Assert.Equal("Ops!|Você só pode iniciar um agendamento oito horas antes do inicio previsto!", phone.Alerts.Last());
+            await phone.Until(() => phone.Alerts.LastOrDefault() == "Ops!|Você só pode iniciar um agendamento oito horas antes do inicio previsto!");
             Assert.Same(later, phone.Top);
             await Back(phone, list);
 
@@ -219,7 +219,7 @@ namespace JalveNix.Tecnicos.Tests
             list = await OpenList(phone);
             later = await Open<PendingServiceOrderView>(phone, list, 5003);
             await phone.Tap(later.ViewModel.ServiceOrderActionButtonCommand);
-            Assert.Equal("Ops!|Já existe um atendimento em andamento. Envie os dados do atendimento OS-000482 para prosseguir!", phone.Alerts.Last());
+            await phone.Until(() => phone.Alerts.LastOrDefault() == "Ops!|Já existe um atendimento em andamento. Envie os dados do atendimento OS-000482 para prosseguir!");
             Assert.Empty(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack);
         }
 
