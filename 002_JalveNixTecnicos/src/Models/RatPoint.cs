@@ -102,7 +102,7 @@ namespace JalveNix.Tecnicos.Models
 
         /// <summary>
         /// Points that came from the order (IsInPoint) always pass. Others need both reason and
-        /// classification when the reason is missing or the type is Comum, so a non-Comum point
+        /// classification when the reason is missing or the type is Aplicação, so a non-Aplicação point
         /// with a reason passes.
         /// </summary>
         public bool ValidateIsOk
@@ -148,7 +148,7 @@ namespace JalveNix.Tecnicos.Models
         {
             get
             {
-                // A Comum point counts as applied unless it is classified as NaoAplicada; a
+                // An Aplicação point counts as applied unless it is classified as Compra; a
                 // missing classification also counts as applied.
                 if (TypeInfoId == (int)ERatTypeInfo.Aplicação && (!ClassificationId.HasValue || ClassificationId.Value != (int)ERatClassification.Compra))
                     return "s";
@@ -199,7 +199,7 @@ namespace JalveNix.Tecnicos.Models
 
         /// <summary>
         /// Manually added parts start with quantity 1 and no original quantity, so they never
-        /// report parts to return. Comum ones are pre-classified as NaoAplicada.
+        /// report parts to return. Aplicação ones are pre-classified as Compra.
         /// </summary>
         public RatPoint(string partName, double? partPrice, int ratTypeInfo, int schedulingId)
         {
