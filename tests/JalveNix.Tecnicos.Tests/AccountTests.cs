@@ -157,7 +157,9 @@ namespace JalveNix.Tecnicos.Tests
         [Fact]
         public async Task SendLogSendsTheStoredLogAndTheLocalData()
         {
-            var phone = await Phone.SignedIn();
+            // The order list and a RAT's parts step have been shown (their icons are on screen).
+            var (phone, _) = await RatTests.Started(5001);
+            await phone.Tap(() => App.NavigationService.PopToRootAsync());
             var home = await phone.WaitFor<HomeView>();
             // The server cannot be reached for a while: the sync job's first report fails and
             // LogService keeps the error in the Log table.
@@ -173,7 +175,9 @@ namespace JalveNix.Tecnicos.Tests
             var sent = phone.Server.Store.ApiMessages.Select(m => m.ToString()).ToList();
             Assert.Contains(sent, m => m.Contains("[Send log]"));
             Assert.Contains(sent, m => m.Contains("[log]") && m.Contains(log.Title));
-            Assert.Contains(sent, m => m.Contains("[os]"));
+            Assert.Contains(sent, m => m.Contains("[os]") && m.Contains("5001"));
+            Assert.Contains(sent, m => m.Contains("[analysis]"));
+            Assert.Contains(sent, m => m.Contains("[points]"));
         }
 
         [Fact]

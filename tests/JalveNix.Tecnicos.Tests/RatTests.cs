@@ -692,7 +692,7 @@ namespace JalveNix.Tecnicos.Tests
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
         /// as started, its points set), relaunched and opened from the order list as the app does.
         /// </summary>
-        static async Task<(Phone, PartsView)> Started(int schedulingId)
+        internal static async Task<(Phone, PartsView)> Started(int schedulingId)
         {
             var phone = await Phone.SignedIn();
             Due(phone, schedulingId);

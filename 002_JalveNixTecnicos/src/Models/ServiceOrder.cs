@@ -1,6 +1,7 @@
 using JalveNix.FXCore.Helper;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.ServiceModels;
+using Newtonsoft.Json;
 using SQLite;
 using System;
 using System.Linq;
@@ -616,8 +617,9 @@ namespace JalveNix.Tecnicos.Models
 
         /// <summary>
         /// Picks the list icon from Status: 1 pending, 2 in progress, 3 finished. Any other value
-        /// falls back to the finished icon.
+        /// falls back to the finished icon. A shared UI resource: left out of the JSON (the log).
         /// </summary>
+        [JsonIgnore]
         public object StatusIcon
         {
             get
@@ -804,26 +806,31 @@ namespace JalveNix.Tecnicos.Models
             }
         }
 
+        [JsonIgnore]
         public object EquipmentWasFixedIcon
         {
             get { return this.EquipmentWasFixed.ToIconErrorOrOk(); }
         }
 
+        [JsonIgnore]
         public object NeedsReVisitIcon
         {
             get { return this.NeedsReVisit.ToIconWarningOrOk(); }
         }
 
+        [JsonIgnore]
         public object EquipmentNeedBudgetIcon
         {
             get { return this.EquipmentNeedBudget.ToIconWarningOrOk(); }
         }
 
+        [JsonIgnore]
         public object EquipmentHasBadUseIcon
         {
             get { return this.EquipmentHasBadUse.ToIconWarningOrOk(); }
         }
 
+        [JsonIgnore]
         public object EquipmentNeedPartsIcon
         {
             get { return this.EquipmentNeedParts.ToIconWarningOrOk(); }
