@@ -101,8 +101,9 @@ namespace JalveNix.Tecnicos.Tests
             MessagingCenter.Subscribe<string>(this, "ShowModalPendent", s => shown = s);
 
             await Run("SyncTecnicos");
-            await phone.WaitFor<ServiceOrderPendent>();
+            var popup = await phone.WaitFor<ServiceOrderPendent>();
             Assert.Equal("OS-000483", shown);
+            Assert.Contains("OS-000483", popup.FindByName<Label>("PendentLabel").Text);
 
             await phone.Tap(() => phone.App.MainPage.Navigation.PopAsync());
             shown = null;

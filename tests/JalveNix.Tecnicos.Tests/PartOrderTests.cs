@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Renderers;
+using JalveNix.Tecnicos.Services;
 using JalveNix.Tecnicos.Services.Job;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
@@ -48,6 +50,25 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Contains("Retirar em CD Alfa Norte - Av. Marginal, 40 - Guarulhos/SP", vm.PartOrders.Select(p => p.FormatedAddress));
             Assert.Equal(2, vm.PartOrders.Count);
             Assert.Contains(phone.Server.Store.Requests, r => r.Path.EndsWith("/Listparts") && r.Query.Contains("danfePV=000123456%7CPV-3301"));
+        }
+
+        [Fact]
+        public async Task TheFirstLoadAndTheRefreshItsSpinnerStartsStoreEachDanfeOnce()
+        {
+            var phone = await Phone.SignedIn();
+            var service = new PartOrdersService();
+            // LoadPartOrder and the RefreshCommand that its spinner starts both call
+            // ManagerServiceInfoApi("", "") on a phone with no part order; both answers come back
+            // while the screen thread is busy.
+            Task both = null;
+            phone.Device.RunOnMainSync(() =>
+            {
+                both = Task.WhenAll(service.ManagerServiceInfoApi("", ""), service.ManagerServiceInfoApi("", ""));
+                Thread.Sleep(500);
+                Device.BeginInvokeOnMainThread(() => Thread.Sleep(1000));
+            });
+            await both;
+            Assert.Equal(new[] { 8001, 8002 }, (await App.MainDatabase.ConnectionAsync.Table<PartOrder>().ToListAsync()).Select(p => p.IDPart).OrderBy(x => x));
         }
 
         [Fact]
@@ -178,6 +199,25 @@ namespace JalveNix.Tecnicos.Tests
         }
 
         [Fact]
+        public async Task PickUpAcceptedRightAfterSignInIsSentWithNoServiceOrderStored()
+        {
+            var phone = await Phone.SignedIn();
+            var (list, detail) = await OpenPartOrder(phone, "000123456", syncOrders: false);
+            var vm = list.ViewModel;
+            await phone.Tap(vm.AcceptPartOrderCommand);
+            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
+            phone.WillAnswer("OK");
+            await phone.Tap(vm.TakeNewPictureCommand);
+            await phone.Until(() => vm.AttachedFiles.Count == 1);
+            await phone.WaitForJobs(500);
+
+            phone.WillAnswer("Sim");
+            await phone.Tap(vm.PartOrderActionButtonCommand);
+            await phone.Until(() => phone.Server.Store.PartOrders.Single(p => p.ID == 8001).AttachmentCount == 1);
+            Assert.Equal(2, await App.MainDatabase.ConnectionAsync.Table<PartOrder>().CountAsync());
+        }
+
+        [Fact]
         public async Task RefusalNeedsAJustificationAndIsSentAsARefusedScheduling()
         {
             var phone = await Phone.SignedIn();
@@ -277,13 +317,16 @@ namespace JalveNix.Tecnicos.Tests
         static async Task<PartOrder> Row(PartOrdersViewModel vm) => await App.MainDatabase.ConnectionAsync.FindAsync<PartOrder>(vm.SelectedOrder.Id);
 
         /// <summary>
-        /// The orders and their pick-ups as the five-minute alarm's SyncOS job stores them, then
-        /// the part orders list from Home and a tap on the pick-up of that DANFE.
+        /// The orders and their pick-ups as the five-minute alarm's SyncOS job stores them (unless
+        /// it has not run yet), then the part orders list from Home and a tap on the pick-up of that DANFE.
         /// </summary>
-        static async Task<(PartOrdersView, DetailsPartOrdersView)> OpenPartOrder(Phone phone, string danfe)
+        static async Task<(PartOrdersView, DetailsPartOrdersView)> OpenPartOrder(Phone phone, string danfe, bool syncOrders = true)
         {
             var home = await phone.WaitFor<HomeView>();
-            await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncOS));
+            if (syncOrders)
+            {
+                await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncOS));
+            }
             var list = await Screen.Open<PartOrdersView>(phone, ((HomeViewModel)home.BindingContext).NavigateToPartsOrdersCommand);
             await phone.Until(() => list.ViewModel.PartOrders?.Count == 2);
             await Screen.TapRow(phone, list, list.ViewModel.PartOrders.ToList().FindIndex(p => p.DanfeNumber == danfe));

@@ -302,6 +302,23 @@ namespace JalveNix.Tecnicos.Services
         /// </summary>
         public async Task<ObservableCollection<PartOrder>> ManagerServiceInfoApi(string excluedDanfeAndPV = "", string danfePV = "")
         {
+            // The list page's first load and the refresh that its spinner starts come in together:
+            // one call at a time, so the second finds the orders the first stored and adds none twice.
+            await ManagerLock.WaitAsync();
+            try
+            {
+                return await ManagerServiceInfo(excluedDanfeAndPV, danfePV);
+            }
+            finally
+            {
+                ManagerLock.Release();
+            }
+        }
+
+        private static readonly SemaphoreSlim ManagerLock = new SemaphoreSlim(1, 1);
+
+        private async Task<ObservableCollection<PartOrder>> ManagerServiceInfo(string excluedDanfeAndPV, string danfePV)
+        {
             var (isOk, listPartOrders, listPointParts) = await LoadService(excluedDanfeAndPV, danfePV);
 
             var partOrders = new ObservableCollection<PartOrder>();

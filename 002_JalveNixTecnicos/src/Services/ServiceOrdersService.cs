@@ -485,14 +485,15 @@ namespace JalveNix.Tecnicos.Services
                 }
             }
 
-            // exclui peças
+            // exclui peças das OSs excluídas acima
+            var listOSKept = await ServiceOrdersRequest.GetServiceOrderListAsync();
             if (listParts != null && listParts.Count > 0)
             {
                 foreach (var item in listParts)
                 {
-                    // listOS was read before the deletions above, so parts tied to orders removed
-                    // in this same run are kept until the next run. The delete is not awaited.
-                    if (!listOS.ToList().Exists(x => x.ScheduleId == item.ScheduleId))
+                    // Only parts whose order this run removed; a part order whose order has not
+                    // been downloaded yet stays. The delete is not awaited.
+                    if (listOS.ToList().Exists(x => x.ScheduleId == item.ScheduleId) && !listOSKept.ToList().Exists(x => x.ScheduleId == item.ScheduleId))
                     {
                         PartOrdersRequest.DeletePartOrderAsync(item);
                     }

@@ -11,6 +11,7 @@ namespace JalveNix.Tecnicos.Views.Popups
         {
             // Builds the XAML-declared layout; must run before touching any of its controls.
             InitializeComponent();
+            PendentLabel.Text = $"As ordens de serviço {serviceOrders} ainda aguardam sincronização.";
         }
     }
 }
