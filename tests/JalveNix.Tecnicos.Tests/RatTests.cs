@@ -305,6 +305,15 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal("PC-0105", parts.ViewModel.AppliedParts.Single(p => p.PointPartOSId == 7009).PCodeTotvs);
             Assert.Contains(phone.Server.Store.Requests, r => r.Path.EndsWith("/ListOSParts") && r.Query == "?schedulingId=5001&ignorePoint=7001,7002");
 
+            // "Último atendimento": the order's earlier visits, downloaded as the phone has none.
+            await phone.Tap(parts.ViewModel.NavigateMoreInfoRatCommand);
+            more = (PopupRatViewModel)(await phone.WaitFor<MoreInfoRat>()).BindingContext;
+            await phone.Tap(more.NavigateHistoricAttendantCommand);
+            var historic = await phone.WaitFor<DetailsHistoricView>();
+            Assert.Equal(2, ((HistoricViewModel)historic.BindingContext).HistoricFiles.Count);
+            await phone.Tap(() => App.NavigationService.PopAsync());
+            await phone.WaitFor<PartsView>();
+
             await phone.Tap(parts.ViewModel.NavigateMoreInfoRatCommand);
             more = (PopupRatViewModel)(await phone.WaitFor<MoreInfoRat>()).BindingContext;
             await phone.Tap(more.NavigateServiceOrderDetailsCommand);
@@ -576,6 +585,11 @@ namespace JalveNix.Tecnicos.Tests
             var reopened = (await phone.WaitFor<RatFinished>()).ViewModel;
             Assert.Equal("", reopened.ShowButtonSync);
             Assert.StartsWith("Dados sincronizados em", reopened.SelectedOrder.StatusApi);
+
+            // Its sync button, tapped again, finds the report on the server and goes away.
+            await phone.Tap(() => reopened.ForceToSync());
+            Assert.Equal("", reopened.ShowButtonSync);
+            Assert.StartsWith("Dados sincronizados em", reopened.InfoSync);
         }
 
         [Fact]

@@ -214,7 +214,7 @@ namespace JalveNix.Tecnicos.Services
                 serviceOrder.StatusApi = itemSend.Status;
                 await ServiceOrdersRequest.UpdateServiceOrderAsync(serviceOrder);
                 NotificationService.CancelLocal(serviceOrder.ScheduleId);
-                rtn = new ResultReturn(itemSend.Status);
+                rtn = new ResultReturn(itemSend.Status, false);
             }
             // When the post or its preparation throws, rtn is still null, so the caller gets the
             // default error message with Error set to true.

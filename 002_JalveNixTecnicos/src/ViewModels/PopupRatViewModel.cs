@@ -228,9 +228,16 @@ namespace JalveNix.Tecnicos.ViewModels
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
         }
 
+        /// <summary>
+        /// Closes this popup and opens the order's visit history, downloaded first when the phone
+        /// holds none.
+        /// </summary>
         public async Task NavigateHistoricAttendant()
         {
-
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+            if ((await App.MainDatabase.GetLocalHistoricListByOSAsync(SelectedOrder.OSID)).Count == 0)
+                await new ServiceOrdersService().LoadHistoric(SelectedOrder.OSID);
+            NavigationHelper.NavigateAsync(new DetailsHistoricView(SelectedOrder.OSID));
         }
 
         /// <summary>
