@@ -229,18 +229,23 @@ namespace JalveNix.Tecnicos.Tests
         }
 
         [Fact]
-        public async Task ContactUsThanksTheSignedInTechnician()
+        public async Task ContactUsFromHomesBottomBarSendsTheMessageAndThanksTheTechnician()
         {
             var phone = await Phone.SignedIn();
-            await phone.WaitFor<HomeView>();
-            await phone.Tap(() => App.NavigationService.PushAsync(new ContactUsView()));
-            var contact = await phone.WaitFor<ContactUsView>();
+            var bar = Tree(await phone.WaitFor<HomeView>()).OfType<CustomBottomBar>().Single();
+            var contact = await Open<ContactUsView>(phone, ((BottomBarViewModel)bar.BindingContext).NavigateToContactUsCommand);
             Assert.Contains(Tree(contact).OfType<Label>(), l => l.Text == "Carlos Pereira");
 
+            Type(phone, () =>
+            {
+                Tree(contact).OfType<Entry>().Single().Text = "Peça trocada";
+                Tree(contact).OfType<Editor>().Single().Text = "A DANFE 000123456 veio com a escova errada.";
+            });
             await phone.Tap(((ContactUsViewModel)contact.BindingContext).SendMessageCommand);
 
             await phone.Until(() => phone.Alerts.Length == 1);
             Assert.StartsWith("Carlos Pereira|Obrigado por entrar em contato", phone.Alerts.Single());
+            Assert.Contains(phone.Server.Store.ApiMessages, m => m.GetProperty("Msg").GetString().Contains("Peça trocada") && m.GetProperty("Msg").GetString().Contains("A DANFE 000123456 veio com a escova errada."));
         }
 
         [Fact]

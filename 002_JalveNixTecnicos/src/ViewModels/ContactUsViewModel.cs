@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using JalveNix.Tecnicos.Models;
+using JalveNix.Tecnicos.Services;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
@@ -18,6 +19,8 @@ namespace JalveNix.Tecnicos.ViewModels
 
         #region Properties
         public User LoggedUser { get; set; }
+        public string Subject { get; set; }
+        public string Message { get; set; }
         #endregion
 
         /// <summary>
@@ -32,10 +35,12 @@ namespace JalveNix.Tecnicos.ViewModels
         #region Methods
 
         /// <summary>
+        /// The subject and the message go to the server's message endpoint, then the thanks.
         /// This is async void, so an exception from the alert is not returned to the command.
         /// </summary>
         public async void SendMessage()
         {
+           await new ServiceOrdersService().SendAPITest($"[Fale conosco] {Subject} | {Message}");
            await App.NavigationService.NavigationStack[0].DisplayAlert($"{LoggedUser.Name}", $"Obrigado por entrar em contato com a JalveNix.\n Sua mensagem foi enviada e será analisada por nossa equipe.\n Em breve você será contatado por e-mail ou telefone.\n Obrigado, JalveNix." , "OK");
         }
 
