@@ -79,7 +79,7 @@ namespace JalveNix.Tecnicos.Tests
             var carlos = phone.Server.Store.Technicians.Single(t => t.Email == Phone.Email);
             await phone.Until(() => carlos.LastUserInformation != null);
             Assert.Contains("\"Device\"", carlos.LastUserInformation.ToString());
-            await phone.Until(async () => await Count<ServiceOrder>() == 4 && await Count<PartOrder>() == 2);
+            await phone.Until(async () => await Count<ServiceOrder>() == 3 && await Count<PartOrder>() == 2);
             await phone.Until(async () => await Count<ConfigVersion>() > 0);
             await phone.Until(() => !File.Exists(oldPhoto));
             Assert.True(File.Exists(newPhoto));

@@ -27,9 +27,9 @@ namespace JalveNix.Tecnicos.Tests
             var list = await OpenList(phone);
             var vm = list.ViewModel;
 
-            // Only this technician's orders that are not refused, newest visit first, each stored.
-            Assert.Equal(new[] { 5001, 5002, 5003, 5004 }, vm.ServiceOrders.Select(o => o.ScheduleId).OrderBy(x => x));
-            Assert.Equal(4, (await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().ToListAsync()).Count);
+            // Only this technician's open orders (not refused, not attended), newest visit first, each stored.
+            Assert.Equal(new[] { 5001, 5002, 5003 }, vm.ServiceOrders.Select(o => o.ScheduleId).OrderBy(x => x));
+            Assert.Equal(3, (await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().ToListAsync()).Count);
             Assert.Equal(3, (await App.MainDatabase.ConnectionAsync.Table<OccurrenceOS>().ToListAsync()).Count);
             Assert.Equal(3, (await App.MainDatabase.ConnectionAsync.Table<RatPointOSPart>().ToListAsync()).Count);
             var first = vm.ServiceOrders.Single(o => o.ScheduleId == 5001);
@@ -44,12 +44,12 @@ namespace JalveNix.Tecnicos.Tests
             await phone.Tap(vm.GetProgressServiceOrderCommand);
             await phone.Until(() => vm.ServiceOrders.Count == 1 && vm.ServiceOrders[0].ScheduleId == 5003);
             await phone.Tap(vm.GetAllServiceOrderCommand);
-            await phone.Until(() => vm.ServiceOrders.Count == 4);
+            await phone.Until(() => vm.ServiceOrders.Count == 3);
 
             phone.Device.RunOnMainSync(() => vm.SearchText = "hospital");
             await phone.Until(() => vm.ServiceOrders.Count == 1 && vm.ServiceOrders[0].ScheduleId == 5002);
             phone.Device.RunOnMainSync(() => vm.SearchText = "");
-            await phone.Until(() => vm.ServiceOrders.Count == 4);
+            await phone.Until(() => vm.ServiceOrders.Count == 3);
 
             // The office moves a visit; the pull brings the new date.
             var moved = DateTime.Today.AddDays(3).AddHours(15);
@@ -134,7 +134,7 @@ namespace JalveNix.Tecnicos.Tests
             // Once the server has the refusal, the order leaves the phone.
             await phone.Until(async () => await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5001) == null);
             await phone.Tap(list.ViewModel.GetAllServiceOrderCommand);
-            await phone.Until(() => list.ViewModel.ServiceOrders.Count == 3);
+            await phone.Until(() => list.ViewModel.ServiceOrders.Count == 2);
         }
 
         [Fact]
@@ -320,9 +320,6 @@ namespace JalveNix.Tecnicos.Tests
             Assert.StartsWith("Dados sincronizados", synced.StatusApi);
             Assert.False(string.IsNullOrEmpty(synced.DateAttendantApi));
             Assert.Same(Application.Current.Resources["RoundFinishedOrderIcon"], synced.StatusIcon);
-            // The order the server gave as attended is now finished here too.
-            Assert.Equal(6, (await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(5004)).StatusCode);
-            await Open<RatFinished>(phone, list, 5004);
 
             // Days go by: pending orders stay two days, synced ones four.
             await Store(5001, o => o.ScheduleDate = DateTime.Now.AddDays(-3));
@@ -331,9 +328,13 @@ namespace JalveNix.Tecnicos.Tests
             await App.MainDatabase.ConnectionAsync.InsertAsync(new HistoricAttendant { ChamadoWeb = 48123, Attchament_ID = 603, FileBase64 = "" });
             await ShinyHost.Resolve<IJobManager>().Run("SyncTecnicos");
             var left = await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().ToListAsync();
-            Assert.Equal(new[] { 5002, 5004 }, left.Select(o => o.ScheduleId).OrderBy(x => x));
+            Assert.Equal(new[] { 5002 }, left.Select(o => o.ScheduleId).OrderBy(x => x));
             Assert.Empty(await App.MainDatabase.GetLocalHistoricListByOSAsync(48123));
             Assert.Empty(await BackgroundTaskRequest.ListAllBackgroundAsync());
+            // The next download brings back the pending order still open, not the attended one.
+            await ShinyHost.Resolve<IJobManager>().Run("SyncOS");
+            left = await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().ToListAsync();
+            Assert.Equal(new[] { 5001, 5002 }, left.Select(o => o.ScheduleId).OrderBy(x => x));
         }
 
         static Server.ServiceOrderData Server(Phone phone, int schedulingId)
