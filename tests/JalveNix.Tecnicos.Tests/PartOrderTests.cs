@@ -12,6 +12,7 @@ using JalveNix.Tecnicos.Services.Job;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
 using JalveNix.Tecnicos.Views.Popups;
+using JalveNix.Tecnicos.Views.Templates;
 using Shiny;
 using Shiny.Jobs;
 using Xamarin.Forms;
@@ -50,6 +51,15 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Contains("Retirar em CD Alfa Norte - Av. Marginal, 40 - Guarulhos/SP", vm.PartOrders.Select(p => p.FormatedAddress));
             Assert.Equal(2, vm.PartOrders.Count);
             Assert.Contains(phone.Server.Store.Requests, r => r.Path.EndsWith("/Listparts") && r.Query.Contains("danfePV=000123456%7CPV-3301"));
+
+            // The side menu's "Ordens de serviço" and "Guias" icons.
+            var icons = Screen.All(Screen.All(list).OfType<SideMenuTemplate>().Single()).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().ToList();
+            await phone.Tap(icons[0].Command);
+            await phone.WaitFor<ServiceOrdersView>();
+            await phone.Tap(() => App.NavigationService.PopAsync());
+            await phone.WaitFor<PartOrdersView>();
+            await phone.Tap(icons[2].Command);
+            await phone.WaitFor<GuidesView>();
         }
 
         [Fact]

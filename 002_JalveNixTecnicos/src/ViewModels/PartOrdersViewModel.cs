@@ -105,11 +105,27 @@ namespace JalveNix.Tecnicos.ViewModels
             }
         }
 
+        public ICommand NavigateToServiceOrdersCommand
+        {
+            get
+            {
+                return new Command(NavigateToServiceOrders);
+            }
+        }
+
         public ICommand NavigateToNotificationsCommand
         {
             get
             {
                 return new Command(NavigateToNotifications);
+            }
+        }
+
+        public ICommand NavigateToGuidesCommand
+        {
+            get
+            {
+                return new Command(NavigateToGuides);
             }
         }
 
@@ -1020,6 +1036,11 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             HideSideMenu();
             NavigationHelper.NavigateAsync(new HomeView());
+        }
+        public void NavigateToServiceOrders()
+        {
+            HideSideMenu();
+            NavigationHelper.NavigateAsync(new ServiceOrdersView(true));
         }
         public void NavigateToNotifications()
         {
