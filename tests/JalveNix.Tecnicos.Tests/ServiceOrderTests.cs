@@ -303,7 +303,7 @@ namespace JalveNix.Tecnicos.Tests
         public async Task StatusPollingMarksTheSentReportSyncedAndCleanupDropsOldOrders()
         {
             var phone = await Phone.SignedIn();
-            var list = await OpenList(phone);
+            await OpenList(phone);
             // The visit of 5003 signed as the report's last step leaves it, queued to be sent.
             await Store(5003, o =>
             {

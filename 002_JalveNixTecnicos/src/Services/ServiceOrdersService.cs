@@ -493,7 +493,7 @@ namespace JalveNix.Tecnicos.Services
                 {
                     // Only parts whose order this run removed; a part order whose order has not
                     // been downloaded yet stays. The delete is not awaited.
-                    if (listOS.ToList().Exists(x => x.ScheduleId == item.ScheduleId) && !listOSKept.ToList().Exists(x => x.ScheduleId == item.ScheduleId))
+                    if (listOS.ToList().Exists(x => x.ScheduleId == item.ScheduleId) && !listOSKept.Any(x => x.ScheduleId == item.ScheduleId))
                     {
                         PartOrdersRequest.DeletePartOrderAsync(item);
                     }
