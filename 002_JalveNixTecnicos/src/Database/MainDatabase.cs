@@ -230,9 +230,9 @@ namespace JalveNix.Tecnicos.Database
         {
             return new ObservableCollection<ServiceOrder>(
                 await ConnectionAsync.Table<ServiceOrder>().Where(x => x.ArrivalTime != null && x.DepartureTime != null &&
-                    x.DepartureTime.Value.CompareTo(dtArrival) > 0 &&
-                    x.ArrivalTime.Value.CompareTo(dtArrival) < 0 &&
-                    x.ArrivalTime.Value.Date == dtArrival.Date && x.ScheduleId != scheduleId).ToListAsync());
+                    x.DepartureTime > dtArrival &&
+                    x.ArrivalTime < dtArrival &&
+                    x.ArrivalTime >= dtArrival.Date && x.ScheduleId != scheduleId).ToListAsync());
         }
 
         public async Task<Notification> GetLocalNotificationItemAsync(int Id)
