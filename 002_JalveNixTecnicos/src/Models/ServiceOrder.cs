@@ -53,9 +53,9 @@ namespace JalveNix.Tecnicos.Models
             CompanyOwnerTotvs = item.CompanyOwner.Totvs;
             CategoryName = item.Category.Name;
             CategoryTovts = item.Category.Totvs;
-            // Value is taken from the nullable result, so a scheduling date that does not match
-            // "yyyy-MM-dd HH:mm:ss" throws here instead of producing an empty date.
-            ScheduleDate = DateHelperCore.TryParseDateNull(item.Scheduling.Date, "yyyy-MM-dd HH:mm:ss").Value;
+            // A scheduling date that is empty or does not match "yyyy-MM-dd HH:mm:ss" gives an
+            // empty date (DateTime's default).
+            ScheduleDate = DateHelperCore.TryParseDateNull(item.Scheduling.Date, "yyyy-MM-dd HH:mm:ss").GetValueOrDefault();
             ScheduleTime = item.Scheduling.Hour;
             ScheduleTovts = item.Scheduling.Totvs;
             HasParts = item.HasParts;
@@ -843,9 +843,9 @@ namespace JalveNix.Tecnicos.Models
             {
                 if (!String.IsNullOrEmpty(HourMeterSource))
                 {
-                    // Assumes HourMeterInfo and HourMeterDateAttendant are both set whenever
-                    // HourMeterSource is non-empty; a null one throws on Value.
-                    return String.Format("{0} horas no dia {1:dd/MM/yyyy}", HourMeterInfo.Value.FormatPoint(), HourMeterDateAttendant.Value);
+                    // A missing HourMeterInfo or HourMeterDateAttendant leaves its part of the
+                    // text empty.
+                    return String.Format("{0} horas no dia {1:dd/MM/yyyy}", HourMeterInfo?.FormatPoint(), HourMeterDateAttendant);
                 }
                 else
                 {
