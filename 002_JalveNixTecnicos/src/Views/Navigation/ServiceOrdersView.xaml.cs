@@ -25,17 +25,15 @@ namespace JalveNix.Tecnicos.Views.Navigation
 			NavigationPage.SetHasNavigationBar(this, false);
 		}
 
-		void ServiceOrderSelected(object sender, ItemTappedEventArgs e)
+		async void ServiceOrderSelected(object sender, ItemTappedEventArgs e)
 		{
 			var item = ((ListView)sender).SelectedItem;
 
 			var selectedServiceOrder = (ServiceOrder)item;
 
-			// Waits for a fresh copy of the order from the server so the status checks below use
-			// its current state rather than the list's cached copy.
-			selectedServiceOrder = Task.Run(async () => {
-				return await ServiceOrdersRequest.GetServiceOrderItemAsync(selectedServiceOrder.Id);
-			}).Result;
+			// Reads the stored order again so the status checks below use its current state
+			// rather than the list's copy.
+			selectedServiceOrder = await ServiceOrdersRequest.GetServiceOrderItemAsync(selectedServiceOrder.Id);
 
 			// From INITIATED through WAITING_BUDGET_APPROVAL inclusive, SkipAttendant chooses
 			// between parts entry and the skip-attendant report.
