@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Models;
@@ -9,6 +13,7 @@ using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
 using JalveNix.Tecnicos.Views.Popups;
+using Newtonsoft.Json.Linq;
 using Shiny;
 using Shiny.Jobs;
 using Xamarin.Forms;
@@ -65,6 +70,8 @@ namespace JalveNix.Tecnicos.Tests
         public async Task AnOrderOpensThePageOfItsState()
         {
             var phone = await Phone.SignedIn();
+            // The equipment of 5003 has its meter's source but no reading yet.
+            Server(phone, 5003).EquipmentHourMeter.HourMeter = null;
             var list = await OpenList(phone);
 
             var pending = await Open<PendingServiceOrderView>(phone, list, 5001);
@@ -79,6 +86,7 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal(50, accepted.ViewModel.TimeLineRowHeight);
             Assert.Equal("CLIQUE AQUI AO CHEGAR NO CLIENTE", accepted.ViewModel.ServiceOrderActionButtonText);
             Assert.Equal(50, accepted.ViewModel.ServiceOrderRollbackRowHeight);
+            Assert.Contains(accepted.Descendants().OfType<Label>(), l => l.Text == " horas no dia 20/05/2025");
             await Back(phone, list);
 
             // The stored state decides: a started visit, a skipped one, a signed report.
@@ -189,6 +197,9 @@ namespace JalveNix.Tecnicos.Tests
             var point = Assert.Single(await App.MainDatabase.ConnectionAsync.Table<RatPoint>().ToListAsync());
             Assert.Equal(5002, point.SchedulingId);
             Assert.Equal(101, point.PartId);
+            // Another visit arriving before this one's departure conflicts with it.
+            var conflicts = await App.MainDatabase.GetLocalServiceOrderConflitAsync(started.DepartureTime.Value.AddTicks(-1), 5003);
+            Assert.Equal(5002, Assert.Single(conflicts).ScheduleId);
         }
 
         [Fact]
@@ -331,15 +342,67 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Equal(new[] { 5002 }, left.Select(o => o.ScheduleId).OrderBy(x => x));
             Assert.Empty(await App.MainDatabase.GetLocalHistoricListByOSAsync(48123));
             Assert.Empty(await BackgroundTaskRequest.ListAllBackgroundAsync());
-            // The next download brings back the pending order still open, not the attended one.
-            await ShinyHost.Resolve<IJobManager>().Run("SyncOS");
+            // The next download brings back the pending order still open, not the attended one,
+            // though the office has taken its date off meanwhile.
+            using (Undated(phone, 5001))
+            {
+                await ShinyHost.Resolve<IJobManager>().Run("SyncOS");
+            }
+            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
             left = await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().ToListAsync();
             Assert.Equal(new[] { 5001, 5002 }, left.Select(o => o.ScheduleId).OrderBy(x => x));
+            Assert.Equal(default, left.Single(o => o.ScheduleId == 5001).ScheduleDate);
         }
+
+        static readonly HttpClient Http = new HttpClient();
 
         static Server.ServiceOrderData Server(Phone phone, int schedulingId)
         {
             return phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId);
+        }
+
+        /// <summary>
+        /// A loopback relay to the server that sends the scheduling with an empty date; the app's
+        /// services made while it listens go through it.
+        /// </summary>
+        static HttpListener Undated(Phone phone, int schedulingId)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)l.LocalEndpoint).Port}";
+            l.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch { return; }
+                    var request = new HttpRequestMessage(new HttpMethod(ctx.Request.HttpMethod), phone.Server.Url + ctx.Request.Url.PathAndQuery);
+                    if (ctx.Request.HasEntityBody)
+                    {
+                        request.Content = new StreamContent(ctx.Request.InputStream);
+                        request.Content.Headers.TryAddWithoutValidation("Content-Type", ctx.Request.ContentType);
+                    }
+                    var body = await (await Http.SendAsync(request)).Content.ReadAsStringAsync();
+                    if (ctx.Request.Url.AbsolutePath.EndsWith("/ListOS"))
+                    {
+                        var orders = JArray.Parse(body);
+                        foreach (var o in orders.Where(o => (int)o["ID"] == schedulingId))
+                        {
+                            o["Scheduling"]["Date"] = "";
+                        }
+                        body = orders.ToString();
+                    }
+                    var bytes = Encoding.UTF8.GetBytes(body);
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+            });
+            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
+            return listener;
         }
 
         /// <summary>
