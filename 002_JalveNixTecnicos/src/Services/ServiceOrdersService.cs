@@ -179,10 +179,10 @@ namespace JalveNix.Tecnicos.Services
                     var postData = new PostDataServiceOrder(user, serviceOrder, ratAttachments.Count, lat, lng, pointParts, ratAnalyses);
                     await BackgroundExecuteAPI(_cts.Token, "enviando os : " + JsonConvert.SerializeObject(postData));
 
-                    // The result of this post is discarded. A response with no exception counts as
-                    // success, and rtn is set without an error.
-                    await rest.PostForm<ResultBaseAttendant, PostDataServiceOrder>(Endpoints.SAVE_SERVICE_ORDER, postData);
-                    rtn = new ResultReturn();
+                    // An error answer from the server is returned as an error with its message;
+                    // otherwise rtn is set without an error.
+                    var result = await rest.PostForm<ResultBaseAttendant, PostDataServiceOrder>(Endpoints.SAVE_SERVICE_ORDER, postData);
+                    rtn = result.Error ? new ResultReturn(result.Message) : new ResultReturn();
                     // The server returns the names it still lacks, so only missing photos are
                     // uploaded. A retry therefore never sends again the files that already
                     // arrived.
