@@ -717,9 +717,9 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             ShowRegisterVisitRowHeight = false;
             ShowRegisterVisitSavedInfoRowHeight = false;
-            // Loading starts on a thread-pool thread and is not awaited. The constructor returns
-            // before the list exists.
-            Task.Run(async () => await InitAsync(isReload));
+            // Loading is queued on the main thread, which sets the bound list and flags, and is not
+            // awaited. The constructor returns before the list exists.
+            Device.BeginInvokeOnMainThread(async () => await InitAsync(isReload));
         }
 
         public async Task InitAsync(bool isReload = true)
@@ -836,13 +836,14 @@ namespace JalveNix.Tecnicos.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        // Failures are only reported to App Center with a Scheduling tag. The user
-                        // sees no message, and the order fields set above stay changed in memory.
+                        // Failures are reported to App Center with a Scheduling tag and shown to the
+                        // user; the order fields set above stay changed in memory.
                         var crashprotperties = new Dictionary<string, string>{
                             { "Background", "Scheduling" }
                         };
 
                         AppCenterServices.TrackError(ex, crashprotperties);
+                        await App.NavigationService.NavigationStack[0].DisplayAlert("Ops!", "Não foi possível aceitar o agendamento, tente novamente!", "OK");
                     }
                 }
 
@@ -855,7 +856,7 @@ namespace JalveNix.Tecnicos.ViewModels
         public async Task DownloadLastAttendant()
         {
             // The spinner turns on and the download button hides before the request. Both are
-            // reset on success, and on failure only the spinner is reset.
+            // reset on success and on failure, so the download can be retried.
             IsLoadingHistoricDownload = false;
             try
             {
@@ -871,6 +872,7 @@ namespace JalveNix.Tecnicos.ViewModels
             catch (Exception ex)
             {
                 IsLoadingHistoricDownload = false;
+                IsVisibleHistoricDownload = true;
                 var crashprotperties = new Dictionary<string, string>{
                     { "Background", "DownloadLastAttendant" }
                 };
@@ -994,7 +996,7 @@ namespace JalveNix.Tecnicos.ViewModels
                         sPart.Justification = Justification;
                         sPart.DateAttendantApp = $"{DateTime.Now.ToString("dd/MM/yyyy HH:mm")}";
 
-                        PartOrdersRequest.UpdatePartOrderAsync(sPart);
+                        await App.MainDatabase.UpdateLocalPartOrderAsync(sPart);
                     }
 
                     // The background scheduling update runs before UpdateScheduling with code 0
@@ -1202,7 +1204,14 @@ namespace JalveNix.Tecnicos.ViewModels
         }
         public async void SearchOS()
         {
-            ServiceOrders = await ServiceOrdersRequest.ListServiceOrderBySearchAsync(SearchText, Status);
+            // Only the search for the text still typed sets the list; an earlier one finishing
+            // later is dropped.
+            var searchText = SearchText;
+            var lstReturn = await ServiceOrdersRequest.ListServiceOrderBySearchAsync(searchText, Status);
+            if (searchText == SearchText)
+            {
+                ServiceOrders = lstReturn;
+            }
         }
         public async Task ServiceOrderActionButton()
         {
