@@ -49,16 +49,12 @@ namespace JalveNix.Tecnicos.Repository
             return App.MainDatabase.GetLocalPartOrderList();
         }
 
-        /// <summary>
-        /// async void: the update may still be running when this returns, and its exceptions cannot
-        /// be caught by the caller.
-        /// </summary>
-        public async static void UpdatePartOrderAsync(PartOrder partOrder)
+        public async static Task UpdatePartOrderAsync(PartOrder partOrder)
         {
             await App.MainDatabase.UpdateLocalPartOrderAsync(partOrder);
         }
 
-        public async static void DeletePartOrderAsync(PartOrder partOrder)
+        public async static Task DeletePartOrderAsync(PartOrder partOrder)
         {
             await App.MainDatabase.DeleteLocalPartOrderAsync(partOrder);
         }
