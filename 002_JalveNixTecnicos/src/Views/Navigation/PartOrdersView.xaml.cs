@@ -28,7 +28,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
             NavigationPage.SetHasNavigationBar(this, false);
         }
 
-        void PartOrderSelected(object sender, ItemTappedEventArgs e)
+        async void PartOrderSelected(object sender, ItemTappedEventArgs e)
         {
             // retrieve from the list the selected part order
             var item = ((ListView)sender).SelectedItem;
@@ -43,7 +43,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
             var viewModel = (PartOrdersViewModel)BindingContext;
 
             // get the complete item detail
-            selectedPartOrder = Task.Run(async () => await PartOrdersRequest.GetPartOrderItemAsync(selectedPartOrder.Id)).Result;
+            selectedPartOrder = await PartOrdersRequest.GetPartOrderItemAsync(selectedPartOrder.Id);
 
             // The detail page binds to this same view model instance, so SelectedOrder must hold
             // the fully loaded order before navigating.
