@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Renderers;
 using JalveNix.Tecnicos.Services;
+using JalveNix.Tecnicos.Services.API;
 using JalveNix.Tecnicos.Services.Job;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
@@ -51,6 +54,8 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Contains("Retirar em CD Alfa Norte - Av. Marginal, 40 - Guarulhos/SP", vm.PartOrders.Select(p => p.FormatedAddress));
             Assert.Equal(2, vm.PartOrders.Count);
             Assert.Contains(phone.Server.Store.Requests, r => r.Path.EndsWith("/Listparts") && r.Query.Contains("danfePV=000123456%7CPV-3301"));
+            // The pick-ups' parts are stored once, however often the list is pulled.
+            Assert.Equal(new[] { 7101, 7102, 7103 }, (await App.MainDatabase.ConnectionAsync.Table<RatPointOSPart>().ToListAsync()).Where(p => p.TypeDataId == 1).Select(p => p.PointPartOSId).OrderBy(x => x));
 
             // The side menu's "Ordens de serviço" and "Guias" icons.
             var icons = Screen.All(Screen.All(list).OfType<SideMenuTemplate>().Single()).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().ToList();
@@ -225,6 +230,101 @@ namespace JalveNix.Tecnicos.Tests
             await phone.Tap(vm.PartOrderActionButtonCommand);
             await phone.Until(() => phone.Server.Store.PartOrders.Single(p => p.ID == 8001).AttachmentCount == 1);
             Assert.Equal(2, await App.MainDatabase.ConnectionAsync.Table<PartOrder>().CountAsync());
+        }
+
+        [Fact]
+        public async Task EachPickUpKeepsItsOwnPhotosAndOneWhosePhotoIsGoneIsNotSent()
+        {
+            var phone = await Phone.SignedIn();
+            var (list, _) = await OpenPartOrder(phone, "000123470");
+            var vm = list.ViewModel;
+            async Task Open(string danfe)
+            {
+                await phone.Tap(vm.NavigateBackCommand);
+                await phone.WaitFor<PartOrdersView>();
+                await Screen.TapRow(phone, list, list.ViewModel.PartOrders.ToList().FindIndex(p => p.DanfeNumber == danfe));
+                await phone.WaitFor<DetailsPartOrdersView>();
+            }
+            await phone.Tap(vm.AcceptPartOrderCommand);
+            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
+
+            // A photo on the other pick-up, then the first photo of this one: only its own shows.
+            await Open("000123456");
+            await phone.Tap(vm.AcceptPartOrderCommand);
+            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
+            phone.WillAnswer("OK");
+            await phone.Tap(vm.TakeNewPictureCommand);
+            await phone.Until(() => vm.AttachedFiles.Count == 1);
+            await Open("000123470");
+            phone.WillAnswer("OK");
+            await phone.Tap(vm.TakeNewPictureCommand);
+            await phone.Until(() => vm.AttachedFiles.Count > 0);
+            Assert.StartsWith(Path.Combine(Pictures, "AppTecnicos", "OS-000482_"), vm.AttachedFiles.Single().FilePath);
+            await phone.WaitForJobs(500);
+
+            // The photo is deleted from the phone before the pick-up is sent: the send is an error
+            // and its button comes back.
+            File.Delete(vm.AttachedFiles.Single().FilePath);
+            phone.WillAnswer("Sim");
+            await phone.Tap(vm.PartOrderActionButtonCommand);
+            await phone.Until(() => vm.ButtonLock);
+            await phone.Tap(vm.PartOrderActionButtonCommand);
+            await phone.Until(() => vm.ButtonLock);
+            Assert.Equal((Endpoints.ERROR_MESSAGE_DEFAULT, 50), (vm.TextLoadingSync, vm.PartOrderActionButtonRowHeight));
+        }
+
+        [Fact]
+        public async Task APickUpWhoseAttachmentsDoNotReachTheServerIsNotSent()
+        {
+            var phone = await Phone.SignedIn();
+            var photo = Path.Combine(Pictures, "AppTecnicos", "OS-000481_01_01_2025_10_00_00.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(photo));
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+
+            // A server that takes the pick-up, answers the attachment check with no body at first,
+            // and refuses the upload.
+            var answers = new Dictionary<string, string>
+            {
+                ["CheckPartDanfeSend"] = "{\"Finish\":false}",
+                ["SavePartDanfe"] = "{\"Error\":false}",
+                ["CheckAttachmentsDanfe"] = "",
+                ["SaveAttachmentPartDanfe"] = "{\"Error\":true,\"Message\":\"Arquivo não recebido.\"}",
+                ["SendEmailPartDanfe"] = "{\"Error\":false,\"Message\":\"Dados sincronizados\"}",
+            };
+            var asked = new List<string>();
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
+            port.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch { return; }
+                    var name = ctx.Request.Url.AbsolutePath.Split('/').Last();
+                    lock (asked) asked.Add(name);
+                    var bytes = Encoding.UTF8.GetBytes(answers.TryGetValue(name, out var answer) ? answer : "{}");
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+            });
+            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
+            try
+            {
+                var order = new PartOrder { DanfeNumber = "000123456", PV = "PV-3301", MediaFilePath = photo };
+                Assert.True((await new PartOrdersService().UpdateAttendant(order)).Error);
+                answers["CheckAttachmentsDanfe"] = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { photo });
+                Assert.True((await new PartOrdersService().UpdateAttendant(order)).Error);
+                Assert.DoesNotContain("SendEmailPartDanfe", asked);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
+            }
         }
 
         [Fact]

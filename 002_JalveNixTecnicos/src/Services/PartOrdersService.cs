@@ -107,22 +107,27 @@ namespace JalveNix.Tecnicos.Services
                         rtn = new ResultReturn();
 
                         // The server returns the subset of file names it still needs. If that
-                        // check fails, the list is empty and no file is uploaded.
+                        // check fails, the list is null, no file is uploaded and the send fails.
                         var listAttachment = await CheckFilesUploadRat(partOrder.DanfeNumber, partOrder.PV, arrayItem, rest);
 
-                        // At most three uploads run at once. Results of UploadRat are not
-                        // inspected, so a failed upload does not stop the e-mail step.
-                        await listAttachment.ParallelForEachAsync(async (file) =>
-                        {
-                            var fileData = await ImageHelper.LoadImage(file);
+                        // At most three uploads run at once. A failed upload leaves its result (or
+                        // null) in rtn, so the e-mail step is skipped.
+                        if (listAttachment == null)
+                            rtn = null;
+                        else
+                            await listAttachment.ParallelForEachAsync(async (file) =>
+                            {
+                                var fileData = await ImageHelper.LoadImage(file);
 
-                            await UploadRat(partOrder.DanfeNumber, partOrder.PV, fileData, file, rest);
-                        },
-                        maxDegreeOfParallelism: 3, cancellationToken: _cts.Token);
+                                var upload = await UploadRat(partOrder.DanfeNumber, partOrder.PV, fileData, file, rest);
+                                if (upload == null || upload.Error)
+                                    rtn = upload;
+                            },
+                            maxDegreeOfParallelism: 3, cancellationToken: _cts.Token);
 
 
-                        // rtn was just assigned a fresh ResultReturn, so this branch is entered
-                        // whenever the order post succeeded.
+                        // rtn is still the fresh ResultReturn unless the attachment check or an
+                        // upload failed.
                         if (rtn != null && !rtn.Error)
                         {
                             rtn = await SendEmailAttendant(partOrder.DanfeNumber, partOrder.PV, rest);
@@ -134,9 +139,7 @@ namespace JalveNix.Tecnicos.Services
                                 partOrder.StatusApi = rtn.Message;
 
                                 NotificationService.CancelLocal(partOrder.IDPart);
-                                // Not awaited, so the database write may still be running when
-                                // this method returns.
-                                PartOrdersRequest.UpdatePartOrderAsync(partOrder);
+                                await PartOrdersRequest.UpdatePartOrderAsync(partOrder);
                             }
                         }
                     }
@@ -144,6 +147,7 @@ namespace JalveNix.Tecnicos.Services
                 catch (Exception e)
                 {
                     // Any exception leaves rtn null, which becomes the default error result below.
+                    rtn = null;
                     await serviceOrderSvc.BackgroundExecuteAPI(_cts.Token, $"[erro part] enviar os dados: {e.StackTrace} | {e.Message}");
                 }
             }
@@ -153,7 +157,7 @@ namespace JalveNix.Tecnicos.Services
                 partOrder.StatusApi = resultDelivered.Status;
 
                 NotificationService.CancelLocal(partOrder.IDPart);
-                PartOrdersRequest.UpdatePartOrderAsync(partOrder);
+                await PartOrdersRequest.UpdatePartOrderAsync(partOrder);
                 rtn = new ResultReturn(resultDelivered.Status, false);
             }
 
@@ -181,7 +185,7 @@ namespace JalveNix.Tecnicos.Services
 
                 rtn.AddRange(result);
             }
-            catch (Exception) { }
+            catch (Exception) { rtn = null; }
 
             return rtn;
         }
@@ -261,7 +265,7 @@ namespace JalveNix.Tecnicos.Services
                                     p.DateAttendantApi = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
                                 }
 
-                                PartOrdersRequest.UpdatePartOrderAsync(p);
+                                await PartOrdersRequest.UpdatePartOrderAsync(p);
                             }
                         }
                     }, token);
@@ -391,9 +395,12 @@ namespace JalveNix.Tecnicos.Services
 
                     }
 
-                    // Part rows are inserted on every call, with no check for duplicates.
+                    // Stored rows of the same point parts are deleted first, so a repeated sync or
+                    // refresh adds none twice.
                     if (listPointParts != null && listPointParts.Count > 0)
                     {
+                        var pointIds = listPointParts.Select(x => x.PointPartOSId).ToList();
+                        await App.MainDatabase.ConnectionAsync.Table<RatPointOSPart>().DeleteAsync(x => x.TypeDataId == (int)ERatTypeData.Peças && pointIds.Contains(x.PointPartOSId));
                         await App.MainDatabase.ConnectionAsync.InsertAllAsync(listPointParts, true);
                     }
                 }

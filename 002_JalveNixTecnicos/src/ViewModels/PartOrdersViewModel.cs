@@ -310,9 +310,10 @@ namespace JalveNix.Tecnicos.ViewModels
             {
                 _selectedOrder = value;
                 OnPropertyChanged(nameof(SelectedOrder));
-                // Every assignment, including re-assigning the same order, resets the
-                // justification and row heights and rebuilds AttachedFiles from the order's stored
-                // paths.
+                // Every assignment, including re-assigning the same order, drops the photos taken
+                // before, resets the justification and row heights and rebuilds AttachedFiles from
+                // the order's stored paths.
+                MediaFiles = new ObservableCollection<MediaFile>();
                 AdjustLayout();
             }
         }
