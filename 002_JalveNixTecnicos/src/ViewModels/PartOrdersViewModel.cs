@@ -543,8 +543,8 @@ namespace JalveNix.Tecnicos.ViewModels
             {
                 _searchText = value;
                 OnPropertyChanged(nameof(SearchText));
-                // Every keystroke triggers a new search with the current Status filter; the result
-                // of whichever query finishes last replaces PartOrders.
+                // Every keystroke triggers a new search with the current Status filter; only the
+                // result for the text still in the box replaces PartOrders.
                 SearchOS();
             }
         }
@@ -608,9 +608,9 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             ShowRegisterVisitRowHeight = false;
             ShowRegisterVisitSavedInfoRowHeight = false;
-            // Loading runs on a thread-pool task and is not awaited, so PartOrders is null until
-            // the first query finishes, and exceptions from InitAsync are not observed here.
-            Task.Run(async () =>
+            // Loading runs on the main thread, where the bound properties are set, and is not
+            // awaited, so PartOrders is null until the first query finishes.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await InitAsync(isReload);
             });
@@ -623,14 +623,18 @@ namespace JalveNix.Tecnicos.ViewModels
 
         public async Task RefreshAction()
         {
-            // Loading stays true if any of the awaited calls throws, because there is no finally
-            // block.
             Loading = true;
-            PartOrdersService partOrderSvc = new PartOrdersService();
-            await partOrderSvc.ManagerServiceInfoApi("", "");
-            await partOrderSvc.UpdateInfoPartOrders();
-            PartOrders = await PartOrdersRequest.ListPartOrderSearchListAsync(SearchText, Status);
-            Loading = false;
+            try
+            {
+                PartOrdersService partOrderSvc = new PartOrdersService();
+                await partOrderSvc.ManagerServiceInfoApi("", "");
+                await partOrderSvc.UpdateInfoPartOrders();
+                PartOrders = await PartOrdersRequest.ListPartOrderSearchListAsync(SearchText, Status);
+            }
+            finally
+            {
+                Loading = false;
+            }
         }
 
         public async void NavigateWithMaps()
@@ -663,7 +667,7 @@ namespace JalveNix.Tecnicos.ViewModels
                 ShowSavedAccepted = false;
                 AttachedFiles = new ObservableCollection<AttachmentFiles>();
                 MediaFiles = new ObservableCollection<MediaFile>();
-                PartOrdersRequest.UpdatePartOrderAsync(SelectedOrder);
+                await PartOrdersRequest.UpdatePartOrderAsync(SelectedOrder);
 
                 // The sync job is run right away so the acceptance reaches the server without
                 // waiting for the next scheduled run.
@@ -692,10 +696,10 @@ namespace JalveNix.Tecnicos.ViewModels
             if (answer)
             {
                 AttachedFiles.Remove(item);
-                // MediaFiles is replaced before it is filtered, so the loop runs over the new
-                // empty collection and adds nothing; after removal MediaFiles is always empty.
+                // The other captured files are kept; only the removed one leaves MediaFiles.
+                var mediaFiles = MediaFiles.Where(x => x.Path != item.FilePath).ToList();
                 MediaFiles = new ObservableCollection<MediaFile>();
-                foreach (var mediaFile in MediaFiles.Where(x => x.Path != item.FilePath).ToList())
+                foreach (var mediaFile in mediaFiles)
                 {
                     MediaFiles.Add(mediaFile);
                 }
@@ -727,7 +731,7 @@ namespace JalveNix.Tecnicos.ViewModels
                 // Dates are kept as text in "dd/MM/yyyy HH:mm" using the current culture's
                 // calendar, so parsing elsewhere must use the same format.
                 SelectedOrder.DateAttendantApp = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
-                PartOrdersRequest.UpdatePartOrderAsync(SelectedOrder);
+                await PartOrdersRequest.UpdatePartOrderAsync(SelectedOrder);
 
                 PartOrders = await PartOrdersRequest.GetPartOrderListAsync();
 
@@ -844,10 +848,15 @@ namespace JalveNix.Tecnicos.ViewModels
             {
 
                 Loading = true;
-                await partOrdersService.ManagerServiceInfoApi("", "");
-                PartOrders = await PartOrdersRequest.ListPartOrderSearchListAsync(SearchText, Status);
-
-                Loading = false;
+                try
+                {
+                    await partOrdersService.ManagerServiceInfoApi("", "");
+                    PartOrders = await PartOrdersRequest.ListPartOrderSearchListAsync(SearchText, Status);
+                }
+                finally
+                {
+                    Loading = false;
+                }
             }
             else
             {
@@ -856,7 +865,10 @@ namespace JalveNix.Tecnicos.ViewModels
         }
         public async void SearchOS()
         {
-            PartOrders = await PartOrdersRequest.ListPartOrderSearchListAsync(SearchText, Status);
+            var searchText = SearchText;
+            var partOrders = await PartOrdersRequest.ListPartOrderSearchListAsync(searchText, Status);
+            if (searchText == SearchText)
+                PartOrders = partOrders;
         }
 
         public async Task PartOrderActionButton()
@@ -888,7 +900,7 @@ namespace JalveNix.Tecnicos.ViewModels
                         // Re-assigning the same instance runs the setter again, which notifies the
                         // view and calls AdjustLayout for the new status code.
                         SelectedOrder = SelectedOrder;
-                        PartOrdersRequest.UpdatePartOrderAsync(SelectedOrder);
+                        await PartOrdersRequest.UpdatePartOrderAsync(SelectedOrder);
 
                         await partOrdersSvc.BackgroundUpdateAttendantAsync(SelectedOrder, true);
 
@@ -982,9 +994,10 @@ namespace JalveNix.Tecnicos.ViewModels
             catch (Exception ex)
             {
                await LogService.InsertLogAsync($"{ex.Message} \r {ex.StackTrace}");
+               return;
             }
-            // This alert sits outside the try, so it also appears when permissions are refused, no
-            // camera exists, the capture is cancelled or an exception is logged.
+            // The early returns and the catch leave before this alert, so it shows only once a
+            // photo is attached.
             await App.NavigationService.NavigationStack[0].DisplayAlert("Pronto!", "Foto anexada com sucesso!", "OK");
         }
 
