@@ -492,10 +492,10 @@ namespace JalveNix.Tecnicos.Services
                 foreach (var item in listParts)
                 {
                     // Only parts whose order this run removed; a part order whose order has not
-                    // been downloaded yet stays. The delete is not awaited.
+                    // been downloaded yet stays.
                     if (listOS.ToList().Exists(x => x.ScheduleId == item.ScheduleId) && !listOSKept.Any(x => x.ScheduleId == item.ScheduleId))
                     {
-                        PartOrdersRequest.DeletePartOrderAsync(item);
+                        await PartOrdersRequest.DeletePartOrderAsync(item);
                     }
                 }
             }
@@ -639,7 +639,7 @@ namespace JalveNix.Tecnicos.Services
                                         if (!partOrder.Accepted)
                                         {
                                             await ServiceOrdersRequest.DeleteServiceOrderAsync(serviceOrder);
-                                            PartOrdersRequest.DeletePartOrderAsync(partOrder);
+                                            await PartOrdersRequest.DeletePartOrderAsync(partOrder);
                                         }
                                     }
                                 }

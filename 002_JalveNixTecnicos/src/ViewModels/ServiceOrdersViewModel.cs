@@ -996,7 +996,7 @@ namespace JalveNix.Tecnicos.ViewModels
                         sPart.Justification = Justification;
                         sPart.DateAttendantApp = $"{DateTime.Now.ToString("dd/MM/yyyy HH:mm")}";
 
-                        await App.MainDatabase.UpdateLocalPartOrderAsync(sPart);
+                        await PartOrdersRequest.UpdatePartOrderAsync(sPart);
                     }
 
                     // The background scheduling update runs before UpdateScheduling with code 0
