@@ -160,7 +160,8 @@ namespace JalveNix.Tecnicos.Services
                             (isOk, rtnBackground) = await LoadParts(user, dataInfo.Version, totalPages, rest);
                         }
 
-                        runIsOK = true;
+                        // A failed catalog step records no version, so the next sync loads it again.
+                        runIsOK = isOk;
                     }
                 }
                 // isOk here is either the result of the version request or of the last catalog
@@ -177,13 +178,12 @@ namespace JalveNix.Tecnicos.Services
                         {
                             (isOk, rtnBackground) = await LoadSetup(user, dataInfo.VersionSetup, configVersion, totalPages, rest);
                         }
-                        // As in the catalog block, this flag is set even when the setup load
-                        // failed, so VersionSetup is recorded anyway.
-                        runIsOK = true;
+                        // As in the catalog block, a failed setup load records no version.
+                        runIsOK = isOk;
                     }
                 }
                 // Both Version and VersionSetup are written from dataInfo even when only one of
-                // the two blocks ran.
+                // the two blocks ran; the other one's version did not change.
                 if (runIsOK && configVersion == null)
                 {
                     await App.MainDatabase.ConnectionAsync.InsertAsync(new ConfigVersion
