@@ -128,9 +128,9 @@ namespace JalveNix.Tecnicos.ViewModels
                 _multiSelectCheck = value;
                 OnPropertyChanged(nameof(MultiSelectCheck));
 
-                // The setter blocks until every visible part is updated and stored, so
-                // TextSelectedItens and ListParts are already current when the binding returns.
-                Task.Run(async () => await UpdateCheckbox(value)).Wait();
+                // The update of every visible part runs from the main thread, so the bound
+                // TextSelectedItens and ListParts change there; the setter does not wait for it.
+                Device.BeginInvokeOnMainThread(async () => await UpdateCheckbox(value));
             }
         }
         #endregion
@@ -141,9 +141,8 @@ namespace JalveNix.Tecnicos.ViewModels
             await RatRequest.ClearPartsSelectedAsync();
             await SetMessageItens();
 
-            // Reading .Value throws when the order has no equipment model, so this action assumes
-            // EquipmentModelId is set.
-            ListParts = await RatRequest.ListPartsSetupByFilterAsync(SearchKeyword, SelectedOrder.EquipmentModelId.Value);
+            // An order with no equipment model reloads the list without the model restriction.
+            ListParts = await RatRequest.ListPartsSetupByFilterAsync(SearchKeyword, SelectedOrder.EquipmentModelId);
         }
 
         public async Task NavigateToRat()
@@ -327,12 +326,17 @@ namespace JalveNix.Tecnicos.ViewModels
         #region Methods
 
         /// <summary>
-        /// async void: callers can't await it, and a search that ends later can overwrite the
-        /// result of a newer one.
+        /// async void: callers can't await it; a search that ends after the keyword changed again
+        /// leaves the list to the newer one.
         /// </summary>
         public async void SearchParts()
         {
-            ListParts = await RatRequest.ListPartsSetupByFilterAsync(SearchKeyword);
+            var keyword = SearchKeyword;
+            var listParts = await RatRequest.ListPartsSetupByFilterAsync(keyword);
+            if (keyword == SearchKeyword)
+            {
+                ListParts = listParts;
+            }
         }
 
         public async Task UpdateCheckbox(bool isChecked)
