@@ -684,7 +684,8 @@ namespace JalveNix.Tecnicos.ViewModels
 
         /// <summary>
         /// Writes back the date-only and time-of-day parts separately. ValidateFormTime later
-        /// merges them into full timestamps.
+        /// merges them into full timestamps. A departure with neither date nor time stays unset,
+        /// so ValidateFormTime can stamp it with the current moment.
         /// </summary>
         public void AutoSaveFormDateTime()
         {
@@ -696,8 +697,11 @@ namespace JalveNix.Tecnicos.ViewModels
                 SelectedOrder.StartTimeSpan = HourStart;
                 SelectedOrder.FinishTime = DateFinish;
                 SelectedOrder.FinishTimeSpan = HourFinish;
-                SelectedOrder.DepartureTime = DateDeparture;
-                SelectedOrder.DepartureTimeSpan = HourDeparture;
+                if (SelectedOrder.DepartureTime != null || SelectedOrder.DepartureTimeSpan != null)
+                {
+                    SelectedOrder.DepartureTime = DateDeparture;
+                    SelectedOrder.DepartureTimeSpan = HourDeparture;
+                }
 
                 Task.Run(async () => await ServiceOrdersRequest.UpdateServiceOrderAsync(SelectedOrder)).Wait();
             }
