@@ -109,6 +109,23 @@ namespace JalveNix.Tecnicos.Tests
                 phone.Server.Store.Requests.Where(r => r.Path.EndsWith("/ListPartsForRat") || r.Path.EndsWith("/ListSetupEquipmentPart"))
                     .Select(r => r.Path.Substring(r.Path.LastIndexOf('/')) + "?" + r.Query.Split('&').Last()));
 
+            // A new version whose catalogue, then whose setup, the server fails to send is not
+            // recorded, so the next sync asks for it again.
+            var lastVersion = "{\"Version\":\"13\",\"VersionSetup\":\"8\"}";
+            ConfigVersion afterCatalogue, afterSetup;
+            using (var failing = Failing(() => lastVersion, out var url))
+            {
+                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
+                await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncRat));
+                afterCatalogue = (await db.Table<ConfigVersion>().ToListAsync()).Single();
+                lastVersion = "{\"Version\":\"12\",\"VersionSetup\":\"8\"}";
+                await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncRat));
+                afterSetup = (await db.Table<ConfigVersion>().ToListAsync()).Single();
+                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
+            }
+            Assert.Equal(("12", "7"), (afterCatalogue.Version, afterCatalogue.VersionSetup));
+            Assert.Equal(("12", "7"), (afterSetup.Version, afterSetup.VersionSetup));
+
             // A new parts version: the parts are updated in place, the setup is not asked again.
             catalogue.Version = "13";
             catalogue.Parts.Single(p => p.Id == 101).Description = "Escova de limpeza 13 pol, cerdas duras";
@@ -182,8 +199,12 @@ namespace JalveNix.Tecnicos.Tests
 
             await Check(phone, ListOf(page, list.ListParts), 1);
             Assert.Equal("Itens selecionados: 1", list.TextSelectedItens);
+            // "Select all" changes the bound list and text on the main thread.
+            var offMain = false;
+            list.PropertyChanged += (s, e) => offMain |= e.PropertyName is nameof(list.ListParts) or nameof(list.TextSelectedItens) && Device.IsInvokeRequired;
             await phone.Tap(() => { list.MultiSelectCheck = true; return Task.CompletedTask; });
             Assert.Equal("Itens selecionados: 2", list.TextSelectedItens);
+            Assert.False(offMain);
             await phone.Tap(() => list.ActionClear());
             Assert.Equal("Itens selecionados: 0", list.TextSelectedItens);
             await phone.Tap(() => { list.MultiSelectCheck = true; return Task.CompletedTask; });
@@ -196,6 +217,16 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Empty(parts.ViewModel.RequestedParts);
             Assert.Equal(new[] { "PC-0104 Requisição", "PC-0105 Requisição" }, parts.ViewModel.BudgetParts.Select(p => p.PCodeTotvs + " " + p.ClassificationFormat));
             Assert.Empty(await RatRequest.ListPartsIsSelectedAsync());
+        }
+
+        [Fact]
+        public async Task ClearOnAnOrderWithNoEquipmentModelReloadsTheWholeCatalogue()
+        {
+            var (phone, parts) = await Started(5002, o => o.Equipment.EquipmentModelID = null);
+            await phone.Tap(parts.ViewModel.NavigateListPartCommand, "1");
+            var list = (await phone.WaitFor<RatListParts>()).ViewModel;
+            await phone.Tap(() => list.ActionClear());
+            Assert.Equal(new[] { "PC-0101", "PC-0102", "PC-0103", "PC-0104", "PC-0105" }, list.ListParts.Select(p => p.CodeTotvs));
         }
 
         [Fact]
@@ -706,10 +737,11 @@ namespace JalveNix.Tecnicos.Tests
         /// state through the app's own services (catalogue synced, orders loaded, the order saved
         /// as started, its points set), relaunched and opened from the order list as the app does.
         /// </summary>
-        internal static async Task<(Phone, PartsView)> Started(int schedulingId)
+        internal static async Task<(Phone, PartsView)> Started(int schedulingId, Action<Server.ServiceOrderData> onServer = null)
         {
             var phone = await Phone.SignedIn();
             Due(phone, schedulingId);
+            onServer?.Invoke(phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId));
             await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncRat));
             await new ServiceOrdersService().ManagerServiceInfoApi();
             var order = await ServiceOrdersRequest.GetServiceOrderBySchedulingIDAsync(schedulingId);
@@ -803,6 +835,35 @@ namespace JalveNix.Tecnicos.Tests
         static void Due(Phone phone, int schedulingId)
         {
             phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId).ScheduledFor = DateTime.Now;
+        }
+
+        /// <summary>
+        /// A server on a free loopback port that answers the version request with lastVersion and
+        /// every other request with an error (500).
+        /// </summary>
+        static System.Net.HttpListener Failing(Func<string> lastVersion, out string url)
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    System.Net.HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch { return; }
+                    var version = ctx.Request.Url.AbsolutePath.EndsWith("/GetLastVersionRat");
+                    var bytes = System.Text.Encoding.UTF8.GetBytes(version ? lastVersion() : "erro");
+                    ctx.Response.StatusCode = version ? 200 : 500;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+            });
+            return listener;
         }
 
         static void TapRow(Phone phone, ListView list, int index)
