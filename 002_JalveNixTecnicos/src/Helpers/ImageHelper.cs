@@ -22,9 +22,13 @@ namespace JalveNix.Tecnicos.Helpers
                 var streamLength = (int)stream.Length;
                 var bytes = new byte[streamLength];
 
-                // A single Read call; the returned count is not checked, so the array is filled
-                // only as far as this one read reaches.
-                stream.Read(bytes, 0, streamLength);
+                // Reads until the array is full or the stream ends, as one Read may return fewer
+                // bytes than asked.
+                int read = 0, count;
+                while (read < streamLength && (count = stream.Read(bytes, read, streamLength - read)) > 0)
+                {
+                    read += count;
+                }
                 return bytes;
             }
         }
