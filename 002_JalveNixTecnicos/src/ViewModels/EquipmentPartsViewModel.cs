@@ -81,8 +81,8 @@ namespace JalveNix.Tecnicos.ViewModels
             {
                 _searchText = value;
                 OnPropertyChanged(nameof(SearchText));
-                // Each keystroke starts a new search without waiting for the previous one, so an
-                // earlier search finishing late can overwrite newer results.
+                // Each keystroke starts a new search without waiting for the previous one; a
+                // search that finishes after the text changed again is not shown.
                 SearchEquipmentParts();
             }
         }
@@ -98,7 +98,13 @@ namespace JalveNix.Tecnicos.ViewModels
         /// </summary>
         public async void SearchEquipmentParts()
         {
-            EquipmentParts = await GuidesRequest.ListEquipmentsPartsByKeywordAndEquipment(SearchText, SelectedOrder.EquipmentName);
+            var searchText = SearchText;
+            var equipmentParts = await GuidesRequest.ListEquipmentsPartsByKeywordAndEquipment(searchText, SelectedOrder.EquipmentName);
+            if (searchText != SearchText)
+            {
+                return;
+            }
+            EquipmentParts = equipmentParts;
             // Rebuilt from the new EquipmentParts so the displayed list follows the search result.
             ListEquipmentParts = GuidesRequest.FormatListEquipmentParts(EquipmentParts.ToList());
         }
