@@ -97,9 +97,13 @@ namespace JalveNix.Tecnicos.ViewModels {
         }
 
         public async void SearchParts() {
-            // Only the keyword filter is passed; the second filter is always null here.
-            var listDataParts = await RatRequest.ListPartsSetupByFilterAsync(SearchKeyword, null);
-            ListDataParts = listDataParts;
+            // Only the keyword filter is passed; the second filter is always null here. A search
+            // that ends after the keyword changed again leaves the list to the newer one.
+            var keyword = SearchKeyword;
+            var listDataParts = await RatRequest.ListPartsSetupByFilterAsync(keyword, null);
+            if (keyword == SearchKeyword) {
+                ListDataParts = listDataParts;
+            }
         }
 
         private void LoadInfo() {
