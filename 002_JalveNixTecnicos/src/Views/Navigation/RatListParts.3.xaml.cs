@@ -28,9 +28,9 @@ namespace JalveNix.Tecnicos.Views.Navigation
 			};
 			Grid.SetColumn(checkBox, 0);
 			Grid.SetRow(checkBox, 1);
-			// Spanning both columns centres the 16-unit box across the 40-unit column and the
-			// label column, not just within the first.
-			Grid.SetColumnSpan(checkBox, 2);
+			// The box keeps to the 40-unit first column, as the select-all box above the list
+			// does, and leaves the label column to the label.
+			Grid.SetColumnSpan(checkBox, 1);
 			checkBox.SetBinding(AutomationIdProperty, "PartId");
 			checkBox.SetBinding(CheckBox.IsCheckedProperty, "Selected");
 			checkBox.CheckedChanged += CheckBox_CheckedChanged;
