@@ -910,8 +910,13 @@ namespace JalveNix.Tecnicos.ViewModels
             SelectedOrder.FinishTime = DateFinish;
             SelectedOrder.FinishTimeSpan = HourFinish;
 
-            SelectedOrder.DepartureTime = DateDeparture;
-            SelectedOrder.DepartureTimeSpan = HourDeparture;
+            // A departure with neither date nor time stays unset, so ValidateFormTime can stamp it
+            // with the current moment.
+            if (SelectedOrder.DepartureTime != null || SelectedOrder.DepartureTimeSpan != null)
+            {
+                SelectedOrder.DepartureTime = DateDeparture;
+                SelectedOrder.DepartureTimeSpan = HourDeparture;
+            }
 
             Task.Run(async () => { await ServiceOrdersRequest.UpdateServiceOrderAsync(SelectedOrder); }).Wait();
         }
