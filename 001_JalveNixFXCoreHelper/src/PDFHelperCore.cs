@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig;
 
@@ -24,8 +25,8 @@ namespace JalveNix.FXCore.Helper
             {
                 using (PdfDocument document = PdfDocument.Open(f))
                 {
-                    // Only page 1 is read; words from later pages are never returned.
-                    foreach (Word pageWord in document.GetPage(1).GetWords())
+                    // Every page is read, in page order.
+                    foreach (Word pageWord in document.GetPages().SelectMany(page => page.GetWords()))
                     {
                         // Words are kept in the order PdfPig yields them, with no spacing or line
                         // breaks between them.

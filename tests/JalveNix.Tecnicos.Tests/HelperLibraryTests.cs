@@ -143,7 +143,8 @@ namespace JalveNix.Tecnicos.Tests
 
             PDFHelperCore.SavePDFBase64(Convert.ToBase64String(builder.Build()), "manual.pdf", folder);
 
-            Assert.Equal(new[] { "Manual", "do", "equipamento" }, PDFHelperCore.ExtractTextFromPDF(folder + "manual.pdf"));
+            Assert.Equal(new[] { "Manual", "do", "equipamento", "Limpeza", "semanal" }, PDFHelperCore.ExtractTextFromPDF(folder + "manual.pdf"));
         }
     }
 }
+            builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4).AddText("Limpeza semanal", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
