@@ -21,6 +21,10 @@ namespace JalveNix.FXCore.Helper
         private const int SLEEP_DURATION_PROVIDER_FACTOR = 1;
         private const string ACCEPT = "application/json";
         private const string CONTENT_TYPE = "application/json";
+        /// <summary>
+        /// One client for every request but Upload, so connections are reused and not left open.
+        /// </summary>
+        private static readonly HttpClient Client = new HttpClient();
 
         public RestHelperCore(string endpointBase)
         {
@@ -94,6 +98,7 @@ namespace JalveNix.FXCore.Helper
                     // This upload is not wrapped in the retry policy and sends no bearer token.
                     using (var response = await client.PostAsync(serviceUrl, content))
                     {
+                        response.EnsureSuccessStatusCode();
                         return await GetResponse<T>(response);
                     }
                 }
@@ -103,14 +108,18 @@ namespace JalveNix.FXCore.Helper
         public async Task<T> Send<T>(HttpMethod method, string endpoint, HttpContent content)
         {
             var policy = GetPolicy(endpoint);
+            // The body is read once, so that each try sends its own copy of it with the same headers.
+            var body = content == null ? null : await content.ReadAsByteArrayAsync().ConfigureAwait(false);
             return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (content != null)
                 {
-                    // The same HttpContent instance would be reused by any retry, even though a
-                    // sent request already owns it.
-                    message.Content = content;
+                    message.Content = new ByteArrayContent(body);
+                    foreach (var header in content.Headers)
+                    {
+                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
                 }
                 return await Execute<T>(message);
             });
@@ -133,12 +142,17 @@ namespace JalveNix.FXCore.Helper
         public async Task<byte[]> SendFile(HttpMethod method, string endpoint, HttpContent content)
         {
             var policy = GetPolicy(endpoint);
+            var body = content == null ? null : await content.ReadAsByteArrayAsync().ConfigureAwait(false);
             return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (content != null)
                 {
-                    message.Content = content;
+                    message.Content = new ByteArrayContent(body);
+                    foreach (var header in content.Headers)
+                    {
+                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
                 }
                 return await ExecuteFile(message);
             });
@@ -165,15 +179,22 @@ namespace JalveNix.FXCore.Helper
 
         private async Task<T> Execute<T>(HttpRequestMessage message)
         {
-            // The status code is never checked, so an error response body is still deserialized as
-            // T.
-            return await GetResponse<T>(await ExecuteResponse(message)).ConfigureAwait(false);
+            // An error status throws instead of its body being deserialized as T.
+            using (var response = await ExecuteResponse(message).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return await GetResponse<T>(response).ConfigureAwait(false);
+            }
         }
 
         private async Task<byte[]> ExecuteFile(HttpRequestMessage message)
         {
-            // Error responses come back as their raw body bytes as well.
-            return await (await ExecuteResponse(message)).Content.ReadAsByteArrayAsync();
+            // An error status throws instead of its body being returned as the file.
+            using (var response = await ExecuteResponse(message).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.Content.ReadAsByteArrayAsync();
+            }
         }
 
         private async Task<HttpResponseMessage> ExecuteResponse(HttpRequestMessage message)
@@ -185,18 +206,16 @@ namespace JalveNix.FXCore.Helper
             {
                 message.Headers.TryAddWithoutValidation("Authorization", "Bearer " + _token);
             }
-            var handle = new HttpClientHandler();
-            // A new client and handler are created for every call and never disposed.
-            var client = new HttpClient(handle);
-            return await client.SendAsync(message).ConfigureAwait(false);
+            return await Client.SendAsync(message).ConfigureAwait(false);
         }
 
         private AsyncPolicy GetPolicy(string endpoint)
         {
-            // Only HttpRequestException is retried; timeouts, cancellations and non-success status
-            // codes are not.
+            // Only an HttpRequestException of a failed send, which holds its cause as the inner
+            // exception, is retried; timeouts, cancellations and non-success status codes (the
+            // exception of EnsureSuccessStatusCode holds none) are not.
             return Policy
-                .Handle<HttpRequestException>()
+                .Handle<HttpRequestException>(ex => ex.InnerException != null)
                 .WaitAndRetryAsync(
                     POLICY_RETRY_COUNT,
                     retryAttempt => TimeSpan.FromSeconds(Math.Pow(SLEEP_DURATION_PROVIDER_FACTOR, retryAttempt)),

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -39,7 +40,8 @@ namespace JalveNix.Tecnicos.Tests
             return port;
         }
 
-        // A loopback server that echoes each request back as JSON: method, path and body.
+        // A loopback server that echoes each request back as JSON: method, path and body; with the
+        // query "status=N" it answers that status.
         static HttpListener Echo(int port, List<string> contentTypes = null)
         {
             var listener = new HttpListener();
@@ -55,6 +57,7 @@ namespace JalveNix.Tecnicos.Tests
                     contentTypes?.Add(ctx.Request.ContentType);
                     var json = new JObject { ["Method"] = ctx.Request.HttpMethod, ["Path"] = ctx.Request.Url.PathAndQuery, ["Body"] = body }.ToString();
                     var bytes = Encoding.UTF8.GetBytes(json);
+                    ctx.Response.StatusCode = int.Parse(ctx.Request.QueryString["status"] ?? "200");
                     ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     ctx.Response.Close();
                 }
@@ -88,6 +91,12 @@ namespace JalveNix.Tecnicos.Tests
 
             var file = await rest.GetFile("manuais/guia.pdf");
             Assert.Contains("/api/manuais/guia.pdf", Encoding.UTF8.GetString(file));
+
+            // An error status is a failure, not a reply or a file, and the POST is sent only once.
+            var sent = types.Count;
+            await Assert.ThrowsAsync<HttpRequestException>(() => rest.Post<Reply, Login>("Login?status=500", new Login { UserEmail = "a@b.c" }));
+            Assert.Equal(sent + 1, types.Count);
+            await Assert.ThrowsAsync<HttpRequestException>(() => rest.GetFile("manuais/falta.pdf?status=404"));
         }
 
         [Fact]
@@ -138,6 +147,7 @@ namespace JalveNix.Tecnicos.Tests
             var page = builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4);
             var font = builder.AddStandard14Font(Standard14Font.Helvetica);
             page.AddText("Manual do equipamento", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
+            builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4).AddText("Limpeza semanal", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
             var folder = Path.Combine(Path.GetTempPath(), "jalvenix-pdf-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
 
@@ -147,4 +157,3 @@ namespace JalveNix.Tecnicos.Tests
         }
     }
 }
-            builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4).AddText("Limpeza semanal", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
