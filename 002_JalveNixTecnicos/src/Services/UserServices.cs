@@ -69,9 +69,9 @@ namespace JalveNix.Tecnicos.Services
 
                 try
                 {
-                    // Any HTTP status counts as success; only a thrown exception produces the
-                    // error text.
+                    // An error status throws as well, so it produces the error text.
                     var response = await cliente.PostAsync("/SavePlayerId", content);
+                    response.EnsureSuccessStatusCode();
                 }
                 catch(Exception)
                 {
