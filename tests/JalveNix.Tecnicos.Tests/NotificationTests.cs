@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.Tecnicos.Views.Navigation;
+using Xamarin.Forms;
 using Xunit;
 
 namespace JalveNix.Tecnicos.Tests
@@ -27,6 +29,18 @@ namespace JalveNix.Tecnicos.Tests
             vm = await OpenNotifications(phone);
             Assert.Equal(new[] { 302, 301, 303 }, vm.Notifications.Select(n => n.WebID));
             Assert.Equal(3, await App.MainDatabase.ConnectionAsync.Table<Notification>().CountAsync());
+
+            // The office brings notice 304 back: the next load adds it on the screen's thread.
+            phone.Server.Store.Notifications.Single(n => n.ID == 304).IsArhive = false;
+            var offScreenThread = new List<bool>();
+            vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(vm.Notifications))
+                    vm.Notifications.CollectionChanged += (c, a) => offScreenThread.Add(Device.IsInvokeRequired);
+            };
+            await Task.Run(vm.InitAsync);
+            Assert.Equal(new[] { false }, offScreenThread);
+            Assert.Equal(new[] { 302, 301, 303, 304 }, vm.Notifications.Select(n => n.WebID));
 
             // The order icon in the header opens the service orders.
             await Screen.Open<ServiceOrdersView>(phone, vm.NavigateToServiceOrderCommand);

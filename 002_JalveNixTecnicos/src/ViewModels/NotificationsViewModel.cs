@@ -3,6 +3,7 @@ using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.Services;
 using JalveNix.Tecnicos.Views.Navigation;
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -105,7 +106,7 @@ namespace JalveNix.Tecnicos.ViewModels
         public NotificationsViewModel()
         {
             // Loading runs on a background task without being awaited, so Notifications is null
-            // until the first await returns, and exceptions from it are not observed.
+            // until the first await returns; InitAsync logs its own exceptions.
             _ = Task.Run(async () => await InitAsync());
         }
 
@@ -113,34 +114,46 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             NotificationService notificationService = new NotificationService();
 
-            // Stored notifications are shown first. Loading is raised only after they are
-            // assigned.
-            Notifications = await NotificationsRequest.GetListAsync();
-            Loading = true;
-
-            var NotificationListService = await notificationService.LoadService();
-
-            // Keeps only the server items whose WebID matches no stored item, so items already
-            // stored are neither duplicated in the list nor inserted again.
-            var result = NotificationListService.Where(p => !Notifications.Any(p2 => p2.WebID == p.WebID)).ToList();
-
-            foreach (var item in result)
+            try
             {
-                // New items are added to the list before reordering, and the result is written
-                // back into Notifications.
-                Notifications.Add(item);
+                // Stored notifications are shown first. Loading is raised only after they are
+                // assigned.
+                Notifications = await NotificationsRequest.GetListAsync();
+                Loading = true;
+
+                var NotificationListService = await notificationService.LoadService();
+
+                // Keeps only the server items whose WebID matches no stored item, so items already
+                // stored are neither duplicated in the list nor inserted again.
+                var result = NotificationListService.Where(p => !Notifications.Any(p2 => p2.WebID == p.WebID)).ToList();
+
+                // The bound list is changed on the main thread, where the list view reads it.
+                await Device.InvokeOnMainThreadAsync(() =>
+                {
+                    foreach (var item in result)
+                    {
+                        // New items are added to the list before reordering, and the result is
+                        // written back into Notifications.
+                        Notifications.Add(item);
+                    }
+
+                    Notifications = notificationService.UpdateOrder(Notifications);
+                });
+
+                // InsertAllAsync is called with true, which in SQLite-net wraps the insert in a
+                // transaction. It runs only when there is at least one new item.
+                if (result != null && result.Count > 0)
+                    await App.MainDatabase.ConnectionAsync.InsertAllAsync(result, true);
             }
-
-            Notifications = notificationService.UpdateOrder(Notifications);
-
-            // InsertAllAsync is called with true, which in SQLite-net wraps the insert in a
-            // transaction. It runs only when there is at least one new item.
-            if (result != null && result.Count > 0)
-                await App.MainDatabase.ConnectionAsync.InsertAllAsync(result, true);
-
-            // Loading is reset only on success. An exception in the steps above leaves Loading set
-            // to true.
-            Loading = false;
+            catch (Exception ex)
+            {
+                await LogService.InsertLogAsync(ex.StackTrace + " | " + ex.Message);
+            }
+            finally
+            {
+                // Loading is reset whether the steps above succeed or fail.
+                Loading = false;
+            }
         }
 
         public async Task ArchiveNotification(Notification notification)
