@@ -97,7 +97,14 @@ namespace JalveNix.Tecnicos.ViewModels
 
         public async void SearchGuides()
         {
-            GuidesGroup = await GuidesRequest.GetGuideGroupSearchListAsync(SearchText, SelectedSortingType);
+            // Only the answer for the text still typed is shown, so an older search that finishes
+            // last does not replace the list.
+            var searchText = SearchText;
+            var groups = await GuidesRequest.GetGuideGroupSearchListAsync(searchText, SelectedSortingType);
+            if (searchText == SearchText)
+            {
+                GuidesGroup = groups;
+            }
         }
 
         public int SelectedSortingType
