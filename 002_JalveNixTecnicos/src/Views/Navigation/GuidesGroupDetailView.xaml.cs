@@ -50,6 +50,10 @@ namespace JalveNix.Tecnicos.Views.Navigation
                 // is retried with the bare file name and the flag off.
                 var aux = Task.Run(async () => { return await serviceOrdersSvc.BackgroundExecuteAPI(_cts.Token, "[manual] " + exc.Message + " " + exc.StackTrace); }).Result;
                 var openedPDF = DependencyService.Get<ILocalFilePathHelper>().LoadLocalPDF(selectedGuide.FileName, false);
+                if (openedPDF == false)
+                {
+                    App.NavigationService.NavigationStack[0].DisplayAlert("Não foi possível abrir o arquivo!", "Por favor verifique se existe um leitor de PDFs instalado.", "OK");
+                }
             }
         }
     }
