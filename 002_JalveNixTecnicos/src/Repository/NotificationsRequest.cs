@@ -26,11 +26,7 @@ namespace JalveNix.Tecnicos.Repository
             return await App.MainDatabase.GetLocalNotificationItemAsync(Id);
         }
 
-        /// <summary>
-        /// async void: callers cannot await completion, and an exception here is not returned to
-        /// the caller.
-        /// </summary>
-        public async static void DeleteNotificationAsync(Notification notification)
+        public async static Task DeleteNotificationAsync(Notification notification)
         {
             await App.MainDatabase.DeleteLocalNotificationAsync(notification);
         }

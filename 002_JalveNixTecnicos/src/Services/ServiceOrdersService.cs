@@ -596,10 +596,10 @@ namespace JalveNix.Tecnicos.Services
                                 else
                                 {
                                     // An archived notification is deleted locally only after the
-                                    // server has accepted the update. The delete is not awaited.
+                                    // server has accepted the update.
                                     if (notification.IsArhive)
                                     {
-                                        NotificationsRequest.DeleteNotificationAsync(notification);
+                                        await NotificationsRequest.DeleteNotificationAsync(notification);
                                     }
                                     await BackgroundTaskRequest.DeleteItemAsync(item.Id);
                                 }
