@@ -108,18 +108,14 @@ namespace JalveNix.FXCore.Helper
         public async Task<T> Send<T>(HttpMethod method, string endpoint, HttpContent content)
         {
             var policy = GetPolicy(endpoint);
-            // The body is read once, so that each try sends its own copy of it with the same headers.
-            var body = content == null ? null : await content.ReadAsByteArrayAsync().ConfigureAwait(false);
             return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (content != null)
                 {
-                    message.Content = new ByteArrayContent(body);
-                    foreach (var header in content.Headers)
-                    {
-                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                    }
+                    // The same HttpContent instance would be reused by any retry, even though a
+                    // sent request already owns it.
+                    message.Content = content;
                 }
                 return await Execute<T>(message);
             });
@@ -142,17 +138,12 @@ namespace JalveNix.FXCore.Helper
         public async Task<byte[]> SendFile(HttpMethod method, string endpoint, HttpContent content)
         {
             var policy = GetPolicy(endpoint);
-            var body = content == null ? null : await content.ReadAsByteArrayAsync().ConfigureAwait(false);
             return await policy.ExecuteAsync(async () =>
             {
                 var message = new HttpRequestMessage(method, _endpointBase + "/" + endpoint);
                 if (content != null)
                 {
-                    message.Content = new ByteArrayContent(body);
-                    foreach (var header in content.Headers)
-                    {
-                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                    }
+                    message.Content = content;
                 }
                 return await ExecuteFile(message);
             });
