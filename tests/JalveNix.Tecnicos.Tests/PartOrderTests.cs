@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -292,38 +290,18 @@ namespace JalveNix.Tecnicos.Tests
                 ["SendEmailPartDanfe"] = "{\"Error\":false,\"Message\":\"Dados sincronizados\"}",
             };
             var asked = new List<string>();
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
-            port.Stop();
-            using var listener = new HttpListener();
-            listener.Prefixes.Add(url + "/");
-            listener.Start();
-            _ = Task.Run(async () =>
+            using (phone.ServerAnswering(async r =>
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await listener.GetContextAsync(); } catch { return; }
-                    var name = ctx.Request.Url.AbsolutePath.Split('/').Last();
-                    lock (asked) asked.Add(name);
-                    var bytes = Encoding.UTF8.GetBytes(answers.TryGetValue(name, out var answer) ? answer : "{}");
-                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    ctx.Response.Close();
-                }
-            });
-            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
-            try
+                var name = r.Url.AbsolutePath.Split('/').Last();
+                lock (asked) asked.Add(name);
+                return (200, answers.TryGetValue(name, out var answer) ? answer : "{}");
+            }))
             {
                 var order = new PartOrder { DanfeNumber = "000123456", PV = "PV-3301", MediaFilePath = photo };
                 Assert.True((await new PartOrdersService().UpdateAttendant(order)).Error);
                 answers["CheckAttachmentsDanfe"] = Newtonsoft.Json.JsonConvert.SerializeObject(new[] { photo });
                 Assert.True((await new PartOrdersService().UpdateAttendant(order)).Error);
                 Assert.DoesNotContain("SendEmailPartDanfe", asked);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
             }
         }
 

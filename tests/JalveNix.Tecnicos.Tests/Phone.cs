@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Runtime;
@@ -237,6 +240,54 @@ namespace JalveNix.Tecnicos.Tests
         public Task Until(Func<bool> condition, int milliseconds = 10000)
         {
             return Until(() => Task.FromResult(condition()), milliseconds);
+        }
+
+        /// <summary>
+        /// Until it is disposed, the app's services made meanwhile ask a server on a free loopback
+        /// port that answers each request with answer's status and body, instead of the stand-in.
+        /// </summary>
+        public IDisposable ServerAnswering(Func<HttpListenerRequest, Task<(int, string)>> answer)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch { return; }
+                    var (status, body) = await answer(ctx.Request);
+                    var bytes = Encoding.UTF8.GetBytes(body);
+                    ctx.Response.StatusCode = status;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                }
+            });
+            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
+            return new Answering(listener, server.Url);
+        }
+
+        sealed class Answering : IDisposable
+        {
+            readonly HttpListener listener;
+            readonly string serverUrl;
+
+            public Answering(HttpListener listener, string serverUrl)
+            {
+                this.listener = listener;
+                this.serverUrl = serverUrl;
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", serverUrl);
+                listener.Close();
+            }
         }
 
         /// <summary>

@@ -113,15 +113,13 @@ namespace JalveNix.Tecnicos.Tests
             // recorded, so the next sync asks for it again.
             var lastVersion = "{\"Version\":\"13\",\"VersionSetup\":\"8\"}";
             ConfigVersion afterCatalogue, afterSetup;
-            using (var failing = Failing(() => lastVersion, out var url))
+            using (phone.ServerAnswering(async r => r.Url.AbsolutePath.EndsWith("/GetLastVersionRat") ? (200, lastVersion) : (500, "erro")))
             {
-                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
                 await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncRat));
                 afterCatalogue = (await db.Table<ConfigVersion>().ToListAsync()).Single();
                 lastVersion = "{\"Version\":\"12\",\"VersionSetup\":\"8\"}";
                 await ShinyHost.Resolve<IJobManager>().Run(nameof(SyncRat));
                 afterSetup = (await db.Table<ConfigVersion>().ToListAsync()).Single();
-                Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
             }
             Assert.Equal(("12", "7"), (afterCatalogue.Version, afterCatalogue.VersionSetup));
             Assert.Equal(("12", "7"), (afterSetup.Version, afterSetup.VersionSetup));
@@ -835,35 +833,6 @@ namespace JalveNix.Tecnicos.Tests
         static void Due(Phone phone, int schedulingId)
         {
             phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId).ScheduledFor = DateTime.Now;
-        }
-
-        /// <summary>
-        /// A server on a free loopback port that answers the version request with lastVersion and
-        /// every other request with an error (500).
-        /// </summary>
-        static System.Net.HttpListener Failing(Func<string> lastVersion, out string url)
-        {
-            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var listener = new System.Net.HttpListener();
-            listener.Prefixes.Add(url + "/");
-            listener.Start();
-            Task.Run(async () =>
-            {
-                while (listener.IsListening)
-                {
-                    System.Net.HttpListenerContext ctx;
-                    try { ctx = await listener.GetContextAsync(); } catch { return; }
-                    var version = ctx.Request.Url.AbsolutePath.EndsWith("/GetLastVersionRat");
-                    var bytes = System.Text.Encoding.UTF8.GetBytes(version ? lastVersion() : "erro");
-                    ctx.Response.StatusCode = version ? 200 : 500;
-                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    ctx.Response.Close();
-                }
-            });
-            return listener;
         }
 
         static void TapRow(Phone phone, ListView list, int index)

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using JalveNix.Tecnicos.Models;
@@ -344,11 +341,30 @@ namespace JalveNix.Tecnicos.Tests
             Assert.Empty(await BackgroundTaskRequest.ListAllBackgroundAsync());
             // The next download brings back the pending order still open, not the attended one,
             // though the office has taken its date off meanwhile.
-            using (Undated(phone, 5001))
+            using (phone.ServerAnswering(async r =>
+            {
+                // Each request goes on to the stand-in; its ListOS answer loses 5001's date.
+                var request = new HttpRequestMessage(new HttpMethod(r.HttpMethod), phone.Server.Url + r.Url.PathAndQuery);
+                if (r.HasEntityBody)
+                {
+                    request.Content = new StreamContent(r.InputStream);
+                    request.Content.Headers.TryAddWithoutValidation("Content-Type", r.ContentType);
+                }
+                var body = await (await Http.SendAsync(request)).Content.ReadAsStringAsync();
+                if (!r.Url.AbsolutePath.EndsWith("/ListOS"))
+                {
+                    return (200, body);
+                }
+                var orders = JArray.Parse(body);
+                foreach (var o in orders.Where(o => (int)o["ID"] == 5001))
+                {
+                    o["Scheduling"]["Date"] = "";
+                }
+                return (200, orders.ToString());
+            }))
             {
                 await ShinyHost.Resolve<IJobManager>().Run("SyncOS");
             }
-            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", phone.Server.Url);
             left = await App.MainDatabase.ConnectionAsync.Table<ServiceOrder>().ToListAsync();
             Assert.Equal(new[] { 5001, 5002 }, left.Select(o => o.ScheduleId).OrderBy(x => x));
             Assert.Equal(default, left.Single(o => o.ScheduleId == 5001).ScheduleDate);
@@ -359,50 +375,6 @@ namespace JalveNix.Tecnicos.Tests
         static Server.ServiceOrderData Server(Phone phone, int schedulingId)
         {
             return phone.Server.Store.ServiceOrders.Single(o => o.ID == schedulingId);
-        }
-
-        /// <summary>
-        /// A loopback relay to the server that sends the scheduling with an empty date; the app's
-        /// services made while it listens go through it.
-        /// </summary>
-        static HttpListener Undated(Phone phone, int schedulingId)
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)l.LocalEndpoint).Port}";
-            l.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url + "/");
-            listener.Start();
-            Task.Run(async () =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await listener.GetContextAsync(); } catch { return; }
-                    var request = new HttpRequestMessage(new HttpMethod(ctx.Request.HttpMethod), phone.Server.Url + ctx.Request.Url.PathAndQuery);
-                    if (ctx.Request.HasEntityBody)
-                    {
-                        request.Content = new StreamContent(ctx.Request.InputStream);
-                        request.Content.Headers.TryAddWithoutValidation("Content-Type", ctx.Request.ContentType);
-                    }
-                    var body = await (await Http.SendAsync(request)).Content.ReadAsStringAsync();
-                    if (ctx.Request.Url.AbsolutePath.EndsWith("/ListOS"))
-                    {
-                        var orders = JArray.Parse(body);
-                        foreach (var o in orders.Where(o => (int)o["ID"] == schedulingId))
-                        {
-                            o["Scheduling"]["Date"] = "";
-                        }
-                        body = orders.ToString();
-                    }
-                    var bytes = Encoding.UTF8.GetBytes(body);
-                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    ctx.Response.Close();
-                }
-            });
-            Environment.SetEnvironmentVariable("JALVENIX_SERVER_URL", url);
-            return listener;
         }
 
         /// <summary>
