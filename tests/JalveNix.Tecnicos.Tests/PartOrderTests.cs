@@ -168,11 +168,7 @@ namespace JalveNix.Tecnicos.Tests
             var phone = await Phone.SignedIn();
             var (list, detail) = await OpenPartOrder(phone, "000123456");
             var vm = list.ViewModel;
-            await phone.Tap(vm.AcceptPartOrderCommand);
-            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
-            phone.WillAnswer("OK");
-            await phone.Tap(vm.TakeNewPictureCommand);
-            await phone.Until(() => vm.AttachedFiles.Count == 1);
+            await AcceptWithAPhoto(phone, vm);
             await phone.Tap(() => { vm.RegisterObservation = "Duas escovas e um rodo"; return Task.CompletedTask; });
             // The technician looks the page over: the draft's fire-and-forget saves land.
             await phone.WaitForJobs(500);
@@ -217,11 +213,7 @@ namespace JalveNix.Tecnicos.Tests
             var phone = await Phone.SignedIn();
             var (list, detail) = await OpenPartOrder(phone, "000123456", syncOrders: false);
             var vm = list.ViewModel;
-            await phone.Tap(vm.AcceptPartOrderCommand);
-            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
-            phone.WillAnswer("OK");
-            await phone.Tap(vm.TakeNewPictureCommand);
-            await phone.Until(() => vm.AttachedFiles.Count == 1);
+            await AcceptWithAPhoto(phone, vm);
             await phone.WaitForJobs(500);
 
             phone.WillAnswer("Sim");
@@ -248,11 +240,7 @@ namespace JalveNix.Tecnicos.Tests
 
             // A photo on the other pick-up, then the first photo of this one: only its own shows.
             await Open("000123456");
-            await phone.Tap(vm.AcceptPartOrderCommand);
-            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
-            phone.WillAnswer("OK");
-            await phone.Tap(vm.TakeNewPictureCommand);
-            await phone.Until(() => vm.AttachedFiles.Count == 1);
+            await AcceptWithAPhoto(phone, vm);
             await Open("000123470");
             phone.WillAnswer("OK");
             await phone.Tap(vm.TakeNewPictureCommand);
@@ -400,6 +388,18 @@ namespace JalveNix.Tecnicos.Tests
         {
             Helpers.NavigationHelper.NavigateAsync(page);
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The open pick-up is accepted and its first photo taken.
+        /// </summary>
+        static async Task AcceptWithAPhoto(Phone phone, PartOrdersViewModel vm)
+        {
+            await phone.Tap(vm.AcceptPartOrderCommand);
+            await phone.Until(() => vm.ShowRegisterVisitRowHeight);
+            phone.WillAnswer("OK");
+            await phone.Tap(vm.TakeNewPictureCommand);
+            await phone.Until(() => vm.AttachedFiles.Count == 1);
         }
 
         static async Task<PartOrder> Row(PartOrdersViewModel vm) => await App.MainDatabase.ConnectionAsync.FindAsync<PartOrder>(vm.SelectedOrder.Id);
