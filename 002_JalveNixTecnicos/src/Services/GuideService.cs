@@ -131,7 +131,11 @@ namespace JalveNix.Tecnicos.Services
                         fileBytes = await new RestHelperCore(GuideURL.TrimEnd('/')).GetFile(item.FileName);
                     }
 
-                    filePathHelper.SavePDF(item.FileName, fileBytes, defaultFolder);
+                    // A file that was not written leaves the group marked for the next download.
+                    if (!filePathHelper.SavePDF(item.FileName, fileBytes, defaultFolder))
+                    {
+                        return;
+                    }
 
                     var guideDB = listGuideDB.FirstOrDefault(x => x.FileName == item.FileName);
                     if (guideDB == null)

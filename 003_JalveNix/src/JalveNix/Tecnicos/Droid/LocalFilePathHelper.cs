@@ -85,9 +85,9 @@ namespace JalveNix.Tecnicos.Droid
         }
 
         /// <summary>
-        /// On API 30+ the bytes are written before returning, and errors are only logged. On older
-        /// versions the save runs in a task that is not awaited, so the file may not exist yet when
-        /// this returns.
+        /// On API 30+ the bytes are written before returning; a failed write is logged and gives
+        /// false. On older versions the save runs in a task that is not awaited, so the file may not
+        /// exist yet when this returns true.
         /// </summary>
         public bool SavePDF(string fileName, byte[] fileBytes, PCLStorage.IFolder defaultFolder)
         {
@@ -110,6 +110,7 @@ namespace JalveNix.Tecnicos.Droid
                     Android.Util.Log.WriteLine(Android.Util.LogPriority.Info, Tag, "erro");
                     Android.Util.Log.WriteLine(Android.Util.LogPriority.Info, Tag, e.Message);
                     Android.Util.Log.WriteLine(Android.Util.LogPriority.Info, Tag, e.StackTrace);
+                    return false;
                 }
             }
             else
@@ -119,7 +120,7 @@ namespace JalveNix.Tecnicos.Droid
                     await PCLHelper.SaveFile(fileBytes, fileName, "Alfa Manuais", defaultFolder);
                 });
             }
-            // Returned on every path, including a logged failure or a pending save.
+            // Also returned for a pending save.
             return true;
         }
 
@@ -207,8 +208,8 @@ namespace JalveNix.Tecnicos.Droid
         }
 
 		/// <summary>
-		/// Only ActivityNotFoundException is turned into false. Any other exception reaches the
-		/// caller.
+		/// A guide that was not saved is not opened and gives false, as does
+		/// ActivityNotFoundException. Any other exception reaches the caller.
 		/// </summary>
 		public bool LoadLocalPDFGuide()
 		{
@@ -216,11 +217,11 @@ namespace JalveNix.Tecnicos.Droid
             {
 				var helper = new Helper();
 				Android.Content.Res.AssetManager assetManager = Android.App.Application.Context.Assets;
-				Stream streamAsync = Android.App.Application.Context.Assets.Open("pecas_alfa_tennat_comp_rev8.pdf");
+				using Stream streamAsync = Android.App.Application.Context.Assets.Open("pecas_alfa_tennat_comp_rev8.pdf");
 				byte[] arrayAsync = helper.ReadFully(streamAsync);
 
-				SavePDF("pecas_alfa_tennat_comp_rev8.pdf", arrayAsync, null);
-				return LoadLocalPDF("pecas_alfa_tennat_comp_rev8.pdf", false);
+				return SavePDF("pecas_alfa_tennat_comp_rev8.pdf", arrayAsync, null)
+					&& LoadLocalPDF("pecas_alfa_tennat_comp_rev8.pdf", false);
 			}
 			catch (ActivityNotFoundException)
 			{

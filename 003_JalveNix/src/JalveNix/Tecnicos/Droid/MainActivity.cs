@@ -29,6 +29,9 @@ namespace JalveNix.Tecnicos.Droid
     {
         Java.Util.Locale _locale;
 
+        // The app whose orientation messages this activity listens to, until it is destroyed.
+        App _app;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -52,7 +55,7 @@ namespace JalveNix.Tecnicos.Droid
             // duplicated.
             SetAlarmForBackgroundServicesLooper(this);
 
-             LoadApplication(new App());
+             LoadApplication(_app = new App());
 
             // Subscribed after new App() has set Application.Current, which is the expected
             // sender. The string argument is ignored.
@@ -116,7 +119,8 @@ namespace JalveNix.Tecnicos.Droid
 
         /// <summary>
         /// Reschedules the alarm through the main looper with the application context, so the
-        /// repeating alarm stays registered after this activity is gone.
+        /// repeating alarm stays registered after this activity is gone. The orientation
+        /// subscriptions, which hold this activity, end with it.
         /// </summary>
         protected override void OnDestroy()
         {
@@ -132,6 +136,8 @@ namespace JalveNix.Tecnicos.Droid
             {
                 Toast.MakeText(CrossCurrentActivity.Current.AppContext, (ex).ToString(), ToastLength.Long).Show();
             }
+            MessagingCenter.Unsubscribe<App, string>(_app, "AllowLandscape");
+            MessagingCenter.Unsubscribe<App, string>(_app, "PreventLandscape");
             base.OnDestroy();
         }
 
