@@ -4,13 +4,13 @@ namespace JalveNix.FXCore.Helper
 {
     public static class JsonHelperCore
     {
-        public static bool IsJsonFormat(string v)
+        public static bool IsJsonFormat(string value)
         {
             try
             {
                 // Only a JsonReaderException maps to false, so a null input throws instead of
                 // returning false.
-                JToken.Parse(v);
+                JToken.Parse(value);
                 return true;
             }
             catch (Newtonsoft.Json.JsonReaderException)

@@ -9,14 +9,14 @@ namespace JalveNix.FXCore.Helper
             try
             {
                 // The Earth's radius in the unit asked for: 6371 km, or 3960 miles.
-                double num = type == DistanceType.kilometros ? 6371 : 3960;
-                double tRadian = this.ToTRadian(pos2.Latitude - pos1.Latitude);
-                double iLong = this.ToTRadian(pos2.Longitude - pos1.Longitude);
-                double a = Math.Sin(tRadian / 2) * Math.Sin(tRadian / 2) + Math.Cos(this.ToTRadian(pos1.Latitude)) * Math.Cos(this.ToTRadian(pos2.Latitude)) * Math.Sin(iLong / 2) * Math.Sin(iLong / 2);
+                double radius = type == DistanceType.kilometros ? 6371 : 3960;
+                double dLatitude = this.ToRadian(pos2.Latitude - pos1.Latitude);
+                double dLongitude = this.ToRadian(pos2.Longitude - pos1.Longitude);
+                double a = Math.Sin(dLatitude / 2) * Math.Sin(dLatitude / 2) + Math.Cos(this.ToRadian(pos1.Latitude)) * Math.Cos(this.ToRadian(pos2.Latitude)) * Math.Sin(dLongitude / 2) * Math.Sin(dLongitude / 2);
                 // Math.Min caps the root at 1 so rounding error can never push Asin outside its
                 // domain and return NaN.
                 double c = 2 * Math.Asin(Math.Min(1, Math.Sqrt(a)));
-                return num * c;
+                return radius * c;
             }
             catch (Exception ex)
             {
@@ -41,7 +41,7 @@ namespace JalveNix.FXCore.Helper
             return CalcMediaForTwoDatas((double)d1, (double)d2);
         }
 
-        private double ToTRadian(double val)
+        private double ToRadian(double val)
         {
             return (Math.PI / 180) * val;
         }

@@ -19,22 +19,22 @@ namespace JalveNix.FXCore.Helper
 
         public static List<string> ExtractTextFromPDF(string path)
         {
-            List<string> pdfToTextString = new List<string>();
+            List<string> words = new List<string>();
 
             using (FileStream f = File.OpenRead(path))
             {
                 using (PdfDocument document = PdfDocument.Open(f))
                 {
                     // Every page is read, in page order.
-                    foreach (Word pageWord in document.GetPages().SelectMany(page => page.GetWords()))
+                    foreach (Word word in document.GetPages().SelectMany(page => page.GetWords()))
                     {
                         // Words are kept in the order PdfPig yields them, with no spacing or line
                         // breaks between them.
-                        pdfToTextString.Add(pageWord.Text);
+                        words.Add(word.Text);
                     }
                 }
             }
-            return pdfToTextString;
+            return words;
         }
     }
 }

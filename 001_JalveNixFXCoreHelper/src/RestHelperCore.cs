@@ -74,8 +74,7 @@ namespace JalveNix.FXCore.Helper
 
         public async Task<T> Upload<T>(string endpoint, byte[] fileBytes, string fileName, Dictionary<string, string> fields)
         {
-            var handle = new HttpClientHandler();
-            using (var client = new HttpClient(handle))
+            using (var client = new HttpClient(new HttpClientHandler()))
             {
                 client.Timeout = TimeSpan.FromMinutes(30);
                 using (var content = new MultipartFormDataContent())
