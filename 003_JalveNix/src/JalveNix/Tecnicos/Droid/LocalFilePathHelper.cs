@@ -31,7 +31,7 @@ namespace JalveNix.Tecnicos.Droid
 		{
 			// API 30 and above keep guides under Download; older versions use a top-level folder.
 			// The path is relative to external storage.
-			if ((int)Android.OS.Build.VERSION.SdkInt > 29)
+			if (Android.OS.Build.VERSION.SdkInt > BuildVersionCodes.Q)
 			{
 				return "Download/Alfa Manuais";
             }
@@ -48,10 +48,10 @@ namespace JalveNix.Tecnicos.Droid
 		File CreateDirFile(string fileName)
 		{
             var path = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads);
-            File sdCard = new Java.IO.File(path, "Alfa Manuais");
-            sdCard.Mkdir();
+            File folder = new Java.IO.File(path, "Alfa Manuais");
+            folder.Mkdir();
 
-            File file = new File(sdCard, fileName);
+            File file = new File(folder, fileName);
             if (file.Exists())
             {
                 file.Delete();
@@ -68,9 +68,9 @@ namespace JalveNix.Tecnicos.Droid
         {
             var path = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryPictures);
 			Helper helper = new Helper();
-            File sdCard = new Java.IO.File(path, "AppTecnicos");
-            sdCard.Mkdir();
-            File file = new File(sdCard, fileName);
+            File folder = new Java.IO.File(path, "AppTecnicos");
+            folder.Mkdir();
+            File file = new File(folder, fileName);
             if (file.Exists())
             {
                 file.Delete();
@@ -91,12 +91,8 @@ namespace JalveNix.Tecnicos.Droid
         /// </summary>
         public bool SavePDF(string fileName, byte[] fileBytes, PCLStorage.IFolder defaultFolder)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt > 29)
+            if (Android.OS.Build.VERSION.SdkInt > BuildVersionCodes.Q)
             {
-                Intent intent = new Intent(Intent.ActionView);
-                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.NewDocument);
-                intent.AddFlags(ActivityFlags.GrantReadUriPermission);
-                intent.AddFlags(ActivityFlags.GrantWriteUriPermission);
                 try
                 {
                     File file = CreateDirFile(fileName);
@@ -129,14 +125,9 @@ namespace JalveNix.Tecnicos.Droid
 		/// </summary>
 		public async Task<string> SavePictureFile(string fileName, Stream stream, PCLStorage.IFolder defaultFolder)
 		{
-			Intent intent = new Intent(Intent.ActionView);
-			intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.NewDocument);
-			intent.AddFlags(ActivityFlags.GrantReadUriPermission);
-			intent.AddFlags(ActivityFlags.GrantWriteUriPermission);
 			try
 			{
-                var dir = await CreateDirFileForMedia(fileName, stream);
-				return dir;
+                return await CreateDirFileForMedia(fileName, stream);
 			}
 			catch (Exception e)
 			{
@@ -167,7 +158,7 @@ namespace JalveNix.Tecnicos.Droid
                 File file = new File(path);
 
                 Android.Net.Uri contentUri = null;
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     // The authority must match a FileProvider declared in the manifest. A file
                     // outside the provider's configured paths makes GetUriForFile throw, which the
@@ -183,8 +174,8 @@ namespace JalveNix.Tecnicos.Droid
 
                 // The MIME type comes from the file extension. An unrecognised extension gives a
                 // null type.
-                var options = Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(path);
-                var mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(options.ToLower());
+                var extension = Android.Webkit.MimeTypeMap.GetFileExtensionFromUrl(path);
+                var mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension.ToLower());
 
                 // The viewer app can only open the content URI with this read grant.
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);
@@ -216,11 +207,10 @@ namespace JalveNix.Tecnicos.Droid
             try
             {
 				var helper = new Helper();
-				Android.Content.Res.AssetManager assetManager = Android.App.Application.Context.Assets;
-				using Stream streamAsync = Android.App.Application.Context.Assets.Open("pecas_alfa_tennat_comp_rev8.pdf");
-				byte[] arrayAsync = helper.ReadFully(streamAsync);
+				using Stream stream = Android.App.Application.Context.Assets.Open("pecas_alfa_tennat_comp_rev8.pdf");
+				byte[] bytes = helper.ReadFully(stream);
 
-				return SavePDF("pecas_alfa_tennat_comp_rev8.pdf", arrayAsync, null)
+				return SavePDF("pecas_alfa_tennat_comp_rev8.pdf", bytes, null)
 					&& LoadLocalPDF("pecas_alfa_tennat_comp_rev8.pdf", false);
 			}
 			catch (ActivityNotFoundException)

@@ -43,8 +43,6 @@ namespace JalveNix.Tecnicos.Droid
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
-            Forms.Init(this, savedInstanceState);
-
             GrialKit.Init(this, "JalveNix.Tecnicos.Droid.GrialLicense");
             FormsHelper.ForceLoadingAssemblyContainingType(typeof(UXDivers.Effects.Effects));
 
@@ -55,7 +53,7 @@ namespace JalveNix.Tecnicos.Droid
             // duplicated.
             SetAlarmForBackgroundServicesLooper(this);
 
-             LoadApplication(_app = new App());
+            LoadApplication(_app = new App());
 
             // Subscribed after new App() has set Application.Current, which is the expected
             // sender. The string argument is ignored.
@@ -111,7 +109,7 @@ namespace JalveNix.Tecnicos.Droid
 
             // On API 19 and below, a locale change restarts the activity so localized resources
             // reload.
-            if ((int) Android.OS.Build.VERSION.SdkInt <= 19 && !_locale.Equals(newConfig.Locale))
+            if (Android.OS.Build.VERSION.SdkInt <= BuildVersionCodes.Kitkat && !_locale.Equals(newConfig.Locale))
             {
                 Recreate();
             }
@@ -134,7 +132,7 @@ namespace JalveNix.Tecnicos.Droid
             }
             catch (Exception ex)
             {
-                Toast.MakeText(CrossCurrentActivity.Current.AppContext, (ex).ToString(), ToastLength.Long).Show();
+                Toast.MakeText(CrossCurrentActivity.Current.AppContext, ex.ToString(), ToastLength.Long).Show();
             }
             MessagingCenter.Unsubscribe<App, string>(_app, "AllowLandscape");
             MessagingCenter.Unsubscribe<App, string>(_app, "PreventLandscape");
@@ -154,7 +152,7 @@ namespace JalveNix.Tecnicos.Droid
                 int interval = 300000;
                 Intent myIntent = new Intent(context.ApplicationContext, typeof(AlarmReceiverLooper));
 
-                if ((int)Android.OS.Build.VERSION.SdkInt < 28)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.P)
                 {
                     // Request code 112233 plus the same receiver intent identify one alarm.
                     // CancelCurrent drops the previous PendingIntent before a new one is made.
