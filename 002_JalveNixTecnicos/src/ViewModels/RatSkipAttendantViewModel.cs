@@ -436,7 +436,7 @@ namespace JalveNix.Tecnicos.ViewModels
 
             // Looked up before any check, so the "-" substitutions below can use it. A null result
             // disables every substitution.
-            ServiceOrder hasMoreServices = await App.MainDatabase.HasMoreAttendantFinishAsync(SelectedOrder);
+            ServiceOrder lastServiceOrder = await App.MainDatabase.HasMoreAttendantFinishAsync(SelectedOrder);
 
             if (string.IsNullOrEmpty(RegisterServicesPerformed))
             {
@@ -458,9 +458,9 @@ namespace JalveNix.Tecnicos.ViewModels
 
             // A "-" km is copied from another finished attendance when one exists. Otherwise "-"
             // falls through to CheckIsKM like any other text.
-            if (RegisterKMInicial == "-" && hasMoreServices != null)
+            if (RegisterKMInicial == "-" && lastServiceOrder != null)
             {
-                RegisterKMInicial = hasMoreServices.KMInicial;
+                RegisterKMInicial = lastServiceOrder.KMInicial;
             }
             else if (!IntHelper.CheckIsKM(RegisterKMInicial))
             {
@@ -474,9 +474,9 @@ namespace JalveNix.Tecnicos.ViewModels
                 return false;
             }
 
-            if (RegisterKMFinal == "-" && hasMoreServices != null)
+            if (RegisterKMFinal == "-" && lastServiceOrder != null)
             {
-                RegisterKMFinal = hasMoreServices.KMFinal;
+                RegisterKMFinal = lastServiceOrder.KMFinal;
             }
             else if (!IntHelper.CheckIsKM(RegisterKMFinal))
             {
@@ -495,9 +495,9 @@ namespace JalveNix.Tecnicos.ViewModels
             // For contact fields, "-" means "reuse the other attendance's value", but only when
             // that value is non-empty. A "-" that can't be filled in is rejected. Empty contact
             // fields are accepted, except that a non-empty e-mail must also pass IsValidEmail.
-            if (!string.IsNullOrEmpty(ContactName) && ContactName == "-" && hasMoreServices != null && !string.IsNullOrEmpty(hasMoreServices.ContactClientName))
+            if (!string.IsNullOrEmpty(ContactName) && ContactName == "-" && lastServiceOrder != null && !string.IsNullOrEmpty(lastServiceOrder.ContactClientName))
             {
-                ContactName = hasMoreServices.ContactClientName;
+                ContactName = lastServiceOrder.ContactClientName;
             }
             else if (ContactName == "-")
             {
@@ -505,9 +505,9 @@ namespace JalveNix.Tecnicos.ViewModels
                 return false;
             }
 
-            if (!string.IsNullOrEmpty(ContactOffice) && ContactOffice == "-" && hasMoreServices != null && !string.IsNullOrEmpty(hasMoreServices.ContactClientOffice))
+            if (!string.IsNullOrEmpty(ContactOffice) && ContactOffice == "-" && lastServiceOrder != null && !string.IsNullOrEmpty(lastServiceOrder.ContactClientOffice))
             {
-                ContactOffice = hasMoreServices.ContactClientOffice;
+                ContactOffice = lastServiceOrder.ContactClientOffice;
             }
             else if (ContactOffice == "-")
             {
@@ -515,9 +515,9 @@ namespace JalveNix.Tecnicos.ViewModels
                 return false;
             }
 
-            if (!string.IsNullOrEmpty(ContactPhone) && ContactPhone == "-" && hasMoreServices != null && !string.IsNullOrEmpty(hasMoreServices.ContactClientPhone))
+            if (!string.IsNullOrEmpty(ContactPhone) && ContactPhone == "-" && lastServiceOrder != null && !string.IsNullOrEmpty(lastServiceOrder.ContactClientPhone))
             {
-                ContactPhone = hasMoreServices.ContactClientPhone;
+                ContactPhone = lastServiceOrder.ContactClientPhone;
             }
             else if (ContactPhone == "-")
             {
@@ -525,9 +525,9 @@ namespace JalveNix.Tecnicos.ViewModels
                 return false;
             }
 
-            if (!string.IsNullOrEmpty(ContactEmail) && ContactEmail == "-" && hasMoreServices != null && !string.IsNullOrEmpty(hasMoreServices.ContactClientEmail))
+            if (!string.IsNullOrEmpty(ContactEmail) && ContactEmail == "-" && lastServiceOrder != null && !string.IsNullOrEmpty(lastServiceOrder.ContactClientEmail))
             {
-                ContactEmail = hasMoreServices.ContactClientEmail;
+                ContactEmail = lastServiceOrder.ContactClientEmail;
             }
             else if (ContactEmail == "-" || (!string.IsNullOrEmpty(ContactEmail) && !IsValidEmail(ContactEmail)))
             {
