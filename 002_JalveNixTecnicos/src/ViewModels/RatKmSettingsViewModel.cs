@@ -128,7 +128,7 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             // Fetched up front because a "-" in either field copies that field from this earlier
             // record.
-            var hasMoreAttendant = await App.MainDatabase.HasMoreAttendantFinishAsync(SelectedOrder);
+            var lastServiceOrder = await App.MainDatabase.HasMoreAttendantFinishAsync(SelectedOrder);
 
             if (string.IsNullOrEmpty(RegisterKMStart))
             {
@@ -137,9 +137,9 @@ namespace JalveNix.Tecnicos.ViewModels
             }
             // "-" means reuse another technician's mileage; with no such record it falls through
             // to the format check and fails.
-            if (RegisterKMStart == "-" && hasMoreAttendant != null)
+            if (RegisterKMStart == "-" && lastServiceOrder != null)
             {
-                RegisterKMStart = hasMoreAttendant.KMInicial;
+                RegisterKMStart = lastServiceOrder.KMInicial;
             }
             else
             {
@@ -155,9 +155,9 @@ namespace JalveNix.Tecnicos.ViewModels
                 await App.NavigationService.NavigationStack[0].DisplayAlert("Ops!", "Informe o KM final!", "OK");
                 return false;
             }
-            if (RegisterKMEnd == "-" && hasMoreAttendant != null)
+            if (RegisterKMEnd == "-" && lastServiceOrder != null)
             {
-                RegisterKMEnd = hasMoreAttendant.KMFinal;
+                RegisterKMEnd = lastServiceOrder.KMFinal;
             }
             else
             {
