@@ -741,7 +741,7 @@ namespace JalveNix.Tecnicos.ViewModels
             // The photo is named with the order number and the local time to the second, for
             // example "1234_05_03_2024_14_30_12", so two photos in the same second get the same
             // name. CustomPhotoSize 65 is a percentage of the full size.
-            var file = AttachedPicture = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+            AttachedPicture = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
             {
                 Directory = "AppTecnicos",
                 Name = $"{SelectedOrder.ServiceOrderNumber}_{DateTime.Now:dd_MM_yyyy_HH_mm_ss}",
