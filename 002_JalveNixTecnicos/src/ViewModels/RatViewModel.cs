@@ -47,7 +47,7 @@ namespace JalveNix.Tecnicos.ViewModels
         /// The string parameter arrives from the view's CommandParameter and is passed through to
         /// RatListParts as the report type.
         /// </summary>
-        public ICommand NavigateListPartCommand => new Command<string>(async (string RatTypeInfo) => await NavigateListPart(RatTypeInfo));
+        public ICommand NavigateListPartCommand => new Command<string>(async (string ratTypeInfo) => await NavigateListPart(ratTypeInfo));
         public ICommand SetSettingsPointCommand => new Command<string>(pointId => SetSettingsPoint(pointId));
         public ICommand TakeNewPictureCommand => new Command(async () => await TakeNewPicture());
         public ICommand NavigateAttachmentsCommand => new Command(NavigateAttachments);
