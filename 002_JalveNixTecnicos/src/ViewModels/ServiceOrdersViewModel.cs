@@ -838,11 +838,11 @@ namespace JalveNix.Tecnicos.ViewModels
                     {
                         // Failures are reported to App Center with a Scheduling tag and shown to the
                         // user; the order fields set above stay changed in memory.
-                        var crashprotperties = new Dictionary<string, string>{
+                        var crashProperties = new Dictionary<string, string>{
                             { "Background", "Scheduling" }
                         };
 
-                        AppCenterServices.TrackError(ex, crashprotperties);
+                        AppCenterServices.TrackError(ex, crashProperties);
                         await App.NavigationService.NavigationStack[0].DisplayAlert("Ops!", "Não foi possível aceitar o agendamento, tente novamente!", "OK");
                     }
                 }
@@ -873,11 +873,11 @@ namespace JalveNix.Tecnicos.ViewModels
             {
                 IsLoadingHistoricDownload = false;
                 IsVisibleHistoricDownload = true;
-                var crashprotperties = new Dictionary<string, string>{
+                var crashProperties = new Dictionary<string, string>{
                     { "Background", "DownloadLastAttendant" }
                 };
 
-                AppCenterServices.TrackError(ex, crashprotperties);
+                AppCenterServices.TrackError(ex, crashProperties);
             }
         }
 
