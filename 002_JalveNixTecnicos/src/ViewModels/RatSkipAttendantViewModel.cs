@@ -709,8 +709,8 @@ namespace JalveNix.Tecnicos.ViewModels
 
         public async Task<bool> CheckPermissions()
         {
-            var currentPermission = new PermissionService();
-            return await currentPermission.CheckAndRequestPermissions();
+            var permissionService = new PermissionService();
+            return await permissionService.CheckAndRequestPermissions();
         }
 
         /// <summary>

@@ -61,8 +61,8 @@ namespace JalveNix.Tecnicos.ViewModels
 
         public async Task<bool> CheckPermissions()
         {
-            var _funcCheckPermission = new PermissionService();
-            return await _funcCheckPermission.CheckAndRequestPermissions();
+            var permissionService = new PermissionService();
+            return await permissionService.CheckAndRequestPermissions();
         }
         public ICommand NavigateToMapCommand => new Command(NavigateToMap);
         public ICommand NavigateWithMapsCommand => new Command(NavigateWithMaps);
