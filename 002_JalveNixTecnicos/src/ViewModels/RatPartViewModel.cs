@@ -164,11 +164,11 @@ namespace JalveNix.Tecnicos.ViewModels
 
             // The report view model is loaded after the parts are added so the new rows appear,
             // and the selection is cleared only after that load.
-            var binding = await ratSvc.GetRatVM(SelectedOrder.Id, 1);
+            var ratVM = await ratSvc.GetRatVM(SelectedOrder.Id, 1);
 
             await RatRequest.ClearPartsSelectedAsync();
 
-            NavigationHelper.NavigateAsync(new PartsView(SelectedOrder) { BindingContext = binding });
+            NavigationHelper.NavigateAsync(new PartsView(SelectedOrder) { BindingContext = ratVM });
         }
 
         /// <summary>
