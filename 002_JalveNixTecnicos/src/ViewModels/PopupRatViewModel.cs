@@ -279,26 +279,26 @@ namespace JalveNix.Tecnicos.ViewModels
 
             // Reloads the guides instead of reusing the constructor's check, so an empty result
             // here falls through with no navigation at all.
-            var selectedGuide = Task.Run(async () => await App.MainDatabase.GetGuideListByNameAsync(SelectedOrder.EquipmentName)).Result.ToList();
+            var lstGuides = Task.Run(async () => await App.MainDatabase.GetGuideListByNameAsync(SelectedOrder.EquipmentName)).Result.ToList();
             var selectedGuideGroup = Task.Run(async () => await App.MainDatabase.GetGuideGroupByNameAsync(SelectedOrder.EquipmentName)).Result.FirstOrDefault();
 
             // More than one guide opens the group list; exactly one opens its PDF directly; none
             // does nothing.
-            if (selectedGuide != null && selectedGuide.Count > 1)
+            if (lstGuides != null && lstGuides.Count > 1)
             {
                 var view = new GuidesGroupDetailView();
-                var viewModel = new GuidesViewModel() { SelectedGuideGroup = selectedGuideGroup, SelectedGuideList = new ObservableCollection<Guide>(selectedGuide) };
+                var viewModel = new GuidesViewModel() { SelectedGuideGroup = selectedGuideGroup, SelectedGuideList = new ObservableCollection<Guide>(lstGuides) };
                 view.BindingContext = viewModel;
                 NavigationHelper.NavigateAsync(view);
             }
-            else if (selectedGuide != null && selectedGuide.Count > 0)
+            else if (lstGuides != null && lstGuides.Count > 0)
             {
                 // Resolves the guide file inside the app's local guides folder before opening it
                 // as a local PDF.
                 IFolder defaultFolder = System.Threading.Tasks.Task.Run(async () => await FileSystem.Current.GetFolderFromPathAsync(DependencyService.Get<ILocalFilePathHelper>().GetDefaultPath())).Result;
                 string folderName = DependencyService.Get<ILocalFilePathHelper>().GetFolderGuides();
 
-                string filePath = System.Threading.Tasks.Task.Run(async () => await Helpers.PCLHelper.GetFullPathFile(selectedGuide.First().FileName, folderName, defaultFolder)).Result;
+                string filePath = System.Threading.Tasks.Task.Run(async () => await Helpers.PCLHelper.GetFullPathFile(lstGuides.First().FileName, folderName, defaultFolder)).Result;
 
                 DependencyService.Get<ILocalFilePathHelper>().LoadLocalPDF(filePath, true);
             }
