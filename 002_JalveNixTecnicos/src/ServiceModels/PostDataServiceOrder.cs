@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JalveNix.FXCore.Helper;
+using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Services.API;
 
@@ -70,13 +71,13 @@ namespace JalveNix.Tecnicos.ServiceModels
             // These fallbacks run after all fields are set and only fill values the technician
             // left unanswered, taking them from the RAT points.
             if (!IsNeedBudget.HasValue)
-                IsNeedBudget = ratPoints.Exists(x => x.TypeInfoId == 2);
+                IsNeedBudget = ratPoints.Exists(x => x.TypeInfoId == (int)ERatTypeInfo.Orçamento);
 
             if (!HasBadUse.HasValue)
-                HasBadUse = ratPoints.Exists(x => x.ReasonId.HasValue && x.ReasonId == 3);
+                HasBadUse = ratPoints.Exists(x => x.ReasonId.HasValue && x.ReasonId == (int)ERatReason.MauUso);
 
             if (!IsNeedParts.HasValue)
-                IsNeedParts = ratPoints.Exists(x => x.TypeInfoId == 1);
+                IsNeedParts = ratPoints.Exists(x => x.TypeInfoId == (int)ERatTypeInfo.Requisição);
         }
 
         public string UserToken { get; set; }
