@@ -1,4 +1,5 @@
 using JalveNix.FXCore.Helper;
+using JalveNix.Tecnicos.Enums;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +58,7 @@ namespace JalveNix.Tecnicos.Models
             {
                 // Compared against the default text, so a classification only shows once it is set
                 // to something else and the type id is 3.
-                if (ClassificationFormat != "Sem classificação" && TypeInfoId == 3)
+                if (ClassificationFormat != "Sem classificação" && TypeInfoId == (int)ERatTypeInfo.Aplicação)
                     return "Classif.: " + ClassificationFormat;
 
                 return string.Empty;
