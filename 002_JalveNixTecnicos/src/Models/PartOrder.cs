@@ -1,4 +1,5 @@
 using JalveNix.FXCore.Helper;
+using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.ServiceModels;
 using System;
@@ -107,7 +108,7 @@ namespace JalveNix.Tecnicos.Models
                     return Application.Current.Resources["RoundPendingOrderIcon"];
                 // The null-or-empty check must come before StartsWith, which would throw on a null
                 // StatusApi.
-                if (Status == 2 && (string.IsNullOrEmpty(StatusApi) || !StatusApi.StartsWith("Dados sincronizados")))
+                if (Status == (int)StatusPart.Concluido && (string.IsNullOrEmpty(StatusApi) || !StatusApi.StartsWith("Dados sincronizados")))
                     return Application.Current.Resources["RoundPendentOrderIcon"];
                 return Application.Current.Resources["RoundFinishedOrderIcon"];
             }

@@ -1,4 +1,5 @@
 using JalveNix.FXCore.Helper;
+using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.ServiceModels;
 using Newtonsoft.Json;
@@ -629,11 +630,11 @@ namespace JalveNix.Tecnicos.Models
                     return Application.Current.Resources["RoundPendingOrderIcon"];
 
                 //em progresso
-                else if (Status == 2)
+                else if (Status == (int)EStatusOS.Aceita)
                     return Application.Current.Resources["RoundInProgressOrderIcon"];
 
                 // finalizada 
-                else if (Status == 3)
+                else if (Status == (int)EStatusOS.Atendida)
                 {
                     // A finished order shows the finished icon only once StatusApi begins with
                     // "Dados sincronizados"; otherwise it shows the pendent icon until that text
