@@ -186,15 +186,15 @@ namespace JalveNix.Tecnicos.Models
             PointPartOSId = pointOSPart.PointPartOSId;
         }
 
-        public RatPoint(RatPointPartServiceModel pointOSPart, int schedulingId)
+        public RatPoint(RatPointPartServiceModel pointPart, int schedulingId)
         {
             SchedulingId = schedulingId;
             TypeInfoId = (int)ERatTypeInfo.Aplicação;
-            PartId = pointOSPart.EquipmentPartId;
-            OriginalQuantity = (int)pointOSPart.Quantity;
-            Quantity = (int)pointOSPart.Quantity;
+            PartId = pointPart.EquipmentPartId;
+            OriginalQuantity = (int)pointPart.Quantity;
+            Quantity = (int)pointPart.Quantity;
             IsInPoint = true;
-            PointPartOSId = pointOSPart.PointPartOSId;
+            PointPartOSId = pointPart.PointPartOSId;
         }
 
         /// <summary>
