@@ -63,7 +63,6 @@ namespace JalveNix.Tecnicos.Models
             // Throws FormatException on malformed base64 and ArgumentNullException when FileBase64
             // is null, so a broken attachment fails construction.
             var imageAsBytes = Convert.FromBase64String(item.FileBase64);
-            DependencyService.Get<Services.IImageResize>();
             Id = item.Id;
             TechnicianName = item.TechnicianName;
             FileBase64 = item.FileBase64;
