@@ -89,10 +89,6 @@ namespace JalveNix.Tecnicos
             // Start Requests
 
             Task<List<Log>> taskLogList = Task.Run(async () => await MainDatabase.GetLocalLogListAsync());
-            foreach (var item in taskLogList.Result)
-            {
-
-            }
             JsonConvert.SerializeObject(taskLogList.Result);
 
         }
@@ -104,7 +100,7 @@ namespace JalveNix.Tecnicos
             // A saved user skips login; IsKnowApp decides between home and the walkthrough.
             if (user != null)
             {
-                return user.IsKnowApp ? new HomeView() : (Page) new WalkthroughView();
+                return user.IsKnowApp ? new HomeView() : new WalkthroughView();
             }
 
             return new LoginView();
