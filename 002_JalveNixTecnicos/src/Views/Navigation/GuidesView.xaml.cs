@@ -21,21 +21,21 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
         private void GuideGroupSelected(Object sender, ItemTappedEventArgs e)
         {
-            var dataList = (sender as ListView).SelectedItem;
-            var guidesList = dataList as GuideGroup;
+            var item = (sender as ListView).SelectedItem;
+            var guideGroup = item as GuideGroup;
 
             var detailView = new GuidesGroupDetailView();
             var vm = BindingContext as GuidesViewModel;
             
-            vm.SelectedGuideGroup = guidesList;
+            vm.SelectedGuideGroup = guideGroup;
             // Waits for this group's guides and stores them on the group before navigating, so the
             // detail page opens with its list filled.
-            guidesList.GuidesList = Task.Run(async () =>
+            guideGroup.GuidesList = Task.Run(async () =>
                 {
-                    return await GuidesRequest.GetGuidesListByCodeAsync(guidesList.CodigoTovts);
+                    return await GuidesRequest.GetGuidesListByCodeAsync(guideGroup.CodigoTovts);
                 }).Result;
 
-            vm.SelectedGuideList = guidesList.GuidesList;
+            vm.SelectedGuideList = guideGroup.GuidesList;
 
             // The detail page shares this page's view model, so the selection set here is what it
             // shows.
