@@ -13,8 +13,8 @@ namespace JalveNix.Tecnicos.Views.Navigation
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PendingServiceOrderView : ContentPage
     {
-        public ServiceOrder ViewModelInfo { get; set; }
-        public bool ViewModelCheck { get; set; }
+        public ServiceOrder OpenedOrder { get; set; }
+        public bool IsCheck { get; set; }
         public ServiceOrdersViewModel ViewModel { get; set; }
         public PendingServiceOrderView(ServiceOrder serviceOrder, bool isCheck = false)
         {
@@ -24,8 +24,8 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
             // Kept apart from the view model so the status check still uses the order the page
             // opened with after a reload.
-            ViewModelInfo   = serviceOrder;
-            ViewModelCheck  = isCheck;
+            OpenedOrder = serviceOrder;
+            IsCheck     = isCheck;
             ViewModel = new ServiceOrdersViewModel(true)
             {
                 SelectedOrder = serviceOrder
@@ -54,7 +54,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
             MessagingCenter.Subscribe<string>(this, "CheckPage", (data) => 
             {
-                if (ViewModelInfo.StatusCode >= 3 && ViewModelInfo.StatusCode <= 5 && !ViewModelCheck)
+                if (OpenedOrder.StatusCode >= 3 && OpenedOrder.StatusCode <= 5 && !IsCheck)
                 {
                     NavigationHelper.NavigateAsync(new ServiceOrdersView(false));
                 }
