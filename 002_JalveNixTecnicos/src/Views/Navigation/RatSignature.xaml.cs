@@ -30,7 +30,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
                 await SaveImgSignature();
             });
 
-            MessagingCenter.Subscribe<string>(this, "ClearSignature", (exc) =>
+            MessagingCenter.Subscribe<string>(this, "ClearSignature", (data) =>
             {
                 Pad.Clear();
             });
@@ -80,15 +80,15 @@ namespace JalveNix.Tecnicos.Views.Navigation
             // below.
             if (!Pad.IsBlank)
             {
-                Stream fileBytes = await Pad.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White);
+                Stream signatureStream = await Pad.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White);
                 var pasta = await FileSystem.Current.GetFolderFromPathAsync(DependencyService
                                     .Get<ILocalFilePathHelper>().GetDefaultPath());
                 string filename = await DependencyService.Get<ILocalFilePathHelper>()
-                                .SavePictureFile($"Signature_{StringHelperCore.GenerateShortGuid()}.png", fileBytes, pasta);
+                                .SavePictureFile($"Signature_{StringHelperCore.GenerateShortGuid()}.png", signatureStream, pasta);
 
                 // This is the same stream instance that was handed to SavePictureFile, so the
                 // preview reads from wherever that call left its position.
-                ViewModel.SourceSign = ImageSource.FromStream(() => { return fileBytes; });
+                ViewModel.SourceSign = ImageSource.FromStream(() => { return signatureStream; });
 
                 await RatRequest.AddRegisterAttachment(ViewModel.SelectedOrder.ScheduleId, filename);
             }
