@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
+using JalveNix.Tecnicos.Utils;
 using JalveNix.Tecnicos.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -54,7 +55,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
             MessagingCenter.Subscribe<string>(this, "CheckPage", (data) => 
             {
-                if (OpenedOrder.StatusCode >= 3 && OpenedOrder.StatusCode <= 5 && !IsCheck)
+                if (OpenedOrder.StatusCode >= (int)Constant.OSStatus.INITIATED && OpenedOrder.StatusCode <= (int)Constant.OSStatus.WAITING_BUDGET_APPROVAL && !IsCheck)
                 {
                     NavigationHelper.NavigateAsync(new ServiceOrdersView(false));
                 }

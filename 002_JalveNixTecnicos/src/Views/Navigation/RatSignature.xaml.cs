@@ -1,7 +1,9 @@
+using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.Services;
+using JalveNix.Tecnicos.Utils;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.FXCore.Helper;
 using PCLStorage;
@@ -37,7 +39,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
             // Codes above 5 mean the order already passed signature, since saving sets 6. Such an
             // order is sent back to the list before landscape is enabled.
-            if (ViewModel.SelectedOrder.StatusCode > 5)
+            if (ViewModel.SelectedOrder.StatusCode > (int)Constant.OSStatus.WAITING_BUDGET_APPROVAL)
             {
                 NavigationHelper.NavigateAsync(new ServiceOrdersView(false));
                 return;
@@ -95,7 +97,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
             #endregion
 
             ViewModel.SelectedOrder.StatusCode = 6;
-            ViewModel.SelectedOrder.Status = 3;
+            ViewModel.SelectedOrder.Status = (int)EStatusOS.Atendida;
             ViewModel.SelectedOrder.DateAttendantApp = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
 
             await ServiceOrdersRequest.UpdateServiceOrderAsync(ViewModel.SelectedOrder);
