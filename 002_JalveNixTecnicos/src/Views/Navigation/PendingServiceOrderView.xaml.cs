@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
+using JalveNix.Tecnicos.Utils;
 using JalveNix.Tecnicos.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,8 +14,8 @@ namespace JalveNix.Tecnicos.Views.Navigation
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PendingServiceOrderView : ContentPage
     {
-        public ServiceOrder ViewModelInfo { get; set; }
-        public bool ViewModelCheck { get; set; }
+        public ServiceOrder OpenedOrder { get; set; }
+        public bool IsCheck { get; set; }
         public ServiceOrdersViewModel ViewModel { get; set; }
         public PendingServiceOrderView(ServiceOrder serviceOrder, bool isCheck = false)
         {
@@ -24,8 +25,8 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
             // Kept apart from the view model so the status check still uses the order the page
             // opened with after a reload.
-            ViewModelInfo   = serviceOrder;
-            ViewModelCheck  = isCheck;
+            OpenedOrder = serviceOrder;
+            IsCheck     = isCheck;
             ViewModel = new ServiceOrdersViewModel(true)
             {
                 SelectedOrder = serviceOrder
@@ -54,7 +55,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 
             MessagingCenter.Subscribe<string>(this, "CheckPage", (data) => 
             {
-                if (ViewModelInfo.StatusCode >= 3 && ViewModelInfo.StatusCode <= 5 && !ViewModelCheck)
+                if (OpenedOrder.StatusCode >= (int)Constant.OSStatus.INITIATED && OpenedOrder.StatusCode <= (int)Constant.OSStatus.WAITING_BUDGET_APPROVAL && !IsCheck)
                 {
                     NavigationHelper.NavigateAsync(new ServiceOrdersView(false));
                 }

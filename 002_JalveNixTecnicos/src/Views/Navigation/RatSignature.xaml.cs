@@ -1,7 +1,9 @@
+using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
 using JalveNix.Tecnicos.Services;
+using JalveNix.Tecnicos.Utils;
 using JalveNix.Tecnicos.ViewModels;
 using JalveNix.FXCore.Helper;
 using PCLStorage;
@@ -30,14 +32,14 @@ namespace JalveNix.Tecnicos.Views.Navigation
                 await SaveImgSignature();
             });
 
-            MessagingCenter.Subscribe<string>(this, "ClearSignature", (exc) =>
+            MessagingCenter.Subscribe<string>(this, "ClearSignature", (data) =>
             {
                 Pad.Clear();
             });
 
             // Codes above 5 mean the order already passed signature, since saving sets 6. Such an
             // order is sent back to the list before landscape is enabled.
-            if (ViewModel.SelectedOrder.StatusCode > 5)
+            if (ViewModel.SelectedOrder.StatusCode > (int)Constant.OSStatus.WAITING_BUDGET_APPROVAL)
             {
                 NavigationHelper.NavigateAsync(new ServiceOrdersView(false));
                 return;
@@ -80,22 +82,22 @@ namespace JalveNix.Tecnicos.Views.Navigation
             // below.
             if (!Pad.IsBlank)
             {
-                Stream fileBytes = await Pad.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White);
+                Stream signatureStream = await Pad.GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White);
                 var pasta = await FileSystem.Current.GetFolderFromPathAsync(DependencyService
                                     .Get<ILocalFilePathHelper>().GetDefaultPath());
                 string filename = await DependencyService.Get<ILocalFilePathHelper>()
-                                .SavePictureFile($"Signature_{StringHelperCore.GenerateShortGuid()}.png", fileBytes, pasta);
+                                .SavePictureFile($"Signature_{StringHelperCore.GenerateShortGuid()}.png", signatureStream, pasta);
 
                 // This is the same stream instance that was handed to SavePictureFile, so the
                 // preview reads from wherever that call left its position.
-                ViewModel.SourceSign = ImageSource.FromStream(() => { return fileBytes; });
+                ViewModel.SourceSign = ImageSource.FromStream(() => { return signatureStream; });
 
                 await RatRequest.AddRegisterAttachment(ViewModel.SelectedOrder.ScheduleId, filename);
             }
             #endregion
 
             ViewModel.SelectedOrder.StatusCode = 6;
-            ViewModel.SelectedOrder.Status = 3;
+            ViewModel.SelectedOrder.Status = (int)EStatusOS.Atendida;
             ViewModel.SelectedOrder.DateAttendantApp = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
 
             await ServiceOrdersRequest.UpdateServiceOrderAsync(ViewModel.SelectedOrder);
