@@ -13,17 +13,17 @@ namespace JalveNix.Tecnicos.Converters
                 return new GridLength(1, GridUnitType.Star);
             }
 
-            var valueSplit = value.ToString();
+            var text = value.ToString();
 
             // Null and empty input both fall back to one star.
-            if (string.IsNullOrEmpty(valueSplit))
+            if (string.IsNullOrEmpty(text))
             {
                 return new GridLength(1, GridUnitType.Star);
             }
 
             // Rounds the count up to whole groups of 5 at 120 units each, e.g. 7 gives 2 groups
             // and 240. Non-numeric text throws on parse.
-            return new GridLength((int)Math.Ceiling(decimal.Parse(valueSplit) / 5) * 120 );
+            return new GridLength((int)Math.Ceiling(decimal.Parse(text) / 5) * 120 );
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -15,14 +15,14 @@ namespace JalveNix.Tecnicos.Converters
                 return new GridLength(0);
             }
 
-            var valueSplit = value.ToString();
+            var text = value.ToString();
 
-            if (string.IsNullOrEmpty(valueSplit))
+            if (string.IsNullOrEmpty(text))
             {
                 return new GridLength(0);
             }
             // The parsed value is used directly as an absolute height.
-            var valueAux = DoubleHelperCore.TryParseResult(valueSplit);
+            var valueAux = DoubleHelperCore.TryParseResult(text);
 
             // Reading Value assumes the parse succeeded; text that does not parse depends on what
             // TryParseResult returns.

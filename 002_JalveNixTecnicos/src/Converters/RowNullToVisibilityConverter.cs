@@ -14,11 +14,11 @@ namespace JalveNix.Tecnicos.Converters
                 return new GridLength(0);
             }
 
-            var valueSplit = value.ToString();
+            var text = value.ToString();
 
             // The comparison ignores case, so both "False" and "false" hide the row; any other
             // non-empty text shows it at one star.
-            if (string.IsNullOrEmpty(valueSplit) || valueSplit.ToLower() == "false")
+            if (string.IsNullOrEmpty(text) || text.ToLower() == "false")
             {
                 return new GridLength(0);
             }

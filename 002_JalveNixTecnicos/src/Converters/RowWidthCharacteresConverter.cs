@@ -14,15 +14,15 @@ namespace JalveNix.Tecnicos.Converters
                 return new GridLength(1, GridUnitType.Star);
             }
 
-            var valueSplit = value.ToString();
+            var text = value.ToString();
 
-            if (string.IsNullOrEmpty(valueSplit))
+            if (string.IsNullOrEmpty(text))
             {
                 return new GridLength(1, GridUnitType.Star);
             }
 
             // About 6 units per character plus 18 of padding, e.g. 10 characters give 78.
-            return new GridLength(valueSplit.Length*6 + 18);
+            return new GridLength(text.Length*6 + 18);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
