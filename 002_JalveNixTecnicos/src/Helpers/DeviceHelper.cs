@@ -13,11 +13,11 @@ namespace JalveNix.Tecnicos.Helpers
             {
                 var displayInfo = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
                 var width = displayInfo.Width;
-                var hD = displayInfo.Density;
+                var density = displayInfo.Density;
 
                 // Wider buttons (165) only on displays at least 1080 pixels wide with density
                 // above 2; otherwise, or if reading the display fails, 145.
-                if (width >= 1080 && hD > 2)
+                if (width >= 1080 && density > 2)
                     return 165;
 
                 return 145;
