@@ -12,7 +12,7 @@ namespace JalveNix.Tecnicos.Helpers
             // A value counts as mileage when it parses as an int, is at most 6 characters and is
             // above zero. Example: "123456" passes; "0", "-5" and "1234567" fail.
             int? checkInt = FXCore.Helper.IntHelperCore.TryParseResult(value);
-            return checkInt.HasValue && value.Length <= 6 && checkInt.HasValue && checkInt.Value > 0;
+            return checkInt.HasValue && value.Length <= 6 && checkInt.Value > 0;
         }
 
         /// <summary>
