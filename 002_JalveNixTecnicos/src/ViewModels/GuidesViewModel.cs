@@ -261,9 +261,7 @@ namespace JalveNix.Tecnicos.ViewModels
         public async Task<bool> CheckStoragePermission()
         {
             PermissionService permissionService = new PermissionService();
-            bool hasPermission = await permissionService.CheckAndRequestPermissionStorage();
-
-            return hasPermission;
+            return await permissionService.CheckAndRequestPermissionStorage();
         }
     }
 }
