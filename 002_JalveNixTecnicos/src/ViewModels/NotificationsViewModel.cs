@@ -93,7 +93,7 @@ namespace JalveNix.Tecnicos.ViewModels
             set
             {
                 _notifications = value;
-                OnPropertyChanged(nameof(Notifications)); ;
+                OnPropertyChanged(nameof(Notifications));
             }
             get
             {
@@ -121,11 +121,11 @@ namespace JalveNix.Tecnicos.ViewModels
                 Notifications = await NotificationsRequest.GetListAsync();
                 Loading = true;
 
-                var NotificationListService = await notificationService.LoadService();
+                var serverNotifications = await notificationService.LoadService();
 
                 // Keeps only the server items whose WebID matches no stored item, so items already
                 // stored are neither duplicated in the list nor inserted again.
-                var result = NotificationListService.Where(p => !Notifications.Any(p2 => p2.WebID == p.WebID)).ToList();
+                var result = serverNotifications.Where(p => !Notifications.Any(p2 => p2.WebID == p.WebID)).ToList();
 
                 // The bound list is changed on the main thread, where the list view reads it.
                 await Device.InvokeOnMainThreadAsync(() =>
