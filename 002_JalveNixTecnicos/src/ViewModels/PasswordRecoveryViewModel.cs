@@ -78,13 +78,13 @@ namespace JalveNix.Tecnicos.ViewModels
                             this.IsEnabled = false;
                             this.IsLoading = true;
                             AppCenterServices.AppCenterAnalytics("clicou no botão para recuperar a senha");
-                            UserServices user = new UserServices();
-                            string responseMessage = await user.Forgot(usuario);
+                            UserServices userSvc = new UserServices();
+                            string responseMessage = await userSvc.Forgot(usuario);
                             await App.NavigationService.NavigationStack[0].DisplayAlert("Recuperar senha", responseMessage, "OK");
                             this.IsLoading = false;
                             this.IsEnabled = true;
                         },
-                        () => (!string.IsNullOrEmpty(usuario))
+                        () => !string.IsNullOrEmpty(usuario)
                     );
             }
             catch(Exception ex)
