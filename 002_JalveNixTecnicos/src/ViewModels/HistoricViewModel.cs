@@ -16,7 +16,7 @@ namespace JalveNix.Tecnicos.ViewModels
         /// The bound parameter is the Id of a HistoricFiles entry, which is used to look up the
         /// image to preview.
         /// </summary>
-        public ICommand PreviewImageCommand => new Command<int>(Id => ShowPreviewImage(Id));
+        public ICommand PreviewImageCommand => new Command<int>(id => ShowPreviewImage(id));
 
         public ObservableCollection<HistoricFiles> HistoricFiles
         {
