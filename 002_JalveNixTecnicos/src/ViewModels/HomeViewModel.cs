@@ -122,8 +122,8 @@ namespace JalveNix.Tecnicos.ViewModels {
         public void NavigateToGuide() {
             // Resolves the platform implementation at call time; opening the guide PDF is left
             // entirely to that implementation.
-            ILocalFilePathHelper _localFilePath = DependencyService.Get<ILocalFilePathHelper>();
-            _localFilePath.LoadLocalPDFGuide();
+            ILocalFilePathHelper localFilePath = DependencyService.Get<ILocalFilePathHelper>();
+            localFilePath.LoadLocalPDFGuide();
         }
 
         public void ShowSideMenu() {
