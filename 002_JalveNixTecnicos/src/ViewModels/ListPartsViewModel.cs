@@ -110,19 +110,19 @@ namespace JalveNix.Tecnicos.ViewModels {
             // Blocks until the parts and their version are read so the screen opens with data
             // already loaded.
             ListDataParts = Task.Run(async () => await RatRequest.ListPartsSetupByFilterAsync(SearchKeyword, null)).Result;
-            var versionParts = Task.Run(async () => await App.MainDatabase.GetConfigVersionByTitleAsync("Rat")).Result;
+            var config = Task.Run(async () => await App.MainDatabase.GetConfigVersionByTitleAsync("Rat")).Result;
 
             // A missing config row and an empty version both display the "no version" text.
-            if (string.IsNullOrEmpty(versionParts?.Version)){
+            if (string.IsNullOrEmpty(config?.Version)){
                 VersionParts = $"Sem versão de peças";
             } else {
-                VersionParts = $"Versão das peças: {versionParts?.Version}";
+                VersionParts = $"Versão das peças: {config?.Version}";
             }
 
-            if (string.IsNullOrEmpty(versionParts?.VersionSetup)){
+            if (string.IsNullOrEmpty(config?.VersionSetup)){
                 VersionSetup = $"Sem versão de setup";
             } else {
-                VersionSetup = $"Versão do setup: {versionParts?.VersionSetup}";
+                VersionSetup = $"Versão do setup: {config?.VersionSetup}";
             }
         }
     }
