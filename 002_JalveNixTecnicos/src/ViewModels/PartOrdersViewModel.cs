@@ -468,7 +468,7 @@ namespace JalveNix.Tecnicos.ViewModels
                 // The getter ignores the backing field and reads SelectedOrder.StatusApi, so
                 // setting this property only raises a change notification; it throws if
                 // SelectedOrder is null.
-                return string.IsNullOrEmpty(SelectedOrder.StatusApi) ? false : true;
+                return !string.IsNullOrEmpty(SelectedOrder.StatusApi);
             }
             set
             {
