@@ -1,3 +1,4 @@
+using JalveNix.Tecnicos.Enums;
 using JalveNix.Tecnicos.Helpers;
 using JalveNix.Tecnicos.Models;
 using JalveNix.Tecnicos.Repository;
@@ -892,7 +893,7 @@ namespace JalveNix.Tecnicos.ViewModels
                         // After saving, the order jumps from code 1 straight to code 3, so the
                         // sync button shows until the server confirms.
                         SelectedOrder.StatusCode = 3;
-                        SelectedOrder.Status = 2;
+                        SelectedOrder.Status = (int)StatusPart.Concluido;
                         SelectedOrder.DateAttendantApp = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
                         SelectedOrder.MediaFilePath = string.Join("|", AttachedFiles.Select(x => x.FilePath));
                         SelectedOrder.RegisterObservation = RegisterObservation;
