@@ -33,7 +33,7 @@ namespace JalveNix.Tecnicos.ViewModels {
         public async Task UpdateRat() {
             Loading = true;
             RatServices ratSvc = new RatServices();
-            var _cts = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
 
             var config = await App.MainDatabase.GetConfigVersionByTitleAsync("Rat");
             
@@ -43,7 +43,7 @@ namespace JalveNix.Tecnicos.ViewModels {
                 await App.MainDatabase.ConnectionAsync.UpdateAsync(config);
             }
             
-            await ratSvc.BackgroundSync(_cts.Token);
+            await ratSvc.BackgroundSync(cts.Token);
 
             LoadInfo();
 

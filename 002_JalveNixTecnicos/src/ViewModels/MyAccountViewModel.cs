@@ -283,7 +283,7 @@ namespace JalveNix.Tecnicos.ViewModels
         {
             ServiceOrdersService osSvc = new ServiceOrdersService();
             // This token is never cancelled, so the calls cannot be aborted from here.
-            CancellationTokenSource _cts = new CancellationTokenSource();
+            CancellationTokenSource cts = new CancellationTokenSource();
 
             List<Log> log = await App.MainDatabase.GetLocalLogListAsync();
             ObservableCollection<ServiceOrder> os = await App.MainDatabase.GetLocalServiceOrderAllListAsync();
@@ -291,14 +291,14 @@ namespace JalveNix.Tecnicos.ViewModels
             List<RatPoint> points = await App.MainDatabase.ListLocalRatPointsAsync();
             List<RatAttachment> attachments = await App.MainDatabase.ListLocalAttachmentsAsync();
 
-            await osSvc.BackgroundExecuteAPI(_cts.Token, "[Send log]");
+            await osSvc.BackgroundExecuteAPI(cts.Token, "[Send log]");
             // Each set is serialized whole into a single string, so large local tables produce
             // large payloads.
-            await osSvc.BackgroundExecuteAPI(_cts.Token, "[log]: " + JsonConvert.SerializeObject(log));
-            await osSvc.BackgroundExecuteAPI(_cts.Token, "[os]: " + JsonConvert.SerializeObject(os));
-            await osSvc.BackgroundExecuteAPI(_cts.Token, "[analysis]: " + JsonConvert.SerializeObject(analysis));
-            await osSvc.BackgroundExecuteAPI(_cts.Token, "[points]: " + JsonConvert.SerializeObject(points));
-            await osSvc.BackgroundExecuteAPI(_cts.Token, "[attachments]: " + JsonConvert.SerializeObject(attachments));
+            await osSvc.BackgroundExecuteAPI(cts.Token, "[log]: " + JsonConvert.SerializeObject(log));
+            await osSvc.BackgroundExecuteAPI(cts.Token, "[os]: " + JsonConvert.SerializeObject(os));
+            await osSvc.BackgroundExecuteAPI(cts.Token, "[analysis]: " + JsonConvert.SerializeObject(analysis));
+            await osSvc.BackgroundExecuteAPI(cts.Token, "[points]: " + JsonConvert.SerializeObject(points));
+            await osSvc.BackgroundExecuteAPI(cts.Token, "[attachments]: " + JsonConvert.SerializeObject(attachments));
 
         }
     }
