@@ -117,7 +117,7 @@ namespace JalveNix.Tecnicos.ViewModels
         /// <summary>
         /// Zero width keeps the side menu column collapsed until ShowSideMenu widens it.
         /// </summary>
-        Xamarin.Forms.GridLength _sideMenuColumnWidth = new GridLength(0);
+        GridLength _sideMenuColumnWidth = new GridLength(0);
 
         public ChangePasswordViewModel()
         {
@@ -211,7 +211,7 @@ namespace JalveNix.Tecnicos.ViewModels
             NavigationHelper.NavigateAsync(new ServiceOrdersView(true));
         }
 
-        public Xamarin.Forms.GridLength SideMenuColumnWidth
+        public GridLength SideMenuColumnWidth
         {
             get { return _sideMenuColumnWidth; }
             set
@@ -254,14 +254,14 @@ namespace JalveNix.Tecnicos.ViewModels
             IsSideMenuVisible = true;
             // The column width and the visibility flag are set together so the bound grid column
             // and the menu content stay in step.
-            SideMenuColumnWidth = new Xamarin.Forms.GridLength(90);
+            SideMenuColumnWidth = new GridLength(90);
            
         }
 
         public void HideSideMenu()
         {
             IsSideMenuVisible = false;
-            SideMenuColumnWidth = new Xamarin.Forms.GridLength(0);
+            SideMenuColumnWidth = new GridLength(0);
         }
         #endregion Methods 
     }

@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace JalveNix.Tecnicos.ViewModels {
     public class HomeViewModel : BindableObject {
-        private Xamarin.Forms.GridLength _sideMenuColumnWidth = 0;
+        private GridLength _sideMenuColumnWidth = 0;
         /// <summary>
         /// Starts as false so that the side menu is hidden until ShowSideMenu is called.
         /// </summary>
