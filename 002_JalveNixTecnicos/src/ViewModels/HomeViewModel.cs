@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace JalveNix.Tecnicos.ViewModels {
     public class HomeViewModel : BindableObject {
-        private Xamarin.Forms.GridLength _sideMenuColumnWidth = 0;
+        private GridLength _sideMenuColumnWidth = 0;
         /// <summary>
         /// Starts as false so that the side menu is hidden until ShowSideMenu is called.
         /// </summary>
@@ -122,8 +122,8 @@ namespace JalveNix.Tecnicos.ViewModels {
         public void NavigateToGuide() {
             // Resolves the platform implementation at call time; opening the guide PDF is left
             // entirely to that implementation.
-            ILocalFilePathHelper _localFilePath = DependencyService.Get<ILocalFilePathHelper>();
-            _localFilePath.LoadLocalPDFGuide();
+            ILocalFilePathHelper localFilePath = DependencyService.Get<ILocalFilePathHelper>();
+            localFilePath.LoadLocalPDFGuide();
         }
 
         public void ShowSideMenu() {
