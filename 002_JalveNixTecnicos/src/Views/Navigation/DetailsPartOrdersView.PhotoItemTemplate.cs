@@ -13,7 +13,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 		{
 			return new DataTemplate(() =>
 			{
-				var stackLayout0 = new StackLayout
+				var layout = new StackLayout
 				{
 					Orientation = StackOrientation.Vertical,
 					Margin = new Thickness(5, 0, 5, 10)
@@ -40,7 +40,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
 				// popup can show a different image than the thumbnail.
 				tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, "Source");
 				image.GestureRecognizers.Add(tapGesture);
-				stackLayout0.Children.Add(image);
+				layout.Children.Add(image);
 
 				var removeButton = new UXDivers.Artina.Shared.Button();
 				removeButton.SetDynamicResource(VisualElement.BackgroundColorProperty, "AcceptOrderBarColor");
@@ -60,9 +60,9 @@ namespace JalveNix.Tecnicos.Views.Navigation
 				// "." passes the whole photo item, so the remove command receives the item to
 				// delete rather than a property of it.
 				removeButton.SetBinding(Xamarin.Forms.Button.CommandParameterProperty, ".");
-				stackLayout0.Children.Add(removeButton);
+				layout.Children.Add(removeButton);
 
-				return stackLayout0;
+				return layout;
 			});
 		}
     }
