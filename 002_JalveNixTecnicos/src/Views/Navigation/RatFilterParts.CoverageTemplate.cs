@@ -10,7 +10,7 @@ namespace JalveNix.Tecnicos.Views.Navigation {
 		/// The factory runs once per cell, so every row gets its own grid, check box and handler
 		/// subscription.
 		/// </summary>
-		DataTemplate CreatePartTemplate() {
+		DataTemplate CreateCoverageTemplate() {
 			return new DataTemplate(() => {
 				var grid = new Grid();
 				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40) });

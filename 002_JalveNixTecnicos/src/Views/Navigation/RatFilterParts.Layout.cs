@@ -96,7 +96,7 @@ namespace JalveNix.Tecnicos.Views.Navigation
             // Lists
             rootGrid.Children.Add(CreateList(2, "ListCategories", CreateCategoryItemTemplate()));
             rootGrid.Children.Add(CreateList(3, "ListEquipments", CreateEquipmentTemplate()));
-            rootGrid.Children.Add(CreateList(4, "ListCoverages", CreatePartTemplate()));
+            rootGrid.Children.Add(CreateList(4, "ListCoverages", CreateCoverageTemplate()));
 
             // Actions
             var actionsGrid = new Grid
