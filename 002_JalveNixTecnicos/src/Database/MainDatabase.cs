@@ -145,7 +145,7 @@ namespace JalveNix.Tecnicos.Database
                 await ConnectionAsync.Table<ServiceOrder>().Where(x => x.Status > 1).ToListAsync());
         }
 
-        public async Task<List<ServiceOrder>> ListLocalServiceOrderByStatuCodeAsync(int statusCode)
+        public async Task<List<ServiceOrder>> ListLocalServiceOrderByStatusCodeAsync(int statusCode)
         {
             return new List<ServiceOrder>(
                 await ConnectionAsync.Table<ServiceOrder>().Where(x => x.StatusCode == statusCode).ToListAsync());

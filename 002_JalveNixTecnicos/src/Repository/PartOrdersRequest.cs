@@ -105,7 +105,7 @@ namespace JalveNix.Tecnicos.Repository
         /// "Dados sincronizados", and at least 2 minutes have passed since that date. For example,
         /// a date of 10:00 checked at 10:02 counts as pending.
         /// </summary>
-        public static bool ChecktPartOrderIsPendent(PartOrder selectedOrder)
+        public static bool CheckPartOrderIsPendent(PartOrder selectedOrder)
         {
             // Blocks the calling thread until the database read completes.
             var currentOrder = System.Threading.Tasks.Task.Run(async () => await GetPartOrderItemAsync(selectedOrder.Id)).Result;
@@ -145,7 +145,7 @@ namespace JalveNix.Tecnicos.Repository
 
             if (data != null && data.Count > 0)
             {
-                // Unlike ChecktPartOrderIsPendent, StatusApi is not checked here.
+                // Unlike CheckPartOrderIsPendent, StatusApi is not checked here.
                 var pending = data.Where(x => x.FormatDateAttendantApp != null && dateNow >= x.FormatDateAttendantApp.Value).ToList();
 
                 if (pending != null && pending.Count > 0)
