@@ -69,9 +69,7 @@ namespace JalveNix.Tecnicos.Repository
         /// </summary>
         public async static Task<ObservableCollection<PartOrder>> GetPartOrderConclusionListAsync()
         {
-            var allPartOrder = await App.MainDatabase.GetLocalPartOrderListAsync();
-
-            return allPartOrder;
+            return await App.MainDatabase.GetLocalPartOrderListAsync();
         }
 
         public async static Task<List<PartOrder>> ListPartOrdersCheckstatusAsync()
@@ -120,9 +118,7 @@ namespace JalveNix.Tecnicos.Repository
                         var dateTimeConverted = currentOrder.FormatDateAttendantApp.Value;
                         var diffMinutes = (dateNow - dateTimeConverted).TotalMinutes;
 
-                        var pendente = diffMinutes >= 2;
-
-                        return pendente;
+                        return diffMinutes >= 2;
                     }
                 }
             }
