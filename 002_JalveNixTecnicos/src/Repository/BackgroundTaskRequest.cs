@@ -28,10 +28,10 @@ namespace JalveNix.Tecnicos.Repository
         /// </summary>
         public async static Task UpdateItemAsync(int id)
         {
-            var backgroudTask = await App.MainDatabase.GetLocalBackgroundTaskAsync(id);
+            var backgroundTask = await App.MainDatabase.GetLocalBackgroundTaskAsync(id);
             // Throws NullReferenceException when no job with this id exists.
-            backgroudTask.CountErrors++;
-            await App.MainDatabase.UpdateLocalBackgroundAsync(backgroudTask);
+            backgroundTask.CountErrors++;
+            await App.MainDatabase.UpdateLocalBackgroundAsync(backgroundTask);
         }
 
         public async static Task<List<BackgroundTask>> ListBackgroundByTypeAsync(string title)
