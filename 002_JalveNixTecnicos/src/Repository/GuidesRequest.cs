@@ -53,7 +53,7 @@ namespace JalveNix.Tecnicos.Repository
         /// </summary>
         public async static Task<ObservableCollection<GuideGroup>> GetGuideGroupSearchListAsync(string keyword, int order = 0)
         {
-            bool orderAsc = (order == 0) ? true : false;
+            bool orderAsc = order == 0;
 
             // The unfiltered list is always loaded, even when a keyword is given and the result is
             // replaced below.
