@@ -167,20 +167,18 @@ namespace JalveNix.Tecnicos.Repository
         /// </summary>
         public static async Task<string> UpdatePartSelectedIdAsync(int partId, bool isSelected)
         {
-            var path = await App.MainDatabase.GetLocalPartByPartIdAsync(partId);
-            path.Selected = isSelected;
-            await App.MainDatabase.UpdateLocalListPartsAsync(new List<Part> { path });
+            var part = await App.MainDatabase.GetLocalPartByPartIdAsync(partId);
+            part.Selected = isSelected;
+            await App.MainDatabase.UpdateLocalListPartsAsync(new List<Part> { part });
 
-            var message = await FormatMessageSelectedItens();
-
-            return message;
+            return await FormatMessageSelectedItens();
         }
 
         public static async Task<string> FormatMessageSelectedItens()
         {
-            var path = await ListPartsIsSelectedAsync();
+            var selectedParts = await ListPartsIsSelectedAsync();
 
-            return $"Itens selecionados: {path.Count}";
+            return $"Itens selecionados: {selectedParts.Count}";
         }
 
         /// <summary>
@@ -198,7 +196,7 @@ namespace JalveNix.Tecnicos.Repository
             {
                 // The requested type can be replaced per part by coverage and warranty rules,
                 // using the service order and the part.
-                var xpto = new RatPoint
+                var point = new RatPoint
                 {
                     SchedulingId = service.ScheduleId,
                     TypeInfoId = ratSvc.SetTypeInfoForCoverageAndWarranty(EnumHelperCore.ToEnum<ERatTypeInfo>(ratTypeInfo), service, item),
@@ -208,12 +206,12 @@ namespace JalveNix.Tecnicos.Repository
 
                 // Points whose type ends up as 1 or 2 are classified as Reassignment; all other
                 // types keep the default classification.
-                if (xpto.TypeInfoId == 1 || xpto.TypeInfoId == 2)
+                if (point.TypeInfoId == 1 || point.TypeInfoId == 2)
                 {
-                    xpto.ClassificationId = (int)ERatClassification.Requisição;
+                    point.ClassificationId = (int)ERatClassification.Requisição;
                 }
 
-                points.Add(xpto);
+                points.Add(point);
             }
 
             // A point counts as "different" when coverage or warranty rules gave it a type other
@@ -265,25 +263,25 @@ namespace JalveNix.Tecnicos.Repository
         /// </summary>
         public static async Task UpdateCategorySelectedIdAsync(string itemKey, bool isSelected)
         {
-            var path = await App.MainDatabase.GetLocalPartCategoryByNameAsync(itemKey);
-            path.Selected = isSelected;
-            await App.MainDatabase.ConnectionAsync.UpdateAsync(path);
+            var category = await App.MainDatabase.GetLocalPartCategoryByNameAsync(itemKey);
+            category.Selected = isSelected;
+            await App.MainDatabase.ConnectionAsync.UpdateAsync(category);
         }
         
         public static async Task UpdateEquipmentSelectedIdAsync(string itemKey, bool isSelected)
         {
             // itemKey must be the numeric equipment id as text; anything else makes int.Parse
             // throw.
-            var path = await App.MainDatabase.GetLocalEquipmentByEquipmentIdAsync(int.Parse(itemKey));
-            path.Selected = isSelected;
-            await App.MainDatabase.ConnectionAsync.UpdateAsync(path);
+            var equipment = await App.MainDatabase.GetLocalEquipmentByEquipmentIdAsync(int.Parse(itemKey));
+            equipment.Selected = isSelected;
+            await App.MainDatabase.ConnectionAsync.UpdateAsync(equipment);
         }
 
         public static async Task UpdateCoverageSelectedIdAsync(string itemKey, bool isSelected)
         {
-            var path = await App.MainDatabase.GetLocalCoverageByNameAsync(itemKey);
-            path.Selected = isSelected;
-            await App.MainDatabase.ConnectionAsync.UpdateAsync(path);
+            var coverage = await App.MainDatabase.GetLocalCoverageByNameAsync(itemKey);
+            coverage.Selected = isSelected;
+            await App.MainDatabase.ConnectionAsync.UpdateAsync(coverage);
         }
 
         /// <summary>
