@@ -58,7 +58,7 @@ namespace JalveNix.Tecnicos.Repository
         public static async Task<List<RatPointOSPart>> ListPointOSBySchedulingIdAsync(int schedulingId)
         {
             // Type 2 is passed as a fixed value to the point lookup for this scheduling.
-            return await App.MainDatabase.ListLocalPointOSByDataIdAndTypeAsync(schedulingId, 2);
+            return await App.MainDatabase.ListLocalPointOSByDataIdAndTypeAsync(schedulingId, (int)ERatTypeData.OrdemDeServiços);
         }
 
         public static async Task UpdatePartPointAsync(RatPoint point)
@@ -93,7 +93,7 @@ namespace JalveNix.Tecnicos.Repository
 
         public static async Task AddRegisterAttachment(int scheduleId, string path)
         {
-            await App.MainDatabase.AddLocalAttachmentRat((new RatAttachment(scheduleId, path)));
+            await App.MainDatabase.AddLocalAttachmentRat(new RatAttachment(scheduleId, path));
         }
 
         public static async Task ClearPointsInPointBySchedulingIdAsync(int schedulingId)
@@ -206,7 +206,7 @@ namespace JalveNix.Tecnicos.Repository
 
                 // Points whose type ends up as 1 or 2 are classified as Reassignment; all other
                 // types keep the default classification.
-                if (point.TypeInfoId == 1 || point.TypeInfoId == 2)
+                if (point.TypeInfoId == (int)ERatTypeInfo.Requisição || point.TypeInfoId == (int)ERatTypeInfo.Orçamento)
                 {
                     point.ClassificationId = (int)ERatClassification.Requisição;
                 }
