@@ -142,7 +142,7 @@ namespace JalveNix.Tecnicos.Services
             {
                 // If the request throws, an empty ResultReturnStatus is returned, so the caller
                 // sees its default Finish value.
-                rtn = await rest.Get<ResultReturnStatus>(string.Format($"{Endpoints.CHECK_SYNC_SO}?scheduleId={scheduleId}"));
+                rtn = await rest.Get<ResultReturnStatus>($"{Endpoints.CHECK_SYNC_SO}?scheduleId={scheduleId}");
             }
             catch (Exception ex)
             {
@@ -190,9 +190,8 @@ namespace JalveNix.Tecnicos.Services
                     // async simples, sem passar itens
                     await listFiles.ToAsyncEnumerable().ParallelForEachAsync(async file =>
                     {
-                        int schedulingID = serviceOrder.ScheduleId;
                         byte[] fileBytes = await ImageHelper.LoadImage(file);
-                        await UploadRat(schedulingID, fileBytes, file, rest);
+                        await UploadRat(serviceOrder.ScheduleId, fileBytes, file, rest);
                     }, maxDegreeOfParallelism: 3, _cts.Token);
                 }
                 catch (Exception ex)
@@ -691,7 +690,6 @@ namespace JalveNix.Tecnicos.Services
         {
             string rtnBackground = "";
             User user = await App.MainDatabase.GetLastUserCredentialsAsync();
-            GeoLocalizationService geoSvc = new GeoLocalizationService();
 
             try
             {
@@ -701,7 +699,7 @@ namespace JalveNix.Tecnicos.Services
                     {
                         token.ThrowIfCancellationRequested();
 
-                        var rtn = await SendAPITest(msg);
+                        await SendAPITest(msg);
                     }, token);
                 }
             }
@@ -719,7 +717,6 @@ namespace JalveNix.Tecnicos.Services
         public async Task LoadAndUpdateServiceOrders(bool syncUpdateInfos = false)
         {
             var serviceOrders = await ServiceOrdersRequest.ListServiceOrderBySearchAsync();
-            var cts = new CancellationTokenSource();
             // verificar se é a primeira vez que é carregado as os, caso for chamar a API passando item
             if (serviceOrders != null &&
                 serviceOrders.Count == 0)
@@ -808,7 +805,7 @@ namespace JalveNix.Tecnicos.Services
                         // the new ones are inserted below. This keeps a reload from leaving
                         // duplicates.
                         await App.MainDatabase.ClearLocalOccurrencesByProtocolIdAsync(item.OSID);
-                        await App.MainDatabase.ClearLocalRatPointOSPartByTypeAsync(2, item.ScheduleId);
+                        await App.MainDatabase.ClearLocalRatPointOSPartByTypeAsync((int)ERatTypeData.OrdemDeServiços, item.ScheduleId);
                     }
                     if (!schedulingId.HasValue)
                     {
