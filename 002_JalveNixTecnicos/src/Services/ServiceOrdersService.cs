@@ -65,7 +65,7 @@ namespace JalveNix.Tecnicos.Services
                 // lists.
                 return (true, listServiceOrder, listOccurrences, listPointParts);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -144,7 +144,7 @@ namespace JalveNix.Tecnicos.Services
                 // sees its default Finish value.
                 rtn = await rest.Get<ResultReturnStatus>($"{Endpoints.CHECK_SYNC_SO}?scheduleId={scheduleId}");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -238,7 +238,7 @@ namespace JalveNix.Tecnicos.Services
                 var result = await rest.PostForm<List<string>, PostCheckBaseAttachment>(Endpoints.CHECK_ATTACHMENTS_SO, post);
                 rtn.AddRange(result);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -256,7 +256,7 @@ namespace JalveNix.Tecnicos.Services
                 data.Add("FileName", fileName);
                 rtn = await rest.Upload<ResultReturn>(Endpoints.SAVE_ATTACHMENT_SO, file, fileName, data);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return rtn;
@@ -323,7 +323,7 @@ namespace JalveNix.Tecnicos.Services
                     await App.MainDatabase.ConnectionAsync.UpdateAllAsync(listUpdate, true);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -372,7 +372,7 @@ namespace JalveNix.Tecnicos.Services
                     }, token);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -670,7 +670,7 @@ namespace JalveNix.Tecnicos.Services
                                 }
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             step = 1;
                         }
