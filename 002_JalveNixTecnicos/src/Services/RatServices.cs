@@ -277,13 +277,13 @@ namespace JalveNix.Tecnicos.Services
                 {
                     // Categories have no code, so the title string is the match key and must be
                     // equal in case and spelling.
-                    var part = listDb.Where(x => x.Title == item).FirstOrDefault();
-                    if (part == null)
+                    var category = listDb.Where(x => x.Title == item).FirstOrDefault();
+                    if (category == null)
                     {
                         listInsert.Add(new PartCategory(item));
                         continue;
                     }
-                    listUpdate.Add(new PartCategory(part, item));
+                    listUpdate.Add(new PartCategory(category, item));
                 }
 
                 if (listInsert != null && listInsert.Count > 0)
@@ -410,13 +410,13 @@ namespace JalveNix.Tecnicos.Services
                 foreach (var item in listData)
                 {
                     // A setup row is keyed by the pair PartId and EquipmentId, not by a single id.
-                    var part = listDb.Where(x => x.PartId == item.PartId && x.EquipmentId == item.EquipmentId).FirstOrDefault();
-                    if (part == null)
+                    var setup = listDb.Where(x => x.PartId == item.PartId && x.EquipmentId == item.EquipmentId).FirstOrDefault();
+                    if (setup == null)
                     {
                         listInsert.Add(new EquipmentPartSetup(item));
                         continue;
                     }
-                    listUpdate.Add(new EquipmentPartSetup(part, item));
+                    listUpdate.Add(new EquipmentPartSetup(setup, item));
                 }
 
                 if (listInsert != null && listInsert.Count > 0)
@@ -507,10 +507,10 @@ namespace JalveNix.Tecnicos.Services
             }
             if (step == 1 || step == 3 || step == 6)
             {
-                var reAplicationData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 3);
+                var applicationData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 3);
                 var requestedData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 1);
                 var budgetData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 2);
-                ratVM.RegisterObsPartsAdd = reAplicationData?.Observation;
+                ratVM.RegisterObsPartsAdd = applicationData?.Observation;
                 ratVM.RegisterObsPartsRequest = requestedData?.Observation;
                 ratVM.RegisterObsPartsBudget = budgetData?.Observation;
                 ratVM.RegisterLaborPartsRequest = requestedData?.LaborEstimate;
@@ -847,9 +847,9 @@ namespace JalveNix.Tecnicos.Services
 
         public async Task CheckCoverage()
         {
-            var versionCoverage = await RatRequest.ListCoveragesAsync();
+            var coverages = await RatRequest.ListCoveragesAsync();
             // Default coverages are added only while the local coverage table is empty.
-            if (versionCoverage == null || versionCoverage.Count == 0)
+            if (coverages == null || coverages.Count == 0)
             {
                 await RatRequest.AddCoverages();
             }
@@ -897,12 +897,12 @@ namespace JalveNix.Tecnicos.Services
 
         public async Task SaveKMInfo(ServiceOrder serviceOrder)
         {
-            var one = await RatRequest.GetInfoUser();
+            var storedInfo = await RatRequest.GetInfoUser();
             // A single user info row holds the last mileage; it is created on first use and
             // updated after that.
-            var infoUser = one ?? new UserInfo();
+            var infoUser = storedInfo ?? new UserInfo();
             infoUser.LastKM = serviceOrder.KMFinal;
-            if (one == null)
+            if (storedInfo == null)
             {
                 await RatRequest.AddInfoUser(infoUser);
             }
