@@ -756,16 +756,16 @@ namespace JalveNix.Tecnicos.Services
         public static async Task AddOrUpdateAnalysis(int schedulingId, RatAnalysis addAnalysisData, RatAnalysis requestAnalysisData, RatAnalysis budgetAnalysisData)
         {
             var ratAnalyses = await RatRequest.ListAnalysisBySchedulingIdAsync(schedulingId);
-            await AddOrUpdateAnalys(addAnalysisData, ratAnalyses, ERatTypeInfo.Aplicação);
-            await AddOrUpdateAnalys(requestAnalysisData, ratAnalyses, ERatTypeInfo.Requisição);
-            await AddOrUpdateAnalys(budgetAnalysisData, ratAnalyses, ERatTypeInfo.Orçamento);
+            await AddOrUpdateAnalysis(addAnalysisData, ratAnalyses, ERatTypeInfo.Aplicação);
+            await AddOrUpdateAnalysis(requestAnalysisData, ratAnalyses, ERatTypeInfo.Requisição);
+            await AddOrUpdateAnalysis(budgetAnalysisData, ratAnalyses, ERatTypeInfo.Orçamento);
         }
 
         /// <summary>
         /// analysisData must not be null; an existing row of the same type gets its Id, so the save
         /// updates it instead of adding a second row.
         /// </summary>
-        private static async Task AddOrUpdateAnalys(RatAnalysis analysisData, List<RatAnalysis> ratAnalyses, ERatTypeInfo ratTypeInfo)
+        private static async Task AddOrUpdateAnalysis(RatAnalysis analysisData, List<RatAnalysis> ratAnalyses, ERatTypeInfo ratTypeInfo)
         {
             if (ratAnalyses.Exists(x => x.TypeInfoId == (int)ratTypeInfo))
             {
