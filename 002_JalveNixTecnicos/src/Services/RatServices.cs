@@ -77,7 +77,7 @@ namespace JalveNix.Tecnicos.Services
         /// </summary>
         private static List<int> ClassificationsForApplication()
         {
-            return new List<int> { 4, 5, 2 };
+            return new List<int> { (int)ERatClassification.Recon, (int)ERatClassification.EstoqueNoCliente, (int)ERatClassification.Carro };
         }
 
         /// <summary>
@@ -498,18 +498,18 @@ namespace JalveNix.Tecnicos.Services
                 // down.
                 ratVM.HeightPartsAdd = 135;
                 ratVM.HeightPartsRB = 115;
-                ratVM.RequestedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 1));
-                ratVM.BudgetParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 2));
+                ratVM.RequestedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Requisição));
+                ratVM.BudgetParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Orçamento));
                 // In step 1, applied parts are split into point parts and additional parts by
                 // IsInPoint; steps 3 and 6 list all of them together.
-                ratVM.AppliedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 3 && x.IsInPoint));
-                ratVM.AppliedAdditionalParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 3 && !x.IsInPoint));
+                ratVM.AppliedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Aplicação && x.IsInPoint));
+                ratVM.AppliedAdditionalParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Aplicação && !x.IsInPoint));
             }
             if (step == 1 || step == 3 || step == 6)
             {
-                var applicationData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 3);
-                var requestedData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 1);
-                var budgetData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == 2);
+                var applicationData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == (int)ERatTypeInfo.Aplicação);
+                var requestedData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == (int)ERatTypeInfo.Requisição);
+                var budgetData = ratAnalysis.FirstOrDefault(x => x.TypeInfoId == (int)ERatTypeInfo.Orçamento);
                 ratVM.RegisterObsPartsAdd = applicationData?.Observation;
                 ratVM.RegisterObsPartsRequest = requestedData?.Observation;
                 ratVM.RegisterObsPartsBudget = budgetData?.Observation;
@@ -556,20 +556,20 @@ namespace JalveNix.Tecnicos.Services
                 ratVM.HeightPartsRB = 80;
                 // The view model holds the negation of the order's SkipAttendant flag.
                 ratVM.SkipAttendant = !order.SkipAttendant;
-                ratVM.RequestedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 1));
-                ratVM.BudgetParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 2));
-                ratVM.AppliedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == 3));
+                ratVM.RequestedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Requisição));
+                ratVM.BudgetParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Orçamento));
+                ratVM.AppliedParts = new ObservableCollection<RatPointViewModel>(pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Aplicação));
                 // Regress parts are applied point parts whose quantity was lowered below the
                 // original amount; SetRegressParts then overwrites their Quantity with
                 // PartsReturnInfo, on points read again so the applied list keeps its quantities.
                 ratVM.RegressParts = new ObservableCollection<RatPointViewModel>(
-                    SetRegressParts((await ListRatPointsBySchedulingId(order.ScheduleId)).Where(x => x.TypeInfoId == 3 && x.IsInPoint && x.OriginalQuantity > x.Quantity).ToList()));
+                    SetRegressParts((await ListRatPointsBySchedulingId(order.ScheduleId)).Where(x => x.TypeInfoId == (int)ERatTypeInfo.Aplicação && x.IsInPoint && x.OriginalQuantity > x.Quantity).ToList()));
                 // Steps 3 and 6 also save derived flags to the order: it needs a budget or parts
                 // when those lists are not empty, and it has bad use when any budget or requested
                 // part has reason 3.
                 order.EquipmentNeedBudget = BoolHelperCore.ToStringBool(ratVM.BudgetParts.Count > 0);
                 order.EquipmentNeedParts = BoolHelperCore.ToStringBool(ratVM.RequestedParts.Count > 0);
-                order.EquipmentHasBadUse = BoolHelperCore.ToStringBool((ratVM.BudgetParts.ToList().Exists(x => x.ReasonId.HasValue && x.ReasonId.Value == 3) || ratVM.RequestedParts.ToList().Exists(x => x.ReasonId.HasValue && x.ReasonId.Value == 3)));
+                order.EquipmentHasBadUse = BoolHelperCore.ToStringBool((ratVM.BudgetParts.ToList().Exists(x => x.ReasonId.HasValue && x.ReasonId.Value == (int)ERatReason.MauUso) || ratVM.RequestedParts.ToList().Exists(x => x.ReasonId.HasValue && x.ReasonId.Value == (int)ERatReason.MauUso)));
                 await ServiceOrdersRequest.UpdateServiceOrderAsync(order);
                 ratVM.ThirdSegment = TimelineSegmentBuilder.DoneMiddleSegment();
                 ratVM.FourthSegment = TimelineSegmentBuilder.DoneMiddleSegment();
@@ -627,7 +627,7 @@ namespace JalveNix.Tecnicos.Services
         /// </summary>
         public int CheckTypeInfoForReason(ERatTypeInfo ratTypeInfo, ServiceOrder serviceOrder, RatPointViewModel part, int? reasonInfo)
         {
-            int rtn = 2;
+            int rtn = (int)ERatTypeInfo.Orçamento;
             if (!string.IsNullOrEmpty(part.PartName))
             {
                 return (int)ratTypeInfo;
@@ -637,15 +637,15 @@ namespace JalveNix.Tecnicos.Services
                 return (int)ratTypeInfo;
             }
             // part.Coverages must not be null here, because Exists is called on it.
-            if (reasonInfo != null && reasonInfo.Value == 1 && CheckRulesForContractCoverage(serviceOrder, part.Coverages))
+            if (reasonInfo != null && reasonInfo.Value == (int)ERatReason.Desgaste && CheckRulesForContractCoverage(serviceOrder, part.Coverages))
             {
-                return 1;
+                return (int)ERatTypeInfo.Requisição;
             }
-            if (reasonInfo != null && reasonInfo.Value == 2)
+            if (reasonInfo != null && reasonInfo.Value == (int)ERatReason.Garantia)
             {
                 if (CheckRulesForWarranty(serviceOrder, part?.PCategoryName))
                 {
-                    return 1;
+                    return (int)ERatTypeInfo.Requisição;
                 }
             }
             // With no reason picked, the given type is kept instead of falling back to 2.
@@ -662,14 +662,14 @@ namespace JalveNix.Tecnicos.Services
         /// </summary>
         public int SetTypeInfoForCoverageAndWarranty(ERatTypeInfo ratTypeInfo, ServiceOrder serviceOrder, Part part)
         {
-            int rtn = 2;
+            int rtn = (int)ERatTypeInfo.Orçamento;
             if (ratTypeInfo == ERatTypeInfo.Aplicação)
             {
                 return (int)ratTypeInfo;
             }
             if (ratTypeInfo == ERatTypeInfo.Requisição && CheckTypeInfoForPartBasicRules(serviceOrder, part))
             {
-                rtn = 1;
+                rtn = (int)ERatTypeInfo.Requisição;
             }
             return rtn;
         }
@@ -682,12 +682,12 @@ namespace JalveNix.Tecnicos.Services
             if (serviceOrder.EquipmentIsGeneric || !serviceOrder.IsWarranty || !CheckRulesForWarranty(serviceOrder, ratPoint.PCategoryName))
             {
                 //Garantia
-                reasons.RemoveAt(reasons.FindIndex(x => x.Id == 2));
+                reasons.RemoveAt(reasons.FindIndex(x => x.Id == (int)ERatReason.Garantia));
             }
             // A named free-typed part under requisition cannot be marked as bad use.
-            if (!string.IsNullOrEmpty(ratPoint.PartName) && ratPoint.TypeInfoId == 1) //Requisição
+            if (!string.IsNullOrEmpty(ratPoint.PartName) && ratPoint.TypeInfoId == (int)ERatTypeInfo.Requisição)
             {
-                reasons.RemoveAt(reasons.FindIndex(x => x.Id == 3)); //Mau uso
+                reasons.RemoveAt(reasons.FindIndex(x => x.Id == (int)ERatReason.MauUso));
             }
 
             if (ratPoint.ReasonId != null)
@@ -703,11 +703,11 @@ namespace JalveNix.Tecnicos.Services
         {
             var classifications = RatAllClassifications();
             // An applied point with no catalog part can only be classified as Compra (6).
-            if (ratPoint.PartId == null && ratPoint.TypeInfoId == 3) //Aplicação
+            if (ratPoint.PartId == null && ratPoint.TypeInfoId == (int)ERatTypeInfo.Aplicação)
             {
-                classifications.RemoveAll(x => x.Id != 6); //Compra
+                classifications.RemoveAll(x => x.Id != (int)ERatClassification.Compra);
             }
-            else if (ratPoint.PartId != null && ratPoint.TypeInfoId == 3) //Aplicação
+            else if (ratPoint.PartId != null && ratPoint.TypeInfoId == (int)ERatTypeInfo.Aplicação)
             {
                 classifications.RemoveAll(x => !ClassificationsForApplication().Contains(x.Id));
             }
@@ -880,7 +880,7 @@ namespace JalveNix.Tecnicos.Services
         public async Task UpdatePartsForAPI(int schedulingId)
         {
             var pointParts = await ListRatPointsBySchedulingId(schedulingId);
-            var parts = pointParts.Where(x => x.TypeInfoId == 3 && x.IsInPoint);
+            var parts = pointParts.Where(x => x.TypeInfoId == (int)ERatTypeInfo.Aplicação && x.IsInPoint);
             // The ids of applied point parts are sent as a comma list, for example "4,9,12", so
             // the server leaves those points out of the list it returns.
             var pointsPartsService = await LoadPartsBySchedulingId(schedulingId, string.Join(',', parts.Select(x => x.PointPartOSId)));
