@@ -421,7 +421,6 @@ namespace JalveNix.Tecnicos.Services
         public async Task LoadAndUpdatePartOrders(bool syncUpdateInfos = false)
         {
             var partOrders = await PartOrdersRequest.ListPartOrderSearchListAsync();
-            var _cts = new CancellationTokenSource();
 
             if (partOrders != null && partOrders.Count == 0)
             {
