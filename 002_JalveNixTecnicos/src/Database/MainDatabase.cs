@@ -692,7 +692,7 @@ namespace JalveNix.Tecnicos.Database
             // The query text from QueryForRatPointPart is expected to end where a Where clause can
             // follow. The grouping on RP.Id returns one row per point.
             query += $"Where RP.SchedulingId = {schedulingId}\r\n                           Group By RP.Id";
-            return await ConnectionAsync.QueryAsync<RatPointViewModel>(query.ToString());
+            return await ConnectionAsync.QueryAsync<RatPointViewModel>(query);
         }
 
         public async Task<RatPoint> GetLocalRatPointByIdAsync(int Id)
@@ -706,7 +706,7 @@ namespace JalveNix.Tecnicos.Database
             // Limit 1 with FindWithQueryAsync gives a single point, or null when the id is not
             // found.
             query += $"Where RP.Id = {pointId}\r\n                           Limit 1";
-            return await ConnectionAsync.FindWithQueryAsync<RatPointViewModel>(query.ToString());
+            return await ConnectionAsync.FindWithQueryAsync<RatPointViewModel>(query);
         }
 
         public async Task<ObservableCollection<Part>> ListLocalPartsSetupByFilterAsync(string keyword, int? equipmentId, List<PartCategory> categories, List<Equipment> equipments, List<Coverage> coverages)
@@ -765,7 +765,7 @@ namespace JalveNix.Tecnicos.Database
 
             // The args order must follow placeholder order: keyword values, then category titles,
             // then coverage names.
-            return new ObservableCollection<Part>(await ConnectionAsync.QueryAsync<Part>(query.ToString(), args.ToArray()));
+            return new ObservableCollection<Part>(await ConnectionAsync.QueryAsync<Part>(query, args.ToArray()));
         }
 
         public async Task<List<RatAnalysis>> ListLocalAnalysisBySchedulingIdAsync(int schedulingId)
@@ -789,7 +789,7 @@ namespace JalveNix.Tecnicos.Database
             // rows.
             query += @"Group By TypeDataId, DataId, PartId, Quantity, CodeService ";
 
-            return await ConnectionAsync.QueryAsync<RatPointOSPart>(query.ToString());
+            return await ConnectionAsync.QueryAsync<RatPointOSPart>(query);
         }
 
         public async Task<List<Part>> ListSelectedPartsAsync()
