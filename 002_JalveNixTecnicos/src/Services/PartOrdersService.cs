@@ -430,10 +430,10 @@ namespace JalveNix.Tecnicos.Services
             {
                 if (syncUpdateInfos)
                 {
-                    var listI = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
-                    foreach (var l in listI)
+                    var openOrders = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
+                    foreach (var order in openOrders)
                     {
-                        await ManagerServiceInfoApi(danfePV: l.DanfeAndPV);
+                        await ManagerServiceInfoApi(danfePV: order.DanfeAndPV);
                     }
                 }
 
@@ -450,10 +450,10 @@ namespace JalveNix.Tecnicos.Services
 
             if (partOrders != null && partOrders.Count > 0)
             {
-                var listI = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
-                foreach (var l in listI)
+                var openOrders = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
+                foreach (var order in openOrders)
                 {
-                    await ManagerServiceInfoApi(danfePV: l.DanfeAndPV);
+                    await ManagerServiceInfoApi(danfePV: order.DanfeAndPV);
                 }
             }
         }
