@@ -69,9 +69,7 @@ namespace JalveNix.Tecnicos.Repository
         /// </summary>
         public async static Task<ObservableCollection<PartOrder>> GetPartOrderConclusionListAsync()
         {
-            var allPartOrder = await App.MainDatabase.GetLocalPartOrderListAsync();
-
-            return allPartOrder;
+            return await App.MainDatabase.GetLocalPartOrderListAsync();
         }
 
         public async static Task<List<PartOrder>> ListPartOrdersCheckstatusAsync()
@@ -105,7 +103,7 @@ namespace JalveNix.Tecnicos.Repository
         /// "Dados sincronizados", and at least 2 minutes have passed since that date. For example,
         /// a date of 10:00 checked at 10:02 counts as pending.
         /// </summary>
-        public static bool ChecktPartOrderIsPendent(PartOrder selectedOrder)
+        public static bool CheckPartOrderIsPendent(PartOrder selectedOrder)
         {
             // Blocks the calling thread until the database read completes.
             var currentOrder = System.Threading.Tasks.Task.Run(async () => await GetPartOrderItemAsync(selectedOrder.Id)).Result;
@@ -120,9 +118,7 @@ namespace JalveNix.Tecnicos.Repository
                         var dateTimeConverted = currentOrder.FormatDateAttendantApp.Value;
                         var diffMinutes = (dateNow - dateTimeConverted).TotalMinutes;
 
-                        var pendente = diffMinutes >= 2;
-
-                        return pendente;
+                        return diffMinutes >= 2;
                     }
                 }
             }
@@ -145,7 +141,7 @@ namespace JalveNix.Tecnicos.Repository
 
             if (data != null && data.Count > 0)
             {
-                // Unlike ChecktPartOrderIsPendent, StatusApi is not checked here.
+                // Unlike CheckPartOrderIsPendent, StatusApi is not checked here.
                 var pending = data.Where(x => x.FormatDateAttendantApp != null && dateNow >= x.FormatDateAttendantApp.Value).ToList();
 
                 if (pending != null && pending.Count > 0)

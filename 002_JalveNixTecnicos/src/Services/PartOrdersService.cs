@@ -421,7 +421,6 @@ namespace JalveNix.Tecnicos.Services
         public async Task LoadAndUpdatePartOrders(bool syncUpdateInfos = false)
         {
             var partOrders = await PartOrdersRequest.ListPartOrderSearchListAsync();
-            var _cts = new CancellationTokenSource();
 
             if (partOrders != null && partOrders.Count == 0)
             {
@@ -431,10 +430,10 @@ namespace JalveNix.Tecnicos.Services
             {
                 if (syncUpdateInfos)
                 {
-                    var listI = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
-                    foreach (var l in listI)
+                    var openOrders = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
+                    foreach (var order in openOrders)
                     {
-                        await ManagerServiceInfoApi(danfePV: l.DanfeAndPV);
+                        await ManagerServiceInfoApi(danfePV: order.DanfeAndPV);
                     }
                 }
 
@@ -451,10 +450,10 @@ namespace JalveNix.Tecnicos.Services
 
             if (partOrders != null && partOrders.Count > 0)
             {
-                var listI = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
-                foreach (var l in listI)
+                var openOrders = partOrders.Where(x => x.StatusCode <= (int)StatusPart.Concluido);
+                foreach (var order in openOrders)
                 {
-                    await ManagerServiceInfoApi(danfePV: l.DanfeAndPV);
+                    await ManagerServiceInfoApi(danfePV: order.DanfeAndPV);
                 }
             }
         }
